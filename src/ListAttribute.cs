@@ -1,0 +1,6 @@
+using UnityEngine;
+
+/// @ingroup Metro
+/// Use the List attribute to mark array fields in your scripts.
+public class ListAttribute : PropertyAttribute {
+}

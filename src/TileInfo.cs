@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class TileInfo : MonoBehaviour
+{
+	public bool m_bAddedToRandomiser = false;
+}

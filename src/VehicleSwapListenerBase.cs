@@ -1,0 +1,8 @@
+using UnityEngine;
+
+public class VehicleSwapListenerBase : MonoBehaviour
+{
+	public virtual void OnPlaced()
+	{
+	}
+}
