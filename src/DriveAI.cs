@@ -563,7 +563,7 @@ public class DriveAI : MonoBehaviour
 				m_vImpactPoint		= collisionData.m_oCollision.contacts[0].point;
 				
 				ChangeDriveState(EDriveState.k_eDying);
-				LantaTro<AudioManager>.Get.TriggerCommentary("CopSmash", false);
+				ZalnoviaSingleton<AudioManager>.Get.TriggerCommentary("CopSmash", false);
 			}
 		}
 	}
@@ -588,7 +588,7 @@ public class DriveAI : MonoBehaviour
 			}
 			
 			ChangeDriveState(EDriveState.k_eDying);
-			LantaTro<AudioManager>.Get.TriggerCommentary("CopSmash", false);
+			ZalnoviaSingleton<AudioManager>.Get.TriggerCommentary("CopSmash", false);
 		}
 	}
 	

@@ -45,7 +45,8 @@ public abstract class TileRandomiser : MonoBehaviour
 		k_eSimple = 2,
 		k_eStartOnly = 3,
 		k_ePremade = 4,
-		k_eStraightOnly = 5
+		k_eStraightOnly = 5,
+		k_eRace = 6
 	};
 
     #endregion

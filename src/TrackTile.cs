@@ -48,6 +48,7 @@ public class TrackTile : MonoBehaviour
 		k_eEast = 1,
 		k_eSouth = 3, //3 - 2 = 1 So add one to south to match east
 		k_eWest = 2, //3 - 1 = 2 So take one from west to match east
+		COUNT = 4,
 	}
 
 	public enum ETileType

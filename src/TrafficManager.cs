@@ -14,6 +14,7 @@ public class TrafficManager : MonoBehaviour
     public enum EDriveSide
     {
         k_eRightHandDrive,
+        k_eRight = k_eRightHandDrive,
         k_eLeftHandDrive,
     }
     public EDriveSide m_eDriveSide = EDriveSide.k_eRightHandDrive;

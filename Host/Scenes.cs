@@ -1,0 +1,17 @@
+// The scenes and prefabs that the game loads by name, built in code in their plainest form: only
+// the objects and inspector values that the game's code does not make itself. Art is blank.
+using UnityEngine;
+
+static class Scenes
+{
+	public static void Register()
+	{
+		UnityPlayer.RegisterScene("Boot", BuildBoot);
+	}
+
+	static void BuildBoot()
+	{
+		GameObject oCamera = new GameObject("Main Camera", typeof(Camera));
+		oCamera.tag = "MainCamera";
+	}
+}
