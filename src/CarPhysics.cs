@@ -156,7 +156,6 @@ public class CarPhysics : MonoBehaviour
 	bool m_bInvincible;
 	bool m_bTakenSpikeStripDamage;
 	float m_fTimeOfDeath;
-	EDeathType m_eDeathType;
 	Vector3 m_vDeathDirection;
 	bool m_bFellToDeath;
 	bool m_bFellIntoWater;
@@ -225,6 +224,12 @@ public class CarPhysics : MonoBehaviour
 	{
 		m_driveAI = GetComponent<DriveAI>();
 		BackupSettings();
+	}
+
+	// Whatever moves the vehicle while this is off (e.g. DriveAI's death throes) has gravity back.
+	void OnDisable()
+	{
+		m_rigidbody.useGravity = m_bUseGravity;
 	}
 
 	#region Settings
@@ -438,7 +443,7 @@ public class CarPhysics : MonoBehaviour
 			if (m_bIsAlive)
 			{
 				m_vSafeDeathPosition = m_transform.position;
-				m_qSafeDeathRotation = Quaternion.LookRotation(Vector3.Scale(m_transform.forward, new Vector3(1.0f, 0.0f, 1.0f)) + Vector3.forward * 0.0001f, Vector3.up);
+				m_qSafeDeathRotation = Quaternion.Euler(0.0f, m_transform.eulerAngles.y, 0.0f);
 			}
 		}
 
@@ -497,7 +502,10 @@ public class CarPhysics : MonoBehaviour
 		{
 			fTurnRate = Mathf.Min(fTurnRate, Mathf.Clamp(Mathf.Abs(fAngle), m_fProportionalSteeringMinAngle, m_fProportionalSteeringMaxAngle) * m_fProportionalSteeringScale);
 		}
-		return Mathf.Sign(fAngle) * Mathf.Min(fTurnRate * fDeltaTime, Mathf.Abs(fAngle));
+		// The angle turned is taken off what is left, so steps before the next SetControls do not overshoot.
+		float fYaw = Mathf.Sign(fAngle) * Mathf.Min(fTurnRate * fDeltaTime, Mathf.Abs(fAngle));
+		m_fSteer = fAngle - fYaw;
+		return fYaw;
 	}
 
 	void UpdateSkid(float fLateral, float fForward)
@@ -655,8 +663,10 @@ public class CarPhysics : MonoBehaviour
 		return m_fOffGroundTime <= k_fGroundGraceTime;
 	}
 
+	// Starts the detectors (as the vehicle now has them) over.
 	public void ResetGroundDetectors()
 	{
+		m_groundDetectors = GetComponentsInChildren<GroundDetector>();
 		for (int i = 0; i < m_groundDetectors.Length; ++i)
 		{
 			m_groundDetectors[i].ResetOverlaps();
@@ -792,7 +802,8 @@ public class CarPhysics : MonoBehaviour
 			data.m_eCollisionTarget = (oOther.layer == CollisionLayers.k_nPlayer) ? ECollisionTarget.k_ePlayerCar : ECollisionTarget.k_eEnemyCar;
 			data.m_eOtherVehicleCollisionSide = other.GetCollisionSide(vContactPoint);
 			data.m_bOtherVehicleRamHit = other.IsCurrentRamTarget(gameObject);
-			bDamaging = data.m_fRelativeSpeed >= m_fDamageImpactSpeed || (data.m_bOtherVehicleRamHit && !other.m_bLastRamDamageDealt);
+			// A ram is dealt, not taken: the rammer is not hurt hitting its target.
+			bDamaging = !IsCurrentRamTarget(oOther) && (data.m_fRelativeSpeed >= m_fDamageImpactSpeed || (data.m_bOtherVehicleRamHit && !other.m_bLastRamDamageDealt));
 			if (data.m_bOtherVehicleRamHit)
 			{
 				other.m_bLastRamDamageDealt = true;
@@ -922,7 +933,6 @@ public class CarPhysics : MonoBehaviour
 		}
 		m_bIsAlive = false;
 		m_nHealth = 0;
-		m_eDeathType = eDeathType;
 		m_fTimeOfDeath = Time.time;
 		m_bFlippedAtDeath = Vector3.Dot(m_transform.up, Vector3.up) < 0.5f;
 		m_fThrottle = 0.0f;
@@ -951,7 +961,6 @@ public class CarPhysics : MonoBehaviour
 	{
 		m_bIsAlive = true;
 		m_nHealth = Mathf.Clamp(nHealth, 1, k_nMaxHealth);
-		m_eDeathType = EDeathType.k_eNone;
 		m_bFellToDeath = false;
 		m_bFellIntoWater = false;
 		m_bFlippedAtDeath = false;

@@ -955,7 +955,7 @@ public class GameManager : ZalnoviaSingleton<GameManager>
 		}
 		SetPopupHasBeenShown(sPopupID, true);
 		m_currentPopup = def;
-		DisplayPopup(def.m_sTitle, ZalnoviaCore.Localise(def.m_sBody, k_sPopupSheet), def.m_sButtonA, def.m_sButtonB, def.m_sIcon, onButtonA, onButtonB);
+		DisplayPopup(Localise(def.m_sTitle), Localise(def.m_sBody), Localise(def.m_sButtonA), Localise(def.m_sButtonB), def.m_sIcon, onButtonA, onButtonB);
 	}
 
 	/// <summary>
@@ -964,7 +964,7 @@ public class GameManager : ZalnoviaSingleton<GameManager>
 	public void ShowAppStoreMessage(string sMessage, bool bLocalise)
 	{
 		m_currentPopup = null;
-		DisplayPopup(null, bLocalise ? ZalnoviaCore.Localise(sMessage, k_sPopupSheet) : sMessage, "OK", null, null, null, null);
+		DisplayPopup(null, bLocalise ? Localise(sMessage) : sMessage, Localise("OK"), null, null, null, null);
 	}
 
 	/// <summary>
@@ -974,7 +974,7 @@ public class GameManager : ZalnoviaSingleton<GameManager>
 	{
 		if (IsPopupVisible() && m_currentPopup != null && m_currentPopup.m_sPopupID == sPopupID && m_popupBodyLabel != null)
 		{
-			m_popupBodyLabel.text = string.Format(ZalnoviaCore.Localise(m_currentPopup.m_sBody, k_sPopupSheet), args);
+			m_popupBodyLabel.text = string.Format(Localise(m_currentPopup.m_sBody), args);
 		}
 	}
 
@@ -1059,8 +1059,13 @@ public class GameManager : ZalnoviaSingleton<GameManager>
 		if (oLabel != null)
 		{
 			oLabel.gameObject.SetActive(!string.IsNullOrEmpty(sText));
-			oLabel.text = ZalnoviaCore.Localise(sText, k_sPopupSheet);
+			oLabel.text = sText;
 		}
+	}
+
+	static string Localise(string sKey)
+	{
+		return string.IsNullOrEmpty(sKey) ? null : ZalnoviaCore.Localise(sKey, k_sPopupSheet);
 	}
 
 	void SetPopupButton(GameObject oButton, string sText)

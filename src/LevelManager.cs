@@ -269,10 +269,16 @@ public class LevelManager : MonoBehaviour
 			m_cameraScript.Target = m_player1.transform;
 	}
 
+	/// <summary>
+	/// Time runs at full speed again once the level is gone, however it was left.
+	/// </summary>
 	void OnDestroy()
 	{
 		if (g_instance == this)
 			g_instance = null;
+
+		Time.timeScale = k_fDefaultTimeScale;
+		Time.fixedDeltaTime = k_fDefaultFixedUpdate;
 	}
 
 	void Update()
@@ -360,9 +366,6 @@ public class LevelManager : MonoBehaviour
 		}
 		else if (eState == ELevelState.k_eExit)
 		{
-			m_bPaused = false;
-			Time.timeScale = k_fDefaultTimeScale;
-			Time.fixedDeltaTime = k_fDefaultFixedUpdate;
 			ZalnoviaSingleton<GameManager>.Get.LoadLevel(k_sFrontEndLevel);
 		}
 	}

@@ -146,6 +146,7 @@ public class ProgressionData : MonoBehaviour
 	{
 		ms_instance = this;
 		Load();
+		m_nEntriesReached = CountEntriesReached();
 	}
 
 	void OnDestroy()

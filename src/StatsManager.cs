@@ -38,7 +38,7 @@ public class StatsManager : ZalnoviaSingleton<StatsManager>
 		}
 	}
 
-	public void IncrementInt(string sKey, int nAmount)
+	public void IncrementInt(string sKey, int nAmount = 1)
 	{
 		SetInt(sKey, GetInt(sKey) + nAmount);
 	}

@@ -2,7 +2,6 @@
 using System;
 using UnityEngine;
 using System.Collections;
-using P31.Collections;
 
 public class TileSet : MonoBehaviour
 {	

@@ -10,7 +10,6 @@
 using System;
 using UnityEngine;
 using System.Collections;
-using P31.Collections;
 
 public class TileSetStreamer : MonoBehaviour {
 

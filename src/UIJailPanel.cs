@@ -344,7 +344,7 @@ public class UIJailPanel : MonoBehaviour
 		// This compares the enum's numeric values, so it depends on every stage between these two
 		// being declared between them.
 		bool bCanContinue = (int)eTutorialStage >= (int)UITutorialOverlay.ETutorialStage.k_eJailFirstMaxWanted
-							&& (int)eTutorialStage <= (int)UITutorialOverlay.ETutorialStage.k_eJailResetWantedAfterBribe;
+							&& (int)eTutorialStage <= (int)UITutorialOverlay.ETutorialStage.k_eJailPurchasedBribe;
 		NGUITools.EnableAlphaTween( m_continueButton, bCanContinue, 1.0f );
 		
 		// The bribe button is only tweened in during the tutorial, and it is dimmed whenever the

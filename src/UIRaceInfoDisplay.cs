@@ -1,7 +1,4 @@
 using UnityEngine;
-using ZalnoviaUtils;
-using ZalnoviaUtils.UI;
-using NUI;
 
 [AddComponentMenu("Bandits UI/Race Info Display")]
 public class UIRaceInfoDisplay : MonoBehaviour 

@@ -1,6 +1,4 @@
 using UnityEngine;
-using ZalnoviaUtils;
-using NUI;
 
 [AddComponentMenu("Bandits UI/Rank Panel")]
 public class UIRankPanel : MonoBehaviour 

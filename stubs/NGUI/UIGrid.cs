@@ -41,8 +41,8 @@ public class UIGrid : MonoBehaviour
 		{
 			float z = child.localPosition.z;
 			child.localPosition = (arrangement == Arrangement.Horizontal) ?
-				new Vector3(cellWidth * x, -cellHeight * y, z) :
-				new Vector3(cellWidth * y, -cellHeight * x, z);
+				new Vector3(cellWidth * x, 0f - cellHeight * y, z) :
+				new Vector3(cellWidth * y, 0f - cellHeight * x, z);
 			if (++x >= maxPerLine && maxPerLine > 0)
 			{
 				x = 0;

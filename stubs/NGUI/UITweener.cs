@@ -20,21 +20,18 @@ public abstract class UITweener : MonoBehaviour
 
 	float m_fFactor = 0f;
 	float m_fDirection = 1f;
-	bool m_bStarted = false;
+	bool m_bRunning = false;
 	float m_fDelayLeft = 0f;
 
-	// How far the factor has run (0 = start values, 1 = end values).
-	public float factor { get { return m_fFactor; } }
-
-	// Change of the factor per second, negative when playing in reverse.
-	public float amountPerDelta { get { return m_fDirection / Mathf.Max(duration, 0.0001f); } }
+	// Change of the factor (0 = start values, 1 = end values) per second, negative in reverse.
+	float amountPerDelta { get { return m_fDirection / Mathf.Max(duration, 0.0001f); } }
 
 	void Update()
 	{
 		float fDelta = ignoreTimeScale ? Time.unscaledDeltaTime : Time.deltaTime;
-		if (!m_bStarted)
+		if (!m_bRunning)
 		{
-			m_bStarted = true;
+			m_bRunning = true;
 			m_fDelayLeft = delay;
 		}
 		if (m_fDelayLeft > 0f)
@@ -76,11 +73,11 @@ public abstract class UITweener : MonoBehaviour
 
 	void OnDisable()
 	{
-		m_bStarted = false;
+		m_bRunning = false;
 	}
 
 	// Applies the eased factor.
-	public void Sample(float fFactor, bool bIsFinished)
+	protected void Sample(float fFactor, bool bIsFinished)
 	{
 		float f = Mathf.Clamp01(fFactor);
 		switch (method)
@@ -102,7 +99,7 @@ public abstract class UITweener : MonoBehaviour
 	// Puts the tween back at the start of its current direction, delay included.
 	public void Reset()
 	{
-		m_bStarted = false;
+		m_bRunning = false;
 		m_fFactor = (m_fDirection < 0f) ? 1f : 0f;
 		Sample(m_fFactor, false);
 	}
@@ -117,7 +114,7 @@ public abstract class UITweener : MonoBehaviour
 		{
 			comp = go.AddComponent<T>();
 		}
-		comp.m_bStarted = false;
+		comp.m_bRunning = false;
 		comp.m_fFactor = 0f;
 		comp.m_fDirection = 1f;
 		comp.duration = duration;

@@ -1,5 +1,5 @@
 // Stand-in for the NGUI user-interface library: UIWidget, the base of every drawn element. It keeps
-// colour, alpha, pivot, depth and size so the screen can be read back; nothing is rendered.
+// colour, alpha, pivot and size so the screen can be read back; nothing is rendered.
 using UnityEngine;
 
 public class UIWidget : MonoBehaviour
@@ -7,16 +7,13 @@ public class UIWidget : MonoBehaviour
 	public enum Pivot { TopLeft, Top, TopRight, Left, Center, Right, BottomLeft, Bottom, BottomRight }
 
 	public Color m_color = Color.white;
-	public Pivot m_pivot = Pivot.Center;
-	public int m_nDepth = 0;
+	public Pivot pivot = Pivot.Center;
 
 	UIPanel m_panel;
 	bool m_bChanged = true;
 
 	public Color color { get { return m_color; } set { m_color = value; MarkAsChanged(); } }
 	public float alpha { get { return m_color.a; } set { Color c = m_color; c.a = value; color = c; } }
-	public Pivot pivot { get { return m_pivot; } set { m_pivot = value; MarkAsChanged(); } }
-	public int depth { get { return m_nDepth; } set { m_nDepth = value; MarkAsChanged(); } }
 	public Transform cachedTransform { get { return transform; } }
 	public bool isChanged { get { return m_bChanged; } }
 
@@ -28,7 +25,7 @@ public class UIWidget : MonoBehaviour
 	{
 		get
 		{
-			int n = (int)m_pivot;
+			int n = (int)pivot;
 			return new Vector2(-0.5f * (n % 3), 0.5f * (n / 3));
 		}
 	}

@@ -96,7 +96,7 @@ public class StateTests
 	public void SpendingTakesTheBalanceOrOffersTheShop()
 	{
 		FreshStart();
-		GameManager game = BuildGameWithPopups(new PopupDef { m_sPopupID = "CANCEL_MSG_BRIBE", m_sBody = "NOT_ENOUGH", m_sButtonA = "SHOP", m_sButtonB = "CANCEL" });
+		GameManager game = BuildGameWithPopups(def => { def.m_sPopupID = "CANCEL_MSG_BRIBE"; def.m_sBody = "NOT_ENOUGH"; def.m_sButtonA = "SHOP"; def.m_sButtonB = "CANCEL"; });
 		ZalnoviaStore.Get.CurrencyAddToBalance("BanditChips", 30);
 		int nSpent = 0, nCancelled = 0;
 
@@ -126,8 +126,8 @@ public class StateTests
 	{
 		FreshStart();
 		GameManager game = BuildGameWithPopups(
-			new PopupDef { m_sPopupID = "WATER_INTRO", m_sTitle = "WATER_TITLE", m_sBody = "WATER_BODY {0}", m_sButtonA = "OK" },
-			new PopupDef { m_sPopupID = "TIP", m_sBody = "TIP_BODY", m_sButtonA = "OK", m_bMessageRepeats = true, m_sStatPrerequisiteName = "TotalRuns", m_nStatPrerequisiteValue = 2 });
+			def => { def.m_sPopupID = "WATER_INTRO"; def.m_sTitle = "WATER_TITLE"; def.m_sBody = "WATER_BODY {0}"; def.m_sButtonA = "OK"; },
+			def => { def.m_sPopupID = "TIP"; def.m_sBody = "TIP_BODY"; def.m_sButtonA = "OK"; def.m_bMessageRepeats = true; def.m_sStatPrerequisiteName = "TotalRuns"; def.m_nStatPrerequisiteValue = 2; });
 		int nOk = 0;
 
 		game.ShowPopup("WATER_INTRO", () => nOk++);
@@ -388,7 +388,7 @@ public class StateTests
 		Assert.Equal(4, Fabric.EventManager.Instance.postedEvents.Count);
 	}
 
-	static GameManager BuildGameWithPopups(params PopupDef[] defs)
+	static GameManager BuildGameWithPopups(params Action<PopupDef>[] defs)
 	{
 		GameManager game = null;
 		UnityPlayer.Build(() =>
@@ -400,18 +400,11 @@ public class StateTests
 			game.m_popupButtonA = new GameObject("ButtonA");
 			game.m_popupButtonB = new GameObject("ButtonB");
 			game.m_popupMessageDefs = new GameObject("PopupMessageDefs").AddComponent<PopupMessageDefs>();
-			foreach (PopupDef def in defs)
+			foreach (Action<PopupDef> setUp in defs)
 			{
-				PopupDef added = new GameObject(def.m_sPopupID).AddComponent<PopupDef>();
-				added.transform.parent = game.m_popupMessageDefs.transform;
-				added.m_sPopupID = def.m_sPopupID;
-				added.m_sTitle = def.m_sTitle;
-				added.m_sBody = def.m_sBody;
-				added.m_sButtonA = def.m_sButtonA;
-				added.m_sButtonB = def.m_sButtonB;
-				added.m_bMessageRepeats = def.m_bMessageRepeats;
-				added.m_sStatPrerequisiteName = def.m_sStatPrerequisiteName;
-				added.m_nStatPrerequisiteValue = def.m_nStatPrerequisiteValue;
+				PopupDef def = new GameObject("PopupDef").AddComponent<PopupDef>();
+				def.transform.parent = game.m_popupMessageDefs.transform;
+				setUp(def);
 			}
 		});
 		return game;
