@@ -2,16 +2,13 @@
 // the objects and inspector values that the game's code does not make itself. Art is blank.
 using UnityEngine;
 
-static class Scenes
+static partial class Scenes
 {
 	public static void Register()
 	{
 		UnityPlayer.RegisterScene("Boot", BuildBoot);
-	}
-
-	static void BuildBoot()
-	{
-		GameObject oCamera = new GameObject("Main Camera", typeof(Camera));
-		oCamera.tag = "MainCamera";
+		UnityPlayer.RegisterScene("FrontEnd", BuildFrontEnd);
+		UnityPlayer.RegisterScene("ForestMountainMaster", BuildLevel);
+		RegisterPrefabs();
 	}
 }

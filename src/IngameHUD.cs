@@ -137,7 +137,7 @@ public class IngameHUD : MonoBehaviour
 			SetHUDItemActive(labelObj, bShow);
 			if (bShow)
 			{
-				Vector3 vScreen = Camera.main.WorldToScreenPoint(m_racerTransforms[i].position + Vector3.up * m_fRacerLabelHeight);
+				Vector3 vScreen = LevelManager.GetCamera().WorldToScreenPoint(m_racerTransforms[i].position + Vector3.up * m_fRacerLabelHeight);
 				labelObj.transform.localPosition = ScreenToHUD(vScreen);
 			}
 		}
@@ -204,9 +204,9 @@ public class IngameHUD : MonoBehaviour
 		UILabel label = m_scoreLabels[m_nNextScoreLabel];
 		m_nNextScoreLabel = (m_nNextScoreLabel + 1) % m_scoreLabels.Length;
 
-		label.text = string.Format(ZalnoviaCore.Localise("SCORE_POPUP_FORMAT", k_sSheetTitle), nPoints);
+		label.text = "+" + nPoints;
 		label.alpha = 1.0f;
-		Vector3 vPos = ScreenToHUD(Camera.main.WorldToScreenPoint(tAt.position));
+		Vector3 vPos = ScreenToHUD(LevelManager.GetCamera().WorldToScreenPoint(tAt.position));
 		label.cachedTransform.localPosition = vPos;
 		NGUITools.SetActive(label.gameObject, true);
 

@@ -50,6 +50,7 @@ public class LevelManager : MonoBehaviour
 	/// Longest real-time step counted in one frame, so a stall does not jump timers.
 	/// </summary>
 	const float k_fMaxDeltaRealTime = 0.1f;
+	const int k_nIgnoreRaycastLayer = 2;		// keeps the big approach sphere out of raycasts
 	const string k_sSmashBucks = "SmashBucks";
 	const string k_sFrontEndLevel = "FrontEnd";
 
@@ -246,6 +247,7 @@ public class LevelManager : MonoBehaviour
 		if (m_player1Approach == null)
 		{
 			m_player1Approach = new GameObject("Player1Approach");
+			m_player1Approach.layer = k_nIgnoreRaycastLayer;
 			SphereCollider sphere = m_player1Approach.AddComponent<SphereCollider>();
 			sphere.isTrigger = true;
 			sphere.radius = m_fApproachRadius;

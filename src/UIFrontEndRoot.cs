@@ -168,18 +168,12 @@ public class UIFrontEndRoot : MonoBehaviour
 
 	private void OnPreviousButton(GameObject button)
 	{
-		if (!m_bDisableNavigationButtons)
-		{
-			ScrollBy(-1);
-		}
+		ScrollBy(-1);
 	}
 
 	private void OnNextButton(GameObject button)
 	{
-		if (!m_bDisableNavigationButtons)
-		{
-			ScrollBy(1);
-		}
+		ScrollBy(1);
 	}
 
 	/// <summary>

@@ -1,0 +1,9 @@
+// The front end scene.
+using UnityEngine;
+
+static partial class Scenes
+{
+	static void BuildFrontEnd()
+	{
+	}
+}
