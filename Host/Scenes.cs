@@ -2,7 +2,7 @@
 // the objects and inspector values that the game's code does not make itself. Art is blank.
 using UnityEngine;
 
-static partial class Scenes
+public static partial class Scenes
 {
 	public static void Register()
 	{

@@ -1,6 +1,7 @@
 /*
  * The running level, one per level scene, on the camera rig beside the level modes (EscapeMode,
- * RaceMode, AsyncRaceMode, Tutorial), the CameraScript and the IngameHUD. It holds player 1, the
+ * RaceMode, AsyncRaceMode, Tutorial), the CameraScript and the IngameHUD. It holds player 1 (made
+ * from the current vehicle's prefab when the scene places none) with its chosen controls, the
  * camera and its shakes, the heights that vehicles drive and fly at, real and play time, pause and
  * slow motion, scoring (the TV rating), checkpoints, and the pools of hit-me and powerup icons.
  * Its state machine waits until the player sets off (in a race, until the countdown ends), plays
@@ -242,6 +243,14 @@ public class LevelManager : MonoBehaviour
 		m_ingameHUD = GetComponent<IngameHUD>();
 		m_tutorial = GetComponent<Tutorial>();
 		m_raceMode = GetComponent<RaceMode>();
+
+		// Without a car placed in the scene, player 1 is the current vehicle's prefab, upgraded.
+		if (m_player1 == null)
+		{
+			GameManager gameManager = ZalnoviaSingleton<GameManager>.Get;
+			m_player1 = Instantiate(Resources.Load(gameManager.GetCurrentVehicleGamePrefabName())) as GameObject;
+			gameManager.ApplyStatsToPhysics(m_player1, gameManager.CurrentVehicle);
+		}
 		m_player1CarPhysics = m_player1.GetComponent<CarPhysics>();
 
 		if (m_player1Approach == null)
@@ -269,6 +278,11 @@ public class LevelManager : MonoBehaviour
 	{
 		if (m_cameraScript != null)
 			m_cameraScript.Target = m_player1.transform;
+
+		// Player 1 steers with the control type chosen in the options.
+		ControlManager controlManager = m_player1.GetComponent<ControlManager>();
+		if (controlManager != null)
+			controlManager.SelectControlType(ZalnoviaSingleton<GameManager>.Get.ControlType);
 	}
 
 	/// <summary>
@@ -361,7 +375,15 @@ public class LevelManager : MonoBehaviour
 		m_eState = eState;
 		m_fStateStartTime = RealTime;
 
-		if (eState == ELevelState.k_eGameOver)
+		if (eState == ELevelState.k_ePlaying)
+		{
+			// A run starts: single-run objectives count afresh, and outside the tutorial (which
+			// starts it at its own step) the attackers' progression runs.
+			ZalnoviaSingleton<ObjectivesManager>.Get.ResetPerRunObjectives();
+			if (!IsInTutorial && ProgressionData.IsValid)
+				ProgressionData.Get.StartProgression();
+		}
+		else if (eState == ELevelState.k_eGameOver)
 		{
 			EndSlowMotion(false);
 			EndRun();
@@ -382,7 +404,7 @@ public class LevelManager : MonoBehaviour
 
 	/// <summary>
 	/// Banks the run: smash runs pay the TV rating as smash bucks and count towards the run
-	/// stats, and a tutorial run marks the tutorial done.
+	/// stats, a tutorial run marks the tutorial done, and the objectives it completed are scored.
 	/// </summary>
 	private void EndRun()
 	{
@@ -399,6 +421,10 @@ public class LevelManager : MonoBehaviour
 			stats.IncrementInt("TotalSmashBucksEarned", nSmashBucks);
 			stats.IncrementInt("SmashRunsCompletedSinceFirstTimeRaceWin", 1);
 		}
+
+		ObjectivesManager objectives = ZalnoviaSingleton<ObjectivesManager>.Get;
+		objectives.ScoreCompletedObjectives();
+		objectives.SaveProgress();
 	}
 
 	// player =================================================================

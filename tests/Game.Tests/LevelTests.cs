@@ -172,6 +172,73 @@ public class LevelTests
 		Assert.False(LevelManager.IsValid);
 	}
 
+	// The host's level places no car: player 1 is the current vehicle's prefab with its upgrades and
+	// the chosen controls, and a touch sets the run going.
+	[Fact]
+	public void TheLevelSpawnsTheCurrentVehicleWithItsStatsAndControlsAndATouchDrivesIt()
+	{
+		UnityPlayer.Reset();
+		Prefs.Get.Clear();
+		GameManager gameManager = GameManager.Get;
+		gameManager.CurrentVehicle = 1;
+		GameManager.VehicleDef vehicle = gameManager.GetCurrentVehicleDef();
+		Scenes.Register();
+		Application.LoadLevel("ForestMountainMaster");
+		UnityPlayer.Run(2);
+
+		GameObject player = LevelManager.GetPlayer1();
+		Assert.Equal(vehicle.m_sPrefabName + "(Clone)", player.name);
+		Assert.Equal(vehicle.GetLevel(vehicle.m_speedStat).m_fTopSpeedMPH, player.GetComponent<CarPhysics>().TopSpeedMPH, 3);
+		// Push, the default control type, steers with the follow control alone.
+		Assert.Same(player.GetComponent<TouchFollowControl>(), player.GetComponent<ControlManager>().CurrentControlType);
+		Assert.False(player.GetComponent<TouchJoyPadControl>().enabled);
+		Assert.Equal(0f, ProgressionData.Get.ProgressionTime);
+
+		// A touch behind the car pushes it forward.
+		UnityPlayer.QueueTouch(0, 480f, 60f, TouchPhase.Began);
+		UnityPlayer.Run(30);
+		Assert.Equal(LevelManager.ELevelState.k_ePlaying, LevelManager.State);
+		Assert.InRange(ProgressionData.Get.ProgressionTime, 0.9f, 1.1f);
+		Assert.True(player.transform.position.z > 5f);
+	}
+
+	[Fact]
+	public void ARunRestartsSingleRunObjectivesAndScoresTheCompletedOnesAtItsEnd()
+	{
+		UnityPlayer.Reset();
+		Prefs.Get.Clear();
+		Tutorial.CompletedRun2 = true;
+		Objective objective = null;
+		UnityPlayer.Build(() =>
+		{
+			GameObject holder = new GameObject("Objectives");
+			objective = holder.AddComponent<Objective>();
+			objective.m_sUniqueID = "RUN_SMASH_3";
+			objective.m_sSimpleCounterString = "BrokenPropTotal";
+			objective.m_nTargetValue = 3;
+			objective.m_bIsSingleRun = true;
+			holder.AddComponent<ObjectivesManager>();
+		});
+		UnityPlayer.Step();
+		StatsManager.Get.IncrementInt("BrokenPropTotal", 2);
+
+		GameObject player;
+		LevelManager levelManager = BuildLevel(out player);
+		UnityPlayer.Tap(100f, 100f);
+		UnityPlayer.Run(2);
+		// Counting began again with the run: two more are not yet three.
+		StatsManager.Get.IncrementInt("BrokenPropTotal", 2);
+		Assert.False(objective.isCompleted);
+		StatsManager.Get.IncrementInt("BrokenPropTotal", 1);
+		Assert.True(objective.isCompleted);
+		Assert.False(objective.hasBeenScored);
+
+		levelManager.KillPlayer();
+		UnityPlayer.Run(1);
+		Assert.True(objective.hasBeenScored);
+		Assert.Equal(1, GameManager.Get.PointsEarnedThisRank);
+	}
+
 	[Fact]
 	public void ReachingTheCheckpointCountsAHitScoresAndSetsTheNextOneAhead()
 	{
