@@ -1042,6 +1042,7 @@ public class GameManager : ZalnoviaSingleton<GameManager>
 		}
 		m_onPopupButtonA = onButtonA;
 		m_onPopupButtonB = onButtonB;
+		m_popupRoot.SetActive(true);
 		SetPopupLabel(m_popupTitleLabel, sTitle);
 		SetPopupLabel(m_popupBodyLabel, sBody);
 		if (m_popupIcon != null)
@@ -1051,7 +1052,6 @@ public class GameManager : ZalnoviaSingleton<GameManager>
 		}
 		SetPopupButton(m_popupButtonA, sButtonA);
 		SetPopupButton(m_popupButtonB, sButtonB);
-		m_popupRoot.SetActive(true);
 	}
 
 	void SetPopupLabel(UILabel oLabel, string sText)

@@ -1,17 +1,16 @@
 // The game starting as a player meets it, through the host's scenes: the boot scene loading the
 // front end, the front end's screens, and Play loading the level.
-using System.IO;
 using UnityEngine;
 using Xunit;
 
 public class StartTests
 {
-	// Saves a wanted level and balances, then boots the game and runs it into the front end.
+	// Saves a wanted level and balances, then boots the game and runs it into the front end. Prefs
+	// keeps the file it first used (the test run's PersistentData folder), so the saved progress is
+	// cleared there rather than moved.
 	static void Boot(int nWantedLevel, int nSmashBucks, int nBanditChips)
 	{
 		UnityPlayer.Reset();
-		Application.persistentDataPath = Path.Combine(Path.GetTempPath(), "StartTests");
-		Directory.CreateDirectory(Application.persistentDataPath);
 		Prefs.Get.Clear();
 		ZalnoviaPlayerPrefs.SetInt("WantedLevel", nWantedLevel);
 		ZalnoviaPlayerPrefs.SetInt("Balance_SmashBucks", nSmashBucks);
