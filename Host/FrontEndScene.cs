@@ -141,45 +141,4 @@ public static partial class Scenes
 	{
 		return new LevelLoadListener.Responder { m_eEventTrigger = LevelLoadListener.EEventTrigger.k_eButtonClicked, m_oTriggerObject = button, m_eEventResponse = eResponse, m_oResponseTargetRef = target };
 	}
-
-	// Scene building helpers, shared with the boot scene.
-	static GameObject Node(GameObject parent, string sName)
-	{
-		GameObject go = new GameObject(sName);
-		if (parent != null)
-		{
-			go.transform.parent = parent.transform;
-		}
-		return go;
-	}
-
-	static T Add<T>(GameObject parent, string sName) where T : Component
-	{
-		return Node(parent, sName).AddComponent<T>();
-	}
-
-	static UILabel Label(GameObject parent, string sName, string sText)
-	{
-		UILabel label = Add<UILabel>(parent, sName);
-		label.text = sText;
-		return label;
-	}
-
-	static UISprite Sprite(GameObject parent, string sName, string sSpriteName)
-	{
-		UISprite sprite = Add<UISprite>(parent, sName);
-		sprite.spriteName = sSpriteName;
-		return sprite;
-	}
-
-	// A button; a text (even empty) gives it a child label, named after it.
-	static GameObject Button(GameObject parent, string sName, string sText)
-	{
-		GameObject button = Node(parent, sName);
-		if (sText != null)
-		{
-			Label(button, sName + "Label", sText);
-		}
-		return button;
-	}
 }

@@ -15,7 +15,7 @@ public static partial class Scenes
 		cameraScript.m_fDesiredDistBehindTarget = 15f;
 		IngameHUD ingameHUD = rig.AddComponent<IngameHUD>();
 		rig.AddComponent<EscapeMode>();
-		GameObject camera = HUDChild("Camera", rig);
+		GameObject camera = Node(rig, "Camera");
 		camera.tag = "MainCamera";
 		camera.AddComponent<Camera>();
 		new GameObject("ProgressionData").AddComponent<ProgressionData>();
@@ -24,33 +24,32 @@ public static partial class Scenes
 		ui.AddComponent<UIZalnoviaRoot>();
 		UIHUDRoot hud = ui.AddComponent<UIHUDRoot>();
 		ingameHUD.m_hudRoot = hud;
-		GameObject root = hud.m_hudRoot = HUDChild("HUDRoot", ui);
-		hud.m_factsAndFigures = HUDChild("FactsAndFigures", root);
-		hud.m_TVRatingsLabel = HUDLabel("TVRatings", hud.m_factsAndFigures);
-		hud.m_TVRatingsLabel.text = "0";
-		hud.m_cashLabel = HUDLabel("Cash", hud.m_factsAndFigures);
-		hud.m_distanceLabel = HUDLabel("Distance", hud.m_factsAndFigures);
-		hud.m_warningLabel = HUDLabel("Warning", root);
-		hud.m_tutorialTextLabel = HUDLabel("TutorialText", root);
-		hud.m_tutorialTextLabelBackground = HUDSprite("TutorialTextBackground", root, "TutorialTextBackground").gameObject;
+		GameObject root = hud.m_hudRoot = Node(ui, "HUDRoot");
+		hud.m_factsAndFigures = Node(root, "FactsAndFigures");
+		hud.m_TVRatingsLabel = Label(hud.m_factsAndFigures, "TVRatings", "0");
+		hud.m_cashLabel = Label(hud.m_factsAndFigures, "Cash", "");
+		hud.m_distanceLabel = Label(hud.m_factsAndFigures, "Distance", "");
+		hud.m_warningLabel = Label(root, "Warning", "");
+		hud.m_tutorialTextLabel = Label(root, "TutorialText", "");
+		hud.m_tutorialTextLabelBackground = Sprite(root, "TutorialTextBackground", "TutorialTextBackground").gameObject;
 		hud.m_tutorialTextLabel.gameObject.SetActive(false);
 		hud.m_tutorialTextLabelBackground.SetActive(false);
-		hud.m_bulletinLabel = HUDLabel("Bulletin", root);
-		hud.m_bulletinLabelBackground = HUDSprite("BulletinBackground", root, "BulletinBackground").gameObject;
-		hud.m_powersDisplayRoot = HUDChild("PowersDisplay", root);
-		hud.m_powersLabel = HUDLabel("Powers", hud.m_powersDisplayRoot);
-		hud.m_powersIcon = HUDSprite("PowersIcon", hud.m_powersDisplayRoot, "");
-		hud.m_pauseButtonSprite = HUDSprite("PauseButton", root, "PauseButton");
+		hud.m_bulletinLabel = Label(root, "Bulletin", "");
+		hud.m_bulletinLabelBackground = Sprite(root, "BulletinBackground", "BulletinBackground").gameObject;
+		hud.m_powersDisplayRoot = Node(root, "PowersDisplay");
+		hud.m_powersLabel = Label(hud.m_powersDisplayRoot, "Powers", "");
+		hud.m_powersIcon = Sprite(hud.m_powersDisplayRoot, "PowersIcon", "");
+		hud.m_pauseButtonSprite = Sprite(root, "PauseButton", "PauseButton");
 		hud.m_pauseButton = hud.m_pauseButtonSprite.gameObject;
-		hud.m_steeringHintBackground = HUDSprite("SteeringHintBackground", root, "SteeringHintBackground").gameObject;
-		hud.m_touchCircle = HUDSprite("TouchCircle", root, "TouchCircle").gameObject;
+		hud.m_steeringHintBackground = Sprite(root, "SteeringHintBackground", "SteeringHintBackground").gameObject;
+		hud.m_touchCircle = Sprite(root, "TouchCircle", "TouchCircle").gameObject;
 		hud.m_touchCircle.AddComponent<Animation>();
-		hud.m_touchCircleIcon = HUDSprite("TouchCircleIcon", hud.m_touchCircle, "TouchCircleIcon").gameObject;
-		hud.m_timer = HUDChild("Timer", root);
-		hud.m_timerFillSprite = HUDSprite("TimerFill", hud.m_timer, "TimerFill");
-		hud.m_timerLabel = HUDLabel("TimerLabel", hud.m_timer);
-		hud.m_damageBar = HUDChild("DamageBar", root);
-		hud.m_damageBarFillSprite = HUDSprite("DamageBarFill", hud.m_damageBar, "DamageBarFill");
+		hud.m_touchCircleIcon = Sprite(hud.m_touchCircle, "TouchCircleIcon", "TouchCircleIcon").gameObject;
+		hud.m_timer = Node(root, "Timer");
+		hud.m_timerFillSprite = Sprite(hud.m_timer, "TimerFill", "TimerFill");
+		hud.m_timerLabel = Label(hud.m_timer, "TimerLabel", "");
+		hud.m_damageBar = Node(root, "DamageBar");
+		hud.m_damageBarFillSprite = Sprite(hud.m_damageBar, "DamageBarFill", "DamageBarFill");
 		hud.m_damageChunks = new GameObject[0];
 	}
 
@@ -83,25 +82,5 @@ public static partial class Scenes
 		car.AddComponent<ControlManager>();
 		car.AddComponent<TouchRamControl>();
 		return car;
-	}
-
-	static GameObject HUDChild(string sName, GameObject parent)
-	{
-		GameObject child = new GameObject(sName);
-		child.transform.parent = parent.transform;
-		return child;
-	}
-
-	static UILabel HUDLabel(string sName, GameObject parent)
-	{
-		return HUDChild(sName, parent).AddComponent<UILabel>();
-	}
-
-	// The art is blank: a sprite shows by its name only.
-	static UISprite HUDSprite(string sName, GameObject parent, string sSpriteName)
-	{
-		UISprite sprite = HUDChild(sName, parent).AddComponent<UISprite>();
-		sprite.spriteName = sSpriteName;
-		return sprite;
 	}
 }
