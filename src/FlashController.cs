@@ -43,6 +43,11 @@ public class FlashController : MonoBehaviour
 	{
 		if (darkMaterial != null)
 		{
+			// Showing the old dark look now: put the lit one back, or Update would take the old dark for lit.
+			if (m_renderer != null && m_darkMaterial != null && m_renderer.sharedMaterial == m_darkMaterial)
+			{
+				m_renderer.sharedMaterial = m_litMaterial;
+			}
 			m_darkMaterial = darkMaterial;
 		}
 	}

@@ -720,11 +720,6 @@ public class GameManager : ZalnoviaSingleton<GameManager>
 	}
 
 	// races ==================================================================
-	public RaceModeTier[] GetRaceModeTiers()
-	{
-		return m_raceModeTiers;
-	}
-
 	public RaceModeTier CurrentRaceTier
 	{
 		get { return m_currentRaceTier; }

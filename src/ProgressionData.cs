@@ -17,12 +17,6 @@ public class ProgressionData : MonoBehaviour
 
 	public class ProgressionDataEventArgs : EventArgs
 	{
-		public float ProgressionTime { get; private set; }
-
-		public ProgressionDataEventArgs(float fProgressionTime)
-		{
-			ProgressionTime = fProgressionTime;
-		}
 	}
 
 	public class TimelineEntry
@@ -185,7 +179,7 @@ public class ProgressionData : MonoBehaviour
 	{
 		if (ProgressionTimeChanged != null)
 		{
-			ProgressionTimeChanged(this, new ProgressionDataEventArgs(m_fProgressionTime));
+			ProgressionTimeChanged(this, new ProgressionDataEventArgs());
 		}
 	}
 

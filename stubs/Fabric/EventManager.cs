@@ -16,11 +16,6 @@ namespace Fabric
 			Instance = this;
 		}
 
-		public bool PostEvent(string sEventName)
-		{
-			return PostEvent(sEventName, null);
-		}
-
 		public bool PostEvent(string sEventName, GameObject parent)
 		{
 			postedEvents.Add(sEventName);

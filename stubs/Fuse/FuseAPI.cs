@@ -1,6 +1,6 @@
 // Stand-in for Fuse (analytics SDK): FuseAPI. No network: StartSession raises SessionStartReceived
 // and then GameConfigurationReceived; GetGameConfig returns gameConfig (empty unless set);
-// SetupPushNotifications records the project id.
+// SetupPushNotifications is only logged.
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -13,12 +13,9 @@ public static class FuseAPI
 	public static event GameConfigurationReceivedHandler GameConfigurationReceived;
 
 	public static Dictionary<string, string> gameConfig = new Dictionary<string, string>();
-	public static string appKey;
-	public static string pushNotificationsProjectId;
 
 	public static void StartSession(string sAppKey)
 	{
-		appKey = sAppKey;
 		Debug.Log("Fuse: session started for " + sAppKey);
 		if (SessionStartReceived != null)
 		{
@@ -37,6 +34,6 @@ public static class FuseAPI
 
 	public static void SetupPushNotifications(string sProjectId)
 	{
-		pushNotificationsProjectId = sProjectId;
+		Debug.Log("Fuse: no push notifications here (" + sProjectId + ")");
 	}
 }

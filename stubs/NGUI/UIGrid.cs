@@ -1,13 +1,10 @@
 // Stand-in for the NGUI user-interface library: UIGrid, which lays its children out in cells,
-// row by row (or column by column), optionally sorted by name and skipping inactive children.
+// row by row, optionally sorted by name and skipping inactive children.
 using System.Collections.Generic;
 using UnityEngine;
 
 public class UIGrid : MonoBehaviour
 {
-	public enum Arrangement { Horizontal, Vertical }
-
-	public Arrangement arrangement = Arrangement.Horizontal;
 	public int maxPerLine = 0;
 	public float cellWidth = 200f;
 	public float cellHeight = 200f;
@@ -40,9 +37,7 @@ public class UIGrid : MonoBehaviour
 		foreach (Transform child in children)
 		{
 			float z = child.localPosition.z;
-			child.localPosition = (arrangement == Arrangement.Horizontal) ?
-				new Vector3(cellWidth * x, 0f - cellHeight * y, z) :
-				new Vector3(cellWidth * y, 0f - cellHeight * x, z);
+			child.localPosition = new Vector3(cellWidth * x, 0f - cellHeight * y, z);
 			if (++x >= maxPerLine && maxPerLine > 0)
 			{
 				x = 0;

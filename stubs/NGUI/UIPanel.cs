@@ -13,9 +13,6 @@ public class UIPanel : MonoBehaviour
 	public float alpha { get { return m_fAlpha; } set { m_fAlpha = Mathf.Clamp01(value); } }
 	public Vector4 clipRange { get { return m_clipRange; } set { m_clipRange = value; } }
 
-	// The widgets that have reported a change to this panel.
-	public List<UIWidget> widgets { get { return m_widgets; } }
-
 	public void WidgetChanged(UIWidget w)
 	{
 		if (!m_widgets.Contains(w))

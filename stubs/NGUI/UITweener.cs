@@ -1,21 +1,15 @@
 // Stand-in for the NGUI user-interface library: UITweener, the base of the tweens. While enabled it
 // moves its factor from 0 to 1 (or back) over `duration` seconds after `delay`, in Update, using
-// scaled time or, with ignoreTimeScale, real time, and hands the eased factor to OnUpdate.
+// real time (unaffected by timeScale), and hands the factor to OnUpdate.
 using UnityEngine;
 
 public abstract class UITweener : MonoBehaviour
 {
-	public enum Method { Linear, EaseIn, EaseOut, EaseInOut }
-	public enum Style { Once, Loop, PingPong }
-
 	public delegate void OnFinished(UITweener tween);
 
-	public Method method = Method.Linear;
-	public Style style = Style.Once;
 	public float delay = 0f;
 	public float duration = 1f;
 	public int tweenGroup = 0;
-	public bool ignoreTimeScale = true;
 	public OnFinished onFinished;
 
 	float m_fFactor = 0f;
@@ -28,7 +22,7 @@ public abstract class UITweener : MonoBehaviour
 
 	void Update()
 	{
-		float fDelta = ignoreTimeScale ? Time.unscaledDeltaTime : Time.deltaTime;
+		float fDelta = Time.unscaledDeltaTime;
 		if (!m_bRunning)
 		{
 			m_bRunning = true;
@@ -45,17 +39,7 @@ public abstract class UITweener : MonoBehaviour
 		}
 
 		m_fFactor += (duration > 0f) ? amountPerDelta * fDelta : m_fDirection;
-		if (style == Style.Loop)
-		{
-			m_fFactor = Mathf.Repeat(m_fFactor, 1f);
-		}
-		else if (style == Style.PingPong && (m_fFactor > 1f || m_fFactor < 0f))
-		{
-			m_fFactor = Mathf.Clamp01(m_fFactor);
-			m_fDirection = -m_fDirection;
-		}
-
-		if (style == Style.Once && (m_fDirection > 0f ? m_fFactor >= 1f : m_fFactor <= 0f))
+		if (m_fDirection > 0f ? m_fFactor >= 1f : m_fFactor <= 0f)
 		{
 			m_fFactor = Mathf.Clamp01(m_fFactor);
 			Sample(m_fFactor, true);
@@ -76,17 +60,10 @@ public abstract class UITweener : MonoBehaviour
 		m_bRunning = false;
 	}
 
-	// Applies the eased factor.
+	// Applies the factor (linear).
 	protected void Sample(float fFactor, bool bIsFinished)
 	{
-		float f = Mathf.Clamp01(fFactor);
-		switch (method)
-		{
-			case Method.EaseIn: f = 1f - Mathf.Sin(0.5f * Mathf.PI * (1f - f)); break;
-			case Method.EaseOut: f = Mathf.Sin(0.5f * Mathf.PI * f); break;
-			case Method.EaseInOut: f = f - Mathf.Sin(2f * Mathf.PI * f) / (2f * Mathf.PI); break;
-		}
-		OnUpdate(f, bIsFinished);
+		OnUpdate(Mathf.Clamp01(fFactor), bIsFinished);
 	}
 
 	// Plays towards the end values (forward) or back towards the start values.
@@ -119,7 +96,6 @@ public abstract class UITweener : MonoBehaviour
 		comp.m_fDirection = 1f;
 		comp.duration = duration;
 		comp.delay = 0f;
-		comp.style = Style.Once;
 		comp.onFinished = null;
 		comp.enabled = duration > 0f;
 		if (duration <= 0f)

@@ -1,13 +1,10 @@
 // Stand-in for the NGUI user-interface library: UIWidget, the base of every drawn element. It keeps
-// colour, alpha, pivot and size so the screen can be read back; nothing is rendered.
+// colour, alpha and size (pivoted at its centre) so the screen can be read back; nothing is rendered.
 using UnityEngine;
 
 public class UIWidget : MonoBehaviour
 {
-	public enum Pivot { TopLeft, Top, TopRight, Left, Center, Right, BottomLeft, Bottom, BottomRight }
-
 	public Color m_color = Color.white;
-	public Pivot pivot = Pivot.Center;
 
 	UIPanel m_panel;
 	bool m_bChanged = true;
@@ -15,20 +12,12 @@ public class UIWidget : MonoBehaviour
 	public Color color { get { return m_color; } set { m_color = value; MarkAsChanged(); } }
 	public float alpha { get { return m_color.a; } set { Color c = m_color; c.a = value; color = c; } }
 	public Transform cachedTransform { get { return transform; } }
-	public bool isChanged { get { return m_bChanged; } }
 
 	// Size in the widget's own units; the transform's scale turns it into pixels.
 	public virtual Vector2 relativeSize { get { return Vector2.one; } }
 
-	// Offset from the pivot to the widget's top-left corner, in relative units (x right, y up).
-	public Vector2 pivotOffset
-	{
-		get
-		{
-			int n = (int)pivot;
-			return new Vector2(-0.5f * (n % 3), 0.5f * (n / 3));
-		}
-	}
+	// Offset from the pivot (the centre) to the widget's top-left corner, in relative units (x right, y up).
+	public Vector2 pivotOffset { get { return new Vector2(-0.5f, 0.5f); } }
 
 	public UIPanel panel
 	{

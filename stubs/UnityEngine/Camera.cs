@@ -1,7 +1,5 @@
 // Stand-in for the Unity engine: Camera, its settings and the real projection between world,
 // viewport and screen space (perspective or orthographic, on the stand-in's fixed screen).
-using System.Collections.Generic;
-
 namespace UnityEngine
 {
 	public class Camera : Behaviour
@@ -13,10 +11,6 @@ namespace UnityEngine
 		public float farClipPlane = 1000f;
 		public bool orthographic;
 		public float orthographicSize = 5f;
-		public int cullingMask = -1;
-		public float depth;
-		public CameraClearFlags clearFlags = CameraClearFlags.Skybox;
-		public Color backgroundColor = new Color(0.19f, 0.3f, 0.47f, 0f);
 		public Rect rect = new Rect(0f, 0f, 1f, 1f);
 
 		// The first enabled camera tagged "MainCamera".
@@ -32,17 +26,6 @@ namespace UnityEngine
 				return null;
 			}
 		}
-		public static Camera current { get { return main; } }
-		public static Camera[] allCameras
-		{
-			get
-			{
-				List<Camera> list = new List<Camera>();
-				foreach (Object o in UnityPlayer.FindActive(typeof(Camera))) if (((Camera)o).enabled) list.Add((Camera)o);
-				return list.ToArray();
-			}
-		}
-		public static int allCamerasCount { get { return allCameras.Length; } }
 
 		public Rect pixelRect { get { return new Rect(rect.x * Screen.width, rect.y * Screen.height, rect.width * Screen.width, rect.height * Screen.height); } }
 		public float pixelWidth { get { return pixelRect.width; } }
@@ -52,7 +35,6 @@ namespace UnityEngine
 			get { return m_fAspect > 0f ? m_fAspect : (pixelHeight > 0f ? pixelWidth / pixelHeight : 1f); }
 			set { m_fAspect = value; }
 		}
-		public void ResetAspect() { m_fAspect = -1f; }
 
 		// Half the height of the view at distance z in front of the camera.
 		float HalfHeight(float z) { return orthographic ? orthographicSize : z * Mathf.Tan(fieldOfView * 0.5f * Mathf.Deg2Rad); }
@@ -82,17 +64,5 @@ namespace UnityEngine
 		}
 		public Vector3 WorldToScreenPoint(Vector3 position) { return ViewportToScreenPoint(WorldToViewportPoint(position)); }
 		public Vector3 ScreenToWorldPoint(Vector3 position) { return ViewportToWorldPoint(ScreenToViewportPoint(position)); }
-
-		public Ray ViewportPointToRay(Vector3 position)
-		{
-			Vector3 vOrigin = ViewportToWorldPoint(new Vector3(position.x, position.y, nearClipPlane));
-			Vector3 vDir = orthographic ? transform.forward : (ViewportToWorldPoint(new Vector3(position.x, position.y, 1f)) - transform.position);
-			return new Ray(vOrigin, vDir.normalized);
-		}
-		public Ray ScreenPointToRay(Vector3 position) { return ViewportPointToRay(ScreenToViewportPoint(position)); }
-
-		public void Render() { }
 	}
-
-	public enum CameraClearFlags { Skybox = 1, Color = 2, SolidColor = 2, Depth = 3, Nothing = 4 }
 }

@@ -10,7 +10,6 @@ namespace UnityEngine
 	{
 		internal MonoBehaviour m_owner;
 		internal IEnumerator m_routine;
-		internal string m_sName;
 		internal bool m_bDone;
 		internal object m_wait;          // what the routine waits on (null: the next frame)
 		internal int m_nFrame;           // frame in which it last yielded
@@ -33,9 +32,7 @@ namespace UnityEngine
 	{
 		internal bool m_bDone;
 		public bool isDone { get { return m_bDone; } }
-		public float progress { get { return m_bDone ? 1f : 0f; } }
 		public int priority { get; set; }
-		public bool allowSceneActivation { get; set; }
-		internal AsyncOperation(bool bDone) { m_bDone = bDone; allowSceneActivation = true; }
+		internal AsyncOperation(bool bDone) { m_bDone = bDone; }
 	}
 }

@@ -32,7 +32,6 @@ namespace UnityEngine
 		public int layer { get; set; }
 		public string tag { get { return m_sTag; } set { m_sTag = value ?? "Untagged"; } }
 		public bool CompareTag(string sTag) { return m_sTag == sTag; }
-		public bool isStatic { get; set; }
 
 		// ---- active state ----
 		public bool activeSelf { get { return m_bActiveSelf; } }
@@ -45,18 +44,12 @@ namespace UnityEngine
 				return p == null || p.m_gameObject.activeInHierarchy;
 			}
 		}
-		public bool active { get { return activeInHierarchy; } set { SetActive(value); } }
 		public void SetActive(bool value)
 		{
 			if (value == m_bActiveSelf || m_bDestroyed) return;
 			bool bWas = activeInHierarchy;
 			m_bActiveSelf = value;
 			if (bWas != activeInHierarchy) HierarchyActiveChanged(!bWas);
-		}
-		public void SetActiveRecursively(bool state)
-		{
-			foreach (Transform t in m_transform.m_children.ToArray()) t.m_gameObject.SetActiveRecursively(state);
-			SetActive(state);
 		}
 
 		// Called on a GameObject (and recursively on its children that are active themselves) whose
@@ -79,12 +72,6 @@ namespace UnityEngine
 		// ---- components ----
 		public Component AddComponent(Type componentType) { return AddComponentInternal(componentType, true); }
 		public T AddComponent<T>() where T : Component { return (T)AddComponent(typeof(T)); }
-		public Component AddComponent(string className)
-		{
-			Type t = UnityPlayer.FindType(className);
-			if (t == null) { Debug.LogError("AddComponent: class '" + className + "' not found"); return null; }
-			return AddComponent(t);
-		}
 
 		internal Component AddComponentInternal(Type type, bool bRequire)
 		{
@@ -92,10 +79,7 @@ namespace UnityEngine
 			{
 				foreach (RequireComponent r in type.GetCustomAttributes(typeof(RequireComponent), true))
 				{
-					foreach (Type req in new Type[] { r.m_Type0, r.m_Type1, r.m_Type2 })
-					{
-						if (req != null && GetComponent(req) == null) AddComponentInternal(req, true);
-					}
+					if (GetComponent(r.m_Type0) == null) AddComponentInternal(r.m_Type0, true);
 				}
 			}
 			Component c = (Component)Activator.CreateInstance(type, true);
@@ -116,17 +100,6 @@ namespace UnityEngine
 			return null;
 		}
 		public T GetComponent<T>() { return (T)(object)GetComponent(typeof(T)); }
-		public Component GetComponent(string type)
-		{
-			foreach (Component c in m_components) if (c.GetType().Name == type) return c;
-			return null;
-		}
-		public Component[] GetComponents(Type type)
-		{
-			List<Component> list = new List<Component>();
-			foreach (Component c in m_components) if (type.IsInstanceOfType(c)) list.Add(c);
-			return Typed(type, list);
-		}
 		// An array of the asked type (as the engine gives), so that callers may cast it to T[].
 		static Component[] Typed(Type type, List<Component> list)
 		{
@@ -139,11 +112,6 @@ namespace UnityEngine
 			List<T> list = new List<T>();
 			foreach (Component c in m_components) if (c is T) list.Add((T)(object)c);
 			return list.ToArray();
-		}
-		public void GetComponents<T>(List<T> results)
-		{
-			results.Clear();
-			results.AddRange(GetComponents<T>());
 		}
 
 		internal void CollectInChildren(Type type, bool bIncludeInactive, List<Component> list, bool bFirstOnly)
@@ -188,15 +156,6 @@ namespace UnityEngine
 			return null;
 		}
 		public T GetComponentInParent<T>() { return (T)(object)GetComponentInParent(typeof(T)); }
-		public T[] GetComponentsInParent<T>(bool includeInactive = false)
-		{
-			List<T> list = new List<T>();
-			for (Transform t = m_transform; t != null; t = t.m_parent)
-			{
-				if (includeInactive || t.m_gameObject.activeInHierarchy) list.AddRange(t.m_gameObject.GetComponents<T>());
-			}
-			return list.ToArray();
-		}
 
 		// ---- the old shortcuts ----
 		public Rigidbody rigidbody { get { return GetComponent<Rigidbody>(); } }
@@ -204,12 +163,7 @@ namespace UnityEngine
 		public Renderer renderer { get { return GetComponent<Renderer>(); } }
 		public Camera camera { get { return GetComponent<Camera>(); } }
 		public Animation animation { get { return GetComponent<Animation>(); } }
-		public AudioSource audio { get { return GetComponent<AudioSource>(); } }
 		public ParticleSystem particleSystem { get { return GetComponent<ParticleSystem>(); } }
-		public ParticleEmitter particleEmitter { get { return GetComponent<ParticleEmitter>(); } }
-		public Light light { get { return GetComponent<Light>(); } }
-		public GUIText guiText { get { return GetComponent<GUIText>(); } }
-		public HingeJoint hingeJoint { get { return GetComponent<HingeJoint>(); } }
 
 		// ---- find ----
 		public static GameObject Find(string name)
@@ -231,22 +185,9 @@ namespace UnityEngine
 			foreach (GameObject o in UnityPlayer.SceneObjects()) if (o.m_sName == name && o.activeInHierarchy) return o;
 			return null;
 		}
-		public static GameObject FindWithTag(string tag) { return FindGameObjectWithTag(tag); }
-		public static GameObject FindGameObjectWithTag(string tag)
-		{
-			foreach (GameObject o in UnityPlayer.SceneObjects()) if (o.m_sTag == tag && o.activeInHierarchy) return o;
-			return null;
-		}
-		public static GameObject[] FindGameObjectsWithTag(string tag)
-		{
-			List<GameObject> list = new List<GameObject>();
-			foreach (GameObject o in UnityPlayer.SceneObjects()) if (o.m_sTag == tag && o.activeInHierarchy) list.Add(o);
-			return list.ToArray();
-		}
 
 		// ---- messages ----
 		public void SendMessage(string methodName) { SendMessage(methodName, null, SendMessageOptions.RequireReceiver); }
-		public void SendMessage(string methodName, object value) { SendMessage(methodName, value, SendMessageOptions.RequireReceiver); }
 		public void SendMessage(string methodName, SendMessageOptions options) { SendMessage(methodName, null, options); }
 		public void SendMessage(string methodName, object value, SendMessageOptions options)
 		{
@@ -255,24 +196,12 @@ namespace UnityEngine
 				Debug.LogError("SendMessage " + methodName + " has no receiver!");
 			}
 		}
-		public void BroadcastMessage(string methodName) { BroadcastMessage(methodName, null, SendMessageOptions.RequireReceiver); }
-		public void BroadcastMessage(string methodName, object parameter) { BroadcastMessage(methodName, parameter, SendMessageOptions.RequireReceiver); }
-		public void BroadcastMessage(string methodName, SendMessageOptions options) { BroadcastMessage(methodName, null, options); }
 		public void BroadcastMessage(string methodName, object parameter, SendMessageOptions options)
 		{
 			if (!BroadcastDeliver(methodName, parameter) && options == SendMessageOptions.RequireReceiver)
 			{
 				Debug.LogError("BroadcastMessage " + methodName + " has no receiver!");
 			}
-		}
-		public void SendMessageUpwards(string methodName) { SendMessageUpwards(methodName, null, SendMessageOptions.RequireReceiver); }
-		public void SendMessageUpwards(string methodName, object value) { SendMessageUpwards(methodName, value, SendMessageOptions.RequireReceiver); }
-		public void SendMessageUpwards(string methodName, SendMessageOptions options) { SendMessageUpwards(methodName, null, options); }
-		public void SendMessageUpwards(string methodName, object value, SendMessageOptions options)
-		{
-			bool bAny = false;
-			for (Transform t = m_transform; t != null; t = t.m_parent) bAny |= t.m_gameObject.Deliver(methodName, value);
-			if (!bAny && options == SendMessageOptions.RequireReceiver) Debug.LogError("SendMessageUpwards " + methodName + " has no receiver!");
 		}
 
 		bool BroadcastDeliver(string methodName, object value)

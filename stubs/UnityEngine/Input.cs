@@ -1,6 +1,6 @@
 // Stand-in for the Unity engine: Input. Touches and keys come from a queue that the host (or a test)
-// fills through UnityPlayer.QueueTouch/Tap/PressKey/SetAcceleration; each frame takes its part.
-// The first touch also acts as mouse button 0, as on a phone.
+// fills through UnityPlayer.QueueTouch/Tap/PressKey; each frame takes its part. The first touch also
+// acts as mouse button 0, as on a phone.
 using System;
 using System.Collections.Generic;
 
@@ -8,16 +8,12 @@ namespace UnityEngine
 {
 	public struct Touch
 	{
-		internal int m_nFingerId, m_nTapCount;
-		internal Vector2 m_vPosition, m_vDeltaPosition;
-		internal float m_fDeltaTime;
+		internal int m_nFingerId;
+		internal Vector2 m_vPosition;
 		internal TouchPhase m_ePhase;
 
 		public int fingerId { get { return m_nFingerId; } }
 		public Vector2 position { get { return m_vPosition; } }
-		public Vector2 deltaPosition { get { return m_vDeltaPosition; } }
-		public float deltaTime { get { return m_fDeltaTime; } }
-		public int tapCount { get { return m_nTapCount; } }
 		public TouchPhase phase { get { return m_ePhase; } }
 	}
 
@@ -30,7 +26,6 @@ namespace UnityEngine
 		static readonly HashSet<KeyCode> ms_down = new HashSet<KeyCode>();
 		static readonly HashSet<KeyCode> ms_up = new HashSet<KeyCode>();
 
-		public static Vector3 acceleration { get; internal set; } = new Vector3(0f, 0f, -1f);
 		public static bool multiTouchEnabled { get; set; }
 
 		public static Touch[] touches { get { return ms_touches.ToArray(); } }
@@ -44,12 +39,7 @@ namespace UnityEngine
 
 		public static bool GetKey(KeyCode key) { return ms_held.ContainsKey(key); }
 		public static bool GetKeyDown(KeyCode key) { return ms_down.Contains(key); }
-		public static bool GetKeyUp(KeyCode key) { return ms_up.Contains(key); }
-		public static bool GetKey(string name) { return GetKey(KeyFromName(name)); }
 		public static bool GetKeyDown(string name) { return GetKeyDown(KeyFromName(name)); }
-		public static bool GetKeyUp(string name) { return GetKeyUp(KeyFromName(name)); }
-		public static bool anyKey { get { return ms_held.Count > 0 || ms_touches.Count > 0; } }
-		public static bool anyKeyDown { get { return ms_down.Count > 0 || GetMouseButtonDown(0); } }
 
 		// "Horizontal": arrows left/right or A/D; "Vertical": arrows up/down or W/S. No smoothing.
 		public static float GetAxis(string axisName) { return GetAxisRaw(axisName); }
@@ -91,8 +81,6 @@ namespace UnityEngine
 			{
 				Touch t = ms_touches[i];
 				t.m_ePhase = TouchPhase.Stationary;
-				t.m_vDeltaPosition = Vector2.zero;
-				t.m_fDeltaTime = Time.k_fFrameTime;
 				ms_touches[i] = t;
 			}
 			HashSet<int> moved = new HashSet<int>();
@@ -102,14 +90,8 @@ namespace UnityEngine
 				if (!moved.Add(e.m_nFingerId)) continue;
 				ms_queue.RemoveAt(q--);
 				int i = ms_touches.FindIndex(t => t.m_nFingerId == e.m_nFingerId);
-				e.m_fDeltaTime = Time.k_fFrameTime;
-				e.m_nTapCount = 1;
 				if (i < 0) ms_touches.Add(e);
-				else
-				{
-					e.m_vDeltaPosition = e.m_vPosition - ms_touches[i].m_vPosition;
-					ms_touches[i] = e;
-				}
+				else ms_touches[i] = e;
 			}
 			if (ms_touches.Count > 0) mousePosition = new Vector3(ms_touches[0].position.x, ms_touches[0].position.y, 0f);
 
@@ -137,7 +119,6 @@ namespace UnityEngine
 			ms_held.Clear();
 			ms_down.Clear();
 			ms_up.Clear();
-			acceleration = new Vector3(0f, 0f, -1f);
 			mousePosition = Vector3.zero;
 		}
 	}

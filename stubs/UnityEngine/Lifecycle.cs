@@ -63,7 +63,7 @@ namespace UnityEngine
 			{
 				if (args == null && m.GetParameters().Length == 1) args = new object[] { DefaultOf(m.GetParameters()[0].ParameterType) };
 				IEnumerator e = m.Invoke(mb, args) as IEnumerator;
-				if (e != null && m.ReturnType == typeof(IEnumerator) && mb.gameObject.activeInHierarchy) UnityPlayer.StartCoroutine(mb, e, m.Name);
+				if (e != null && m.ReturnType == typeof(IEnumerator) && mb.gameObject.activeInHierarchy) UnityPlayer.StartCoroutine(mb, e);
 			}
 			catch (TargetInvocationException ex)
 			{

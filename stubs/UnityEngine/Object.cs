@@ -15,10 +15,8 @@ namespace UnityEngine
 		public string name { get { return GetName(); } set { SetName(value); } }
 		internal virtual string GetName() { return m_sName; }
 		internal virtual void SetName(string s) { m_sName = s; }
-		public HideFlags hideFlags { get; set; }
 
 		internal void ResetIdentity() { m_nId = ++ms_nNextId; m_bDestroyed = false; }
-		public int GetInstanceID() { return m_nId; }
 		public override int GetHashCode() { return m_nId; }
 		public override bool Equals(object o) { Object other = o as Object; if (o != null && ReferenceEquals(other, null)) return false; return this == other; }
 		public override string ToString() { return m_sName + " (" + GetType().Name + ")"; }
@@ -35,7 +33,6 @@ namespace UnityEngine
 
 		// ---- Instantiate ----
 		public static Object Instantiate(Object original) { return Clone.Instantiate(original, null, null); }
-		public static Object Instantiate(Object original, Vector3 position, Quaternion rotation) { return Clone.Instantiate(original, position, rotation); }
 		public static T Instantiate<T>(T original) where T : Object { return (T)Clone.Instantiate(original, null, null); }
 		public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object { return (T)Clone.Instantiate(original, position, rotation); }
 
@@ -52,7 +49,6 @@ namespace UnityEngine
 			if (obj == null) return;
 			obj.DestroyNow();
 		}
-		public static void DestroyObject(Object obj, float t = 0f) { Destroy(obj, t); }
 
 		internal virtual void DestroyNow() { m_bDestroyed = true; }
 
@@ -77,6 +73,4 @@ namespace UnityEngine
 			return list.ToArray();
 		}
 	}
-
-	public enum HideFlags { None = 0, HideInHierarchy = 1, HideInInspector = 2, DontSave = 4, NotEditable = 8, HideAndDontSave = 13 }
 }

@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine: renderers, meshes, materials, textures, lights and lightmaps.
+// Stand-in for the Unity engine: renderers, meshes, materials, textures and lightmaps.
 // Nothing is drawn: they hold the values the game sets and reads.
 using System.Collections.Generic;
 
@@ -13,8 +13,6 @@ namespace UnityEngine
 		public bool castShadows = true;
 		public bool receiveShadows = true;
 		public int lightmapIndex = -1;
-		public Vector4 lightmapTilingOffset = new Vector4(1f, 1f, 0f, 0f);
-		public int sortingOrder;
 
 		public bool isVisible { get { return enabled && gameObject.activeInHierarchy; } }
 		public Material sharedMaterial
@@ -25,7 +23,6 @@ namespace UnityEngine
 		public Material[] sharedMaterials { get { return (Material[])m_materials.Clone(); } set { m_materials = (Material[])value.Clone(); } }
 		// The renderer's own copy of its materials, made on first use, as the engine does.
 		public Material material { get { Instance(); return sharedMaterial; } set { sharedMaterial = value; m_bInstanced = true; } }
-		public Material[] materials { get { Instance(); return sharedMaterials; } set { sharedMaterials = value; m_bInstanced = true; } }
 		void Instance()
 		{
 			if (m_bInstanced) return;
@@ -54,7 +51,6 @@ namespace UnityEngine
 	}
 
 	public class MeshRenderer : Renderer { }
-	public class SkinnedMeshRenderer : Renderer { public Mesh sharedMesh; }
 
 	public class MeshFilter : Component
 	{
@@ -79,14 +75,12 @@ namespace UnityEngine
 		public Vector3[] normals = new Vector3[0];
 		public Vector4[] tangents = new Vector4[0];
 		public Vector2[] uv = new Vector2[0];
-		public Vector2[] uv2 = new Vector2[0];
 		public Color[] colors = new Color[0];
 		public Color32[] colors32 = new Color32[0];
 		public int[] triangles = new int[0];
 		public Bounds bounds;
 
 		public Vector3[] vertices { get { return (Vector3[])m_vertices.Clone(); } set { m_vertices = (Vector3[])value.Clone(); RecalculateBounds(); } }
-		public int vertexCount { get { return m_vertices.Length; } }
 		public void RecalculateBounds()
 		{
 			if (m_vertices.Length == 0) { bounds = new Bounds(Vector3.zero, Vector3.zero); return; }
@@ -94,54 +88,33 @@ namespace UnityEngine
 			foreach (Vector3 v in m_vertices) b.Encapsulate(v);
 			bounds = b;
 		}
-		public void RecalculateNormals() { }
 		public void Clear() { m_vertices = new Vector3[0]; triangles = new int[0]; RecalculateBounds(); }
 	}
 
-	public class Shader : Object
-	{
-		public static Shader Find(string name) { return new Shader { name = name }; }
-	}
+	public class Shader : Object { }
 
 	public class Material : Object
 	{
 		readonly Dictionary<string, object> m_values = new Dictionary<string, object>();
 		public Shader shader;
-		public int renderQueue = 2000;
 
-		public Material(Shader shader) { this.shader = shader; }
 		public Material(Material source)
 		{
 			name = source.name;
 			shader = source.shader;
-			renderQueue = source.renderQueue;
 			m_values = new Dictionary<string, object>(source.m_values);
 		}
 
 		T Get<T>(string key, T def) { object v; return m_values.TryGetValue(key, out v) ? (T)v : def; }
-		public Color color { get { return GetColor("_Color"); } set { SetColor("_Color", value); } }
-		public Texture mainTexture { get { return GetTexture("_MainTex"); } set { SetTexture("_MainTex", value); } }
-		public Vector2 mainTextureOffset { get { return GetTextureOffset("_MainTex"); } set { SetTextureOffset("_MainTex", value); } }
-		public Vector2 mainTextureScale { get { return GetTextureScale("_MainTex"); } set { SetTextureScale("_MainTex", value); } }
-		public bool HasProperty(string propertyName) { return m_values.ContainsKey(propertyName); }
 		public void SetFloat(string propertyName, float value) { m_values[propertyName] = value; }
-		public float GetFloat(string propertyName) { return Get(propertyName, 0f); }
-		public void SetColor(string propertyName, Color value) { m_values[propertyName] = value; }
-		public Color GetColor(string propertyName) { return Get(propertyName, Color.white); }
-		public void SetTexture(string propertyName, Texture value) { m_values[propertyName] = value; }
-		public Texture GetTexture(string propertyName) { return Get<Texture>(propertyName, null); }
 		public void SetTextureOffset(string propertyName, Vector2 offset) { m_values[propertyName + "_Offset"] = offset; }
 		public Vector2 GetTextureOffset(string propertyName) { return Get(propertyName + "_Offset", Vector2.zero); }
-		public void SetTextureScale(string propertyName, Vector2 scale) { m_values[propertyName + "_Scale"] = scale; }
-		public Vector2 GetTextureScale(string propertyName) { return Get(propertyName + "_Scale", Vector2.one); }
 	}
 
 	public class Texture : Object
 	{
 		public int width { get; set; }
 		public int height { get; set; }
-		public FilterMode filterMode { get; set; }
-		public TextureWrapMode wrapMode { get; set; }
 	}
 
 	public class Texture2D : Texture
@@ -154,32 +127,10 @@ namespace UnityEngine
 			m_pixels = new Color[width * height];
 		}
 		public void SetPixel(int x, int y, Color color) { m_pixels[y * width + x] = color; }
-		public Color GetPixel(int x, int y) { return m_pixels[y * width + x]; }
 		public void Apply() { }
 	}
 
-	public class RenderTexture : Texture { }
-
-	public enum FilterMode { Point = 0, Bilinear = 1, Trilinear = 2 }
-	public enum TextureWrapMode { Repeat = 0, Clamp = 1 }
-
-	public class Light : Behaviour
-	{
-		public LightType type = LightType.Point;
-		public Color color = Color.white;
-		public float intensity = 1f;
-		public float range = 10f;
-		public float spotAngle = 30f;
-		public int cullingMask = -1;
-	}
-
-	public enum LightType { Spot = 0, Directional = 1, Point = 2 }
-
-	public sealed class LightmapData
-	{
-		public Texture2D lightmapFar;
-		public Texture2D lightmapNear;
-	}
+	public sealed class LightmapData { }
 
 	public static class LightmapSettings
 	{

@@ -10,7 +10,6 @@ namespace UnityEngine
 	public static class Resources
 	{
 		public static Object Load(string path) { return Load(path, typeof(Object)); }
-		public static T Load<T>(string path) where T : Object { return (T)Load(path, typeof(T)); }
 		public static Object Load(string path, Type systemTypeInstance)
 		{
 			Object o = UnityPlayer.LoadResource(path);
@@ -37,30 +36,16 @@ namespace UnityEngine
 		}
 
 		public static Object[] FindObjectsOfTypeAll(Type type) { return UnityPlayer.TypedArray(type, UnityPlayer.FindAll(type)); }
-		public static T[] FindObjectsOfTypeAll<T>() where T : Object { return new List<Object>(UnityPlayer.FindAll(typeof(T))).ConvertAll(o => (T)o).ToArray(); }
 
 		public static AsyncOperation UnloadUnusedAssets() { return new AsyncOperation(true); }
-		public static void UnloadAsset(Object assetToUnload) { }
 	}
 
 	public class TextAsset : Object
 	{
 		readonly string m_sText;
-		public TextAsset() : this("") { }
 		public TextAsset(string text) { m_sText = text; }
 		public string text { get { return m_sText; } }
-		public byte[] bytes { get { return System.Text.Encoding.UTF8.GetBytes(m_sText); } }
-		public override string ToString() { return m_sText; }
 	}
 
-	public class ScriptableObject : Object
-	{
-		public static ScriptableObject CreateInstance(Type type)
-		{
-			ScriptableObject o = (ScriptableObject)Activator.CreateInstance(type, true);
-			o.name = type.Name;
-			return o;
-		}
-		public static T CreateInstance<T>() where T : ScriptableObject { return (T)CreateInstance(typeof(T)); }
-	}
+	public class ScriptableObject : Object { }
 }

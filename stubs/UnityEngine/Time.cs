@@ -14,11 +14,8 @@ namespace UnityEngine
 
 		public static float time { get { return (float)(ms_bInFixedStep ? ms_dFixedTime : ms_dTime); } }
 		public static float deltaTime { get { return ms_bInFixedStep ? ms_fFixedDeltaTime : ms_fDeltaTime; } }
-		public static float smoothDeltaTime { get { return ms_fDeltaTime; } }
 		public static float unscaledDeltaTime { get { return ms_fUnscaledDeltaTime; } }
-		public static float unscaledTime { get { return (float)ms_dRealtime; } }
 		public static float realtimeSinceStartup { get { return (float)ms_dRealtime; } }
-		public static float fixedTime { get { return (float)ms_dFixedTime; } }
 		public static float timeSinceLevelLoad { get { return (float)(ms_dTime - ms_dLevelLoadTime); } }
 		public static int frameCount { get { return ms_nFrameCount; } }
 		public static float fixedDeltaTime { get { return ms_fFixedDeltaTime; } set { ms_fFixedDeltaTime = value > 0.0001f ? value : 0.0001f; } }

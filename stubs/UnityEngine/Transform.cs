@@ -17,7 +17,6 @@ namespace UnityEngine
 
 		// ---- hierarchy ----
 		public Transform parent { get { return m_parent; } set { SetParent(value, true); } }
-		public void SetParent(Transform p) { SetParent(p, true); }
 		public void SetParent(Transform p, bool worldPositionStays)
 		{
 			if (ReferenceEquals(p, m_parent)) return;
@@ -42,10 +41,8 @@ namespace UnityEngine
 			if (m_parent != null) m_parent.m_children.Remove(this);
 			m_parent = null;
 		}
-		public void DetachChildren() { foreach (Transform t in m_children.ToArray()) t.parent = null; }
 		public int childCount { get { return m_children.Count; } }
 		public Transform GetChild(int index) { return m_children[index]; }
-		public int GetSiblingIndex() { return m_parent == null ? 0 : m_parent.m_children.IndexOf(this); }
 		public Transform root { get { Transform t = this; while (t.m_parent != null) t = t.m_parent; return t; } }
 		public bool IsChildOf(Transform p)
 		{
@@ -64,7 +61,6 @@ namespace UnityEngine
 			}
 			return t;
 		}
-		public Transform FindChild(string name) { return Find(name); }
 		public IEnumerator GetEnumerator() { return m_children.ToArray().GetEnumerator(); }
 
 		// ---- local values ----
@@ -107,27 +103,12 @@ namespace UnityEngine
 			Vector3 v = m_qLocalRotation * Vector3.Scale(p, m_vLocalScale) + m_vLocalPosition;
 			return m_parent == null ? v : m_parent.TransformPoint(v);
 		}
-		public Vector3 TransformPoint(float x, float y, float z) { return TransformPoint(new Vector3(x, y, z)); }
 		public Vector3 InverseTransformPoint(Vector3 p)
 		{
 			if (m_parent != null) p = m_parent.InverseTransformPoint(p);
 			return Divide(Quaternion.Inverse(m_qLocalRotation) * (p - m_vLocalPosition), m_vLocalScale);
 		}
-		public Vector3 InverseTransformPoint(float x, float y, float z) { return InverseTransformPoint(new Vector3(x, y, z)); }
-		public Vector3 TransformDirection(Vector3 d) { return rotation * d; }
-		public Vector3 TransformDirection(float x, float y, float z) { return TransformDirection(new Vector3(x, y, z)); }
 		public Vector3 InverseTransformDirection(Vector3 d) { return Quaternion.Inverse(rotation) * d; }
-		public Vector3 InverseTransformDirection(float x, float y, float z) { return InverseTransformDirection(new Vector3(x, y, z)); }
-		public Vector3 TransformVector(Vector3 v)
-		{
-			Vector3 r = m_qLocalRotation * Vector3.Scale(v, m_vLocalScale);
-			return m_parent == null ? r : m_parent.TransformVector(r);
-		}
-		public Vector3 InverseTransformVector(Vector3 v)
-		{
-			if (m_parent != null) v = m_parent.InverseTransformVector(v);
-			return Divide(Quaternion.Inverse(m_qLocalRotation) * v, m_vLocalScale);
-		}
 
 		static Vector3 Divide(Vector3 a, Vector3 b)
 		{
@@ -136,7 +117,6 @@ namespace UnityEngine
 
 		// ---- movement ----
 		public void LookAt(Transform target) { LookAt(target.position, Vector3.up); }
-		public void LookAt(Transform target, Vector3 worldUp) { LookAt(target.position, worldUp); }
 		public void LookAt(Vector3 worldPosition) { LookAt(worldPosition, Vector3.up); }
 		public void LookAt(Vector3 worldPosition, Vector3 worldUp)
 		{
@@ -144,34 +124,11 @@ namespace UnityEngine
 			if (d.sqrMagnitude > 1e-12f) rotation = Quaternion.LookRotation(d, worldUp);
 		}
 
-		public void Rotate(Vector3 eulerAngles) { Rotate(eulerAngles, Space.Self); }
-		public void Rotate(Vector3 eulerAngles, Space relativeTo) { ApplyRotation(Quaternion.Euler(eulerAngles), relativeTo); }
-		public void Rotate(float xAngle, float yAngle, float zAngle) { Rotate(new Vector3(xAngle, yAngle, zAngle), Space.Self); }
-		public void Rotate(float xAngle, float yAngle, float zAngle, Space relativeTo) { Rotate(new Vector3(xAngle, yAngle, zAngle), relativeTo); }
-		public void Rotate(Vector3 axis, float angle) { Rotate(axis, angle, Space.Self); }
-		public void Rotate(Vector3 axis, float angle, Space relativeTo) { ApplyRotation(Quaternion.AngleAxis(angle, axis), relativeTo); }
-		void ApplyRotation(Quaternion q, Space relativeTo)
-		{
-			if (relativeTo == Space.Self) m_qLocalRotation = m_qLocalRotation * q;
-			else rotation = q * rotation;
-		}
 		public void RotateAround(Vector3 point, Vector3 axis, float angle)
 		{
 			Quaternion q = Quaternion.AngleAxis(angle, axis);
 			position = point + q * (position - point);
 			rotation = q * rotation;
-		}
-
-		public void Translate(Vector3 translation) { Translate(translation, Space.Self); }
-		public void Translate(Vector3 translation, Space relativeTo)
-		{
-			position = position + (relativeTo == Space.Self ? TransformDirection(translation) : translation);
-		}
-		public void Translate(float x, float y, float z) { Translate(new Vector3(x, y, z), Space.Self); }
-		public void Translate(float x, float y, float z, Space relativeTo) { Translate(new Vector3(x, y, z), relativeTo); }
-		public void Translate(Vector3 translation, Transform relativeTo)
-		{
-			position = position + (relativeTo != null ? relativeTo.TransformDirection(translation) : translation);
 		}
 	}
 }

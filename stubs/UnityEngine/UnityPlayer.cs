@@ -1,6 +1,6 @@
 // Stand-in for the Unity engine: UnityPlayer plays the Unity player's part for the host program and
 // the tests: the registries of scenes and resources, the objects alive, and the frame loop
-// (fixed steps, Update, coroutines, Invoke, LateUpdate, end of frame, destroys, level loads).
+// (fixed steps, Update, coroutines, LateUpdate, end of frame, destroys, level loads).
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -10,14 +10,6 @@ namespace UnityEngine
 {
 	public static class UnityPlayer
 	{
-		sealed class InvokeEntry
-		{
-			public MonoBehaviour m_owner;
-			public string m_sMethod;
-			public double m_dTime;
-			public float m_fRepeat;
-		}
-
 		sealed class PendingLoad
 		{
 			public int m_nLevel;
@@ -31,7 +23,6 @@ namespace UnityEngine
 		static readonly List<GameObject> ms_objects = new List<GameObject>();
 		static readonly List<MonoBehaviour> ms_behaviours = new List<MonoBehaviour>();
 		static readonly List<Coroutine> ms_coroutines = new List<Coroutine>();
-		static readonly List<InvokeEntry> ms_invokes = new List<InvokeEntry>();
 		static readonly List<KeyValuePair<Object, double>> ms_destroys = new List<KeyValuePair<Object, double>>();
 		static readonly List<PendingLoad> ms_loads = new List<PendingLoad>();
 		internal static readonly List<KeyValuePair<string, Action>> ms_scenes = new List<KeyValuePair<string, Action>>();
@@ -53,7 +44,6 @@ namespace UnityEngine
 			ms_objects.Clear();
 			ms_behaviours.Clear();
 			ms_coroutines.Clear();
-			ms_invokes.Clear();
 			ms_destroys.Clear();
 			ms_loads.Clear();
 			ms_deferred.Clear();
@@ -101,7 +91,6 @@ namespace UnityEngine
 			}
 			RunStarts();
 			foreach (MonoBehaviour mb in Snapshot()) if (Ticks(mb)) Call(mb, Lifecycle.Get(mb.GetType()).Update);
-			RunInvokes();
 			ResumeCoroutines(IsDueAfterUpdate);
 			foreach (MonoBehaviour mb in Snapshot()) if (Ticks(mb)) Call(mb, Lifecycle.Get(mb.GetType()).LateUpdate);
 			ms_bEndOfFrame = true;
@@ -167,7 +156,6 @@ namespace UnityEngine
 		}
 		// The key goes down in the next frame and is held for the given number of frames.
 		public static void PressKey(KeyCode key, int frames = 1) { Input.QueueKey(key, frames); }
-		public static void SetAcceleration(Vector3 acceleration) { Input.acceleration = acceleration; }
 
 		// ---- objects ----
 		internal static void Register(GameObject o) { ms_objects.Add(o); }
@@ -221,17 +209,6 @@ namespace UnityEngine
 			return a;
 		}
 
-		internal static Type FindType(string sName)
-		{
-			foreach (Assembly a in AppDomain.CurrentDomain.GetAssemblies())
-			{
-				Type t = a.GetType(sName, false);
-				if (t == null) t = a.GetType("UnityEngine." + sName, false);
-				if (t != null && typeof(Component).IsAssignableFrom(t)) return t;
-			}
-			return null;
-		}
-
 		static MonoBehaviour[] Snapshot() { return ms_behaviours.ToArray(); }
 		static bool Ticks(MonoBehaviour mb) { return mb.m_bLive && mb.m_bStarted && !mb.m_bDestroyed; }
 		static void Call(MonoBehaviour mb, MethodInfo m) { if (m != null) Lifecycle.Call(mb, m, null); }
@@ -249,19 +226,19 @@ namespace UnityEngine
 		}
 
 		// ---- coroutines ----
-		internal static Coroutine StartCoroutine(MonoBehaviour owner, IEnumerator routine, string sName)
+		internal static Coroutine StartCoroutine(MonoBehaviour owner, IEnumerator routine)
 		{
-			Coroutine c = new Coroutine { m_owner = owner, m_routine = routine, m_sName = sName };
+			Coroutine c = new Coroutine { m_owner = owner, m_routine = routine };
 			ms_coroutines.Add(c);
 			Advance(c);
 			return c;
 		}
 
-		internal static void StopCoroutines(MonoBehaviour owner, Predicate<Coroutine> match)
+		internal static void StopCoroutines(MonoBehaviour owner)
 		{
 			foreach (Coroutine c in ms_coroutines.ToArray())
 			{
-				if (c.m_owner == (object)owner && (match == null || match(c))) Finish(c, false);
+				if (c.m_owner == (object)owner) Finish(c, false);
 			}
 		}
 
@@ -289,7 +266,7 @@ namespace UnityEngine
 			if (!bMoved || c.m_owner.m_bDestroyed) { Finish(c, true); return; }
 			object y = c.m_routine.Current;
 			c.m_nFrame = Time.ms_nFrameCount;
-			if (y is IEnumerator) y = StartCoroutine(c.m_owner, (IEnumerator)y, null);
+			if (y is IEnumerator) y = StartCoroutine(c.m_owner, (IEnumerator)y);
 			Coroutine child = y as Coroutine;
 			if (child != null && !child.m_bDone) child.m_parent = c;
 			WaitForSeconds w = y as WaitForSeconds;
@@ -316,34 +293,6 @@ namespace UnityEngine
 				if (c.m_bDone) continue;
 				if (c.m_owner.m_bDestroyed) { Finish(c, false); continue; }
 				if (due(c)) Advance(c);
-			}
-		}
-
-		// ---- Invoke ----
-		internal static void AddInvoke(MonoBehaviour owner, string sMethod, float fTime, float fRepeat)
-		{
-			ms_invokes.Add(new InvokeEntry { m_owner = owner, m_sMethod = sMethod, m_dTime = Time.ms_dTime + fTime, m_fRepeat = fRepeat });
-		}
-		internal static void CancelInvoke(MonoBehaviour owner, string sMethod)
-		{
-			ms_invokes.RemoveAll(e => e.m_owner == (object)owner && (sMethod == null || e.m_sMethod == sMethod));
-		}
-		internal static bool IsInvoking(MonoBehaviour owner, string sMethod)
-		{
-			return ms_invokes.Exists(e => e.m_owner == (object)owner && (sMethod == null || e.m_sMethod == sMethod));
-		}
-		static void RunInvokes()
-		{
-			foreach (InvokeEntry e in ms_invokes.ToArray())
-			{
-				if (!ms_invokes.Contains(e)) continue;
-				if (e.m_owner.m_bDestroyed) { ms_invokes.Remove(e); continue; }
-				if (e.m_dTime > Time.ms_dTime + 1e-6) continue;
-				if (e.m_fRepeat > 0f) e.m_dTime += e.m_fRepeat;
-				else ms_invokes.Remove(e);
-				MethodInfo m = Lifecycle.FindMethod(e.m_owner.GetType(), e.m_sMethod);
-				if (m == null) Debug.LogError("Trying to Invoke method: " + e.m_owner.GetType().Name + "." + e.m_sMethod + " couldn't be called.");
-				else Lifecycle.Call(e.m_owner, m, null);
 			}
 		}
 
@@ -378,7 +327,6 @@ namespace UnityEngine
 			ms_loads.Add(new PendingLoad { m_nLevel = nLevel, m_bAdditive = bAdditive, m_op = op });
 			return op;
 		}
-		internal static bool IsLoading { get { return ms_loads.Count > 0; } }
 		static void RunLoads()
 		{
 			while (ms_loads.Count > 0)

@@ -1,5 +1,5 @@
 // Stand-in for the Zalnovia social service (sign-in, leaderboards, achievements). No network: a
-// log-in signs in the local player and raises NetworkLogInSuccess, a log-out raises NetworkLogOut.
+// log-in signs in the local player and raises NetworkLogInSuccess.
 // Leaderboard scores are the ones held in `leaderboards` (none by default); achievement progress is
 // recorded in `achievements`; the native screens are only logged.
 using System.Collections.Generic;
@@ -48,15 +48,6 @@ public class ZalnoviaSocial : MonoBehaviour
 		if (NetworkLogInSuccess != null)
 		{
 			NetworkLogInSuccess(eProvider);
-		}
-	}
-
-	public void LogOut(ESocialProvider eProvider)
-	{
-		m_eLoggedIn &= ~eProvider;
-		if (NetworkLogOut != null)
-		{
-			NetworkLogOut(eProvider);
 		}
 	}
 

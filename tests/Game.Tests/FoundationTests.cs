@@ -126,4 +126,26 @@ public class FoundationTests
 		Assert.Equal(new Vector3(5f, 2f, 10f), follow.transform.position);
 		Assert.Equal(90f, follow.transform.eulerAngles.y, 3);
 	}
+
+	[Fact]
+	public void HedgeListenerReplaysItsEffectOnceItHasEnded()
+	{
+		UnityPlayer.Reset();
+		HedgeListener listener = null;
+		UnityPlayer.Build(() =>
+		{
+			listener = new GameObject("car").AddComponent<HedgeListener>();
+			listener.m_oParticlesToPlay = new GameObject[] { UnityPlayer.BuildAsset(() =>
+			{
+				ParticleSystem leaves = new GameObject("Leaves").AddComponent<ParticleSystem>();
+				leaves.loop = false;
+				leaves.duration = leaves.startLifetime = 0.5f;
+				return leaves.gameObject;
+			}) };
+		});
+		listener.EmitHedgeParticles = true;
+
+		UnityPlayer.Run(90);	// three seconds in the hedge: the one-second effect has ended and been played again
+		Assert.True(listener.GetComponentInChildren<ParticleSystem>().isPlaying);
+	}
 }

@@ -279,7 +279,9 @@ public class StateTests
 	{
 		FreshStart();
 		GameManager game = GameManager.Get;
-		GameManager.RaceModeTier tier = game.GetRaceModeTiers()[0];
+		// Tier 1 as GameData.txt has it: races 0 and 1, the first vehicle's tier.
+		GameManager.RaceModeTier tier = new GameManager.RaceModeTier { m_nTier = 1,
+			m_races = new[] { new GameManager.RaceDetails { m_nRaceIndex = 0 }, new GameManager.RaceDetails { m_nRaceIndex = 1 } } };
 		game.CurrentRaceTier = tier;
 		game.CurrentRaceIndex = 1;
 		Assert.Same(tier.m_races[1], game.GetCurrentRaceDetails());

@@ -27,18 +27,5 @@ namespace UnityEngine
 			}
 			return planes;
 		}
-
-		// False when the box lies wholly outside any plane.
-		public static bool TestPlanesAABB(Plane[] planes, Bounds bounds)
-		{
-			Vector3 c = bounds.center, e = bounds.extents;
-			foreach (Plane p in planes)
-			{
-				Vector3 n = p.normal;
-				float r = e.x * Mathf.Abs(n.x) + e.y * Mathf.Abs(n.y) + e.z * Mathf.Abs(n.z);
-				if (p.GetDistanceToPoint(c) + r < 0f) return false;
-			}
-			return true;
-		}
 	}
 }

@@ -8,8 +8,6 @@ namespace UnityEngine
 		static int s_nSeed;
 		static uint s_x, s_y, s_z, s_w;
 
-		static Random() { seed = 0; }
-
 		public static int seed
 		{
 			get { return s_nSeed; }
@@ -43,25 +41,6 @@ namespace UnityEngine
 			if (min < max) return min + (int)(Next() % (uint)(max - min));
 			return min - (int)(Next() % (uint)(min - max));
 		}
-
-		public static Vector3 insideUnitSphere
-		{
-			get
-			{
-				Vector3 v;
-				do v = new Vector3(Range(-1f, 1f), Range(-1f, 1f), Range(-1f, 1f)); while (v.sqrMagnitude > 1f);
-				return v;
-			}
-		}
-		public static Vector3 onUnitSphere
-		{
-			get
-			{
-				Vector3 v;
-				do v = insideUnitSphere; while (v.sqrMagnitude < 1e-6f);
-				return v.normalized;
-			}
-		}
 		public static Vector2 insideUnitCircle
 		{
 			get
@@ -69,15 +48,6 @@ namespace UnityEngine
 				Vector2 v;
 				do v = new Vector2(Range(-1f, 1f), Range(-1f, 1f)); while (v.sqrMagnitude > 1f);
 				return v;
-			}
-		}
-		public static Quaternion rotation
-		{
-			get
-			{
-				float u1 = value, u2 = value * 2f * Mathf.PI, u3 = value * 2f * Mathf.PI;
-				float a = Mathf.Sqrt(1f - u1), b = Mathf.Sqrt(u1);
-				return new Quaternion(a * Mathf.Sin(u2), a * Mathf.Cos(u2), b * Mathf.Sin(u3), b * Mathf.Cos(u3));
 			}
 		}
 	}

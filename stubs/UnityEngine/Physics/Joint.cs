@@ -75,21 +75,13 @@ namespace UnityEngine
 
 	public struct JointMotor
 	{
-		public float targetVelocity;
-		public float force;
-		public bool freeSpin;
 	}
 
 	public struct JointLimits
 	{
-		public float min;
-		public float max;
 	}
 
 	public struct JointSpring
 	{
-		public float spring;
-		public float damper;
-		public float targetPosition;
 	}
 }

@@ -1,16 +1,15 @@
 // Stand-in for the Unity engine's physics: the enums the game passes to rigidbodies.
 namespace UnityEngine
 {
-	public enum ForceMode { Force = 0, Acceleration = 5, Impulse = 1, VelocityChange = 2 }
+	public enum ForceMode { Force = 0, Acceleration = 5, Impulse = 1 }
 
 	[System.Flags]
 	public enum RigidbodyConstraints
 	{
 		None = 0,
 		FreezePositionX = 2, FreezePositionY = 4, FreezePositionZ = 8,
-		FreezeRotationX = 16, FreezeRotationY = 32, FreezeRotationZ = 64,
-		FreezePosition = 14, FreezeRotation = 112, FreezeAll = 126
+		FreezeRotationX = 16, FreezeRotationY = 32, FreezeRotationZ = 64
 	}
 
-	public enum RigidbodyInterpolation { None, Interpolate, Extrapolate }
+	public enum RigidbodyInterpolation { None, Interpolate }
 }

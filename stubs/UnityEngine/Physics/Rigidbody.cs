@@ -42,7 +42,6 @@ namespace UnityEngine
 				case ForceMode.Force: m_vAccel += vForce / mass; break;
 				case ForceMode.Acceleration: m_vAccel += vForce; break;
 				case ForceMode.Impulse: m_vDeltaV += vForce / mass; break;
-				default: m_vDeltaV += vForce; break;
 			}
 		}
 
