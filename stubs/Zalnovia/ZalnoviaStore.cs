@@ -1,7 +1,6 @@
 // Stand-in for the Zalnovia store service (app-store billing and virtual currency). The products are
 // the ones held in `products` (none by default); balances are held in memory. No billing here: every
-// purchase answers unpaid through PurchaseFailed. Only tests may set m_bTestsOnlyPaid to have
-// purchases answer paid through PurchaseSucceeded.
+// purchase answers unpaid through PurchaseFailed; PurchaseSucceeded is never raised here.
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -22,9 +21,6 @@ public class ZalnoviaStore : MonoBehaviour
 	public event CurrencyBalanceChangedHandler CurrencyBalanceChanged;
 	public event PurchaseSucceededHandler PurchaseSucceeded;
 	public event PurchaseFailedHandler PurchaseFailed;
-
-	// TESTS ONLY: makes purchases answer paid. Never set by the game or the host.
-	public bool m_bTestsOnlyPaid = false;
 
 	public readonly Dictionary<string, Product> products = new Dictionary<string, Product>();
 
@@ -52,19 +48,10 @@ public class ZalnoviaStore : MonoBehaviour
 		return (product != null) ? product.m_nQuantity : nDefault;
 	}
 
-	// Asks for payment of the product. Unpaid: PurchaseFailed, unless a test marked purchases paid.
+	// Asks for payment of the product: always unpaid, through PurchaseFailed.
 	public void PurchaseProduct(string sProductIdentifier)
 	{
 		Product product = GetProduct(sProductIdentifier);
-		if (product != null && m_bTestsOnlyPaid)
-		{
-			Debug.Log("Store: " + sProductIdentifier + " paid");
-			if (PurchaseSucceeded != null)
-			{
-				PurchaseSucceeded(product);
-			}
-			return;
-		}
 		string sError = (product == null) ? "unknown product" : "not paid: no billing here";
 		Debug.Log("Store: purchase of " + sProductIdentifier + " failed, " + sError);
 		if (PurchaseFailed != null)
