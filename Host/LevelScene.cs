@@ -3,9 +3,10 @@ using UnityEngine;
 
 public static partial class Scenes
 {
-	// The camera rig (LevelManager first: CameraScript wakes asking it for the camera), the HUD and
-	// the progression data. LevelManager spawns player 1 from the current vehicle's prefab. No track
-	// yet: a car without GroundDetector children counts as on the road.
+	// The camera rig (LevelManager first: CameraScript wakes asking it for the camera), the HUD,
+	// the progression data, and the track: the streamer loading the tile sets (TrackScenes.cs), the
+	// randomiser joining their tiles ahead of the car, and the traffic settings the roads read.
+	// LevelManager spawns player 1 from the current vehicle's prefab.
 	static void BuildLevel()
 	{
 		GameObject rig = new GameObject("LevelManager");
@@ -19,6 +20,10 @@ public static partial class Scenes
 		camera.tag = "MainCamera";
 		camera.AddComponent<Camera>();
 		new GameObject("ProgressionData").AddComponent<ProgressionData>();
+		GameObject track = new GameObject("Track");
+		track.AddComponent<TileSetStreamer>().m_tileSetScenes = new[] { k_sLandSet, k_sLakeSet };
+		track.AddComponent<TrackRandomiserBranching>().m_blockerPrefab = "Blocker";
+		new GameObject("TrafficManager").AddComponent<TrafficManager>();
 
 		GameObject ui = new GameObject("HUD");
 		ui.AddComponent<UIZalnoviaRoot>();
@@ -55,6 +60,7 @@ public static partial class Scenes
 
 	static void RegisterPrefabs()
 	{
+		RegisterTrack();
 		UnityPlayer.RegisterResource("Audio", () =>
 		{
 			GameObject audio = new GameObject("Audio");
@@ -69,18 +75,28 @@ public static partial class Scenes
 		}
 	}
 
-	// The player's car: physics, sound and the touch controls (ControlManager brings the follow and
-	// joypad controls and their trajectory path).
+	// The player's car: physics with a ground detector at each wheel, sound and the touch controls
+	// (ControlManager brings the follow and joypad controls and their trajectory path).
 	static GameObject PlayerCar(string sName)
 	{
 		GameObject car = new GameObject(sName);
 		car.layer = CollisionLayers.k_nPlayer;
 		car.AddComponent<Rigidbody>();
 		car.AddComponent<BoxCollider>().size = new Vector3(2f, 1.5f, 4f);
-		car.AddComponent<CarPhysics>();
+		CarPhysics carPhysics = car.AddComponent<CarPhysics>();
+		carPhysics.m_tFrontWheels = new[] { Wheel(car, "WheelFrontLeft", -0.8f, 1.3f), Wheel(car, "WheelFrontRight", 0.8f, 1.3f) };
+		carPhysics.m_tRearWheels = new[] { Wheel(car, "WheelRearLeft", -0.8f, -1.3f), Wheel(car, "WheelRearRight", 0.8f, -1.3f) };
 		car.AddComponent<CarSound>();
 		car.AddComponent<ControlManager>();
 		car.AddComponent<TouchRamControl>();
 		return car;
+	}
+
+	static Transform Wheel(GameObject car, string sName, float fX, float fZ)
+	{
+		GroundDetector wheel = Add<GroundDetector>(car, sName);
+		wheel.transform.localPosition = new Vector3(fX, -0.4f, fZ);
+		wheel.gameObject.AddComponent<SphereCollider>().isTrigger = true;
+		return wheel.transform;
 	}
 }

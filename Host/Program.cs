@@ -2,6 +2,7 @@
 // prefabs that the game loads by name (Scenes.cs), loads the first scene and runs frames, reading
 // commands from standard input (see README.md).
 using System;
+using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Text;
@@ -79,6 +80,25 @@ static class Program
 			if (oLabel != null && oLabel.text.Length > 0) Console.WriteLine("  label  " + oLabel.name + ": " + oLabel.text.Replace("\n", " / "));
 			else if (oSprite != null && oSprite.spriteName.Length > 0) Console.WriteLine("  sprite " + oSprite.name + ": " + oSprite.spriteName + (oSprite.fillAmount < 1f ? " (" + oSprite.fillAmount.ToString("0.00") + ")" : ""));
 		}
+		if (LevelManager.IsValid) Console.WriteLine("  world  " + WhatTheCameraSees(LevelManager.GetCamera()));
+	}
+
+	// The renderer stand-in: the enabled renderers whose boxes are inside the camera's frustum, by name.
+	static string WhatTheCameraSees(Camera oCamera)
+	{
+		Plane[] planes = GeometryUtility.CalculateFrustumPlanes(oCamera);
+		SortedDictionary<string, int> seen = new SortedDictionary<string, int>();
+		foreach (Renderer oRenderer in UnityEngine.Object.FindObjectsOfType<Renderer>())
+		{
+			Bounds b = oRenderer.bounds;
+			bool bInView = oRenderer.enabled;
+			foreach (Plane p in planes) bInView &= p.GetDistanceToPoint(b.center) + Vector3.Dot(b.extents, new Vector3(Mathf.Abs(p.normal.x), Mathf.Abs(p.normal.y), Mathf.Abs(p.normal.z))) >= 0f;
+			string sName = oRenderer.name.Replace("(Clone)", "");
+			if (bInView) seen[sName] = seen.TryGetValue(sName, out int n) ? n + 1 : 1;
+		}
+		List<string> items = new List<string>();
+		foreach (KeyValuePair<string, int> kv in seen) items.Add(kv.Key + " x" + kv.Value);
+		return string.Join(", ", items);
 	}
 
 	static void Show(string sName)

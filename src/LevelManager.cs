@@ -51,7 +51,6 @@ public class LevelManager : MonoBehaviour
 	/// Longest real-time step counted in one frame, so a stall does not jump timers.
 	/// </summary>
 	const float k_fMaxDeltaRealTime = 0.1f;
-	const int k_nIgnoreRaycastLayer = 2;		// keeps the big approach sphere out of raycasts
 	const string k_sSmashBucks = "SmashBucks";
 	const string k_sFrontEndLevel = "FrontEnd";
 
@@ -252,11 +251,17 @@ public class LevelManager : MonoBehaviour
 			gameManager.ApplyStatsToPhysics(m_player1, gameManager.CurrentVehicle);
 		}
 		m_player1CarPhysics = m_player1.GetComponent<CarPhysics>();
+		// Held where it stands while the track streams in under it; play lets it drive and fall.
+		if (m_player1CarPhysics != null)
+			m_player1CarPhysics.GroundDetectionEnabled = false;
 
+		// The approach sphere is what road sections and tile cells see coming (on its own layer, a
+		// body so that their triggers fire); the track's tiles are approached by it.
 		if (m_player1Approach == null)
 		{
 			m_player1Approach = new GameObject("Player1Approach");
-			m_player1Approach.layer = k_nIgnoreRaycastLayer;
+			m_player1Approach.layer = CollisionLayers.k_nApproach;
+			m_player1Approach.AddComponent<Rigidbody>().isKinematic = true;
 			SphereCollider sphere = m_player1Approach.AddComponent<SphereCollider>();
 			sphere.isTrigger = true;
 			sphere.radius = m_fApproachRadius;
@@ -377,6 +382,9 @@ public class LevelManager : MonoBehaviour
 
 		if (eState == ELevelState.k_ePlaying)
 		{
+			if (m_player1CarPhysics != null)
+				m_player1CarPhysics.GroundDetectionEnabled = true;
+
 			// A run starts: single-run objectives count afresh, and outside the tutorial (which
 			// starts it at its own step) the attackers' progression runs.
 			ZalnoviaSingleton<ObjectivesManager>.Get.ResetPerRunObjectives();

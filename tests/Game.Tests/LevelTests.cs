@@ -184,7 +184,8 @@ public class LevelTests
 		GameManager.VehicleDef vehicle = gameManager.GetCurrentVehicleDef();
 		Scenes.Register();
 		Application.LoadLevel("ForestMountainMaster");
-		UnityPlayer.Run(2);
+		// The track streams in under the car first.
+		UnityPlayer.Run(15);
 
 		GameObject player = LevelManager.GetPlayer1();
 		Assert.Equal(vehicle.m_sPrefabName + "(Clone)", player.name);
