@@ -40,6 +40,9 @@ public static partial class Scenes
 		SetObjective(objectives.AddComponent<ObjectiveTimed>(), "OBJ_STUN_TIMED", "CopCarsStunned", 5).m_fTimeLimit = 60f;
 		SetObjective(objectives.AddComponent<ObjectiveRace>(), "OBJ_WIN_RACE", "NumRacesWon", 1).m_fTimeLimit = 90f;
 
+		// Creates the analytics singleton and starts its session on the Fuse stand-in.
+		new GameObject("FuseTest").AddComponent<FuseTest>();
+
 		new GameObject("LevelLoader").AddComponent<LevelLoader>().m_levelsToLoad = new[] { new LevelLoader.LevelToLoad { m_sLevelName = "FrontEnd", m_bAdditiveLoad = false } };
 	}
 
