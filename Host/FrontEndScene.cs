@@ -12,6 +12,7 @@ public static partial class Scenes
 		root.AddComponent<UIZalnoviaRoot>();
 		UIFrontEndRoot frontEnd = root.AddComponent<UIFrontEndRoot>();
 		LevelLoadListener listener = root.AddComponent<LevelLoadListener>();
+		root.AddComponent<BasicMusicTrigger>();
 
 		GameObject topBar = Node(root, "TopBar");
 		Currency(topBar, "SmashBucks", GameManager.ECurrency.k_eSmashBucks);

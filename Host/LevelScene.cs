@@ -51,6 +51,7 @@ public static partial class Scenes
 		hud.m_damageBar = Node(root, "DamageBar");
 		hud.m_damageBarFillSprite = Sprite(hud.m_damageBar, "DamageBarFill", "DamageBarFill");
 		hud.m_damageChunks = new GameObject[0];
+		DebugTools();
 	}
 
 	static void RegisterPrefabs()

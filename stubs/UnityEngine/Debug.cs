@@ -6,7 +6,12 @@ namespace UnityEngine
 {
 	public static class Debug
 	{
+		// A development build: the program built in the Debug configuration.
+#if DEBUG
+		public static bool isDebugBuild { get { return true; } }
+#else
 		public static bool isDebugBuild { get { return false; } }
+#endif
 
 		public static void Log(object message) { Console.Out.WriteLine(message); }
 		public static void Log(object message, Object context) { Log(message); }
