@@ -19,11 +19,12 @@ public static partial class Scenes
 	const float k_fRoadWidth = 30f;
 	const float k_fWaterHeight = -1f;
 
-	// Anchor masks (north 1, east 2, west 4, south 8) by tile index. The first three of each set are
-	// straights, for the quick start's first three tiles; the tutorial's tiles 0, 1, 8 and 11 are
-	// north-south straights, as its tile lists join them (forward through a south exit, back through
-	// a north one). The rest are bends, a junction and a crossroads.
-	static readonly int[] k_nLandTiles = { 9, 9, 9, 6, 6, 3, 5, 10, 9, 12, 15, 9, 7 };
+	// Anchor masks (north 1, east 2, west 4, south 8) by tile index. The first three of each set have a
+	// north and a south anchor, for the quick start's first three tiles. The tutorial's tiles 0, 1, 8
+	// and 11 join as its tile lists ask (forward through a south or east exit, back through a north
+	// or west one), and tile 0 has the east anchor its checkpoint step aims at. The rest are
+	// straights, bends, a junction and a crossroads.
+	static readonly int[] k_nLandTiles = { 11, 9, 9, 6, 6, 3, 5, 10, 13, 12, 15, 9, 7 };
 	// The lake: water tiles, then four shores whose transition (land) anchor is north, east, west, south.
 	static readonly int[] k_nLakeTiles = { 9, 9, 9, 6, 6, 3, 5, 10, 12, 9, 6, 6, 9 };
 	static readonly int[] k_nLakeTransitions = { 0, 0, 0, 0, 0, 0, 0, 0, 0, 1, 2, 4, 8 };
