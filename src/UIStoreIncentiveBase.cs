@@ -58,7 +58,7 @@ public class UIStoreIncentiveBase : MonoBehaviour
 
     protected void SetLabelWithCurrencyAmount(UILabel label, Color originalColour, GameManager.CurrencyAmount currencyAmount)
     {
-        if (currencyAmount.m_eCurrency == GameManager.ECurrency.k_eOmniums)
+        if (currencyAmount.m_eCurrency == GameManager.ECurrency.k_eSmashBucks)
         {
             string text = currencyAmount.ToString();
             label.text = text;
