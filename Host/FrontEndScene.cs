@@ -60,7 +60,7 @@ public static partial class Scenes
 		social.m_gpgsSprite2 = Sprite(social.m_gpgsButton2, "GPGSIcon2", "");
 		social.m_gpgsSprite3 = Sprite(social.m_gpgsButton3, "GPGSIcon3", "");
 
-		UIFrontEndPanel leaderboard = Add<UIFrontEndPanel>(screens.gameObject, "Leaderboard");
+		UILeaderboardPanel leaderboard = Add<UILeaderboardPanel>(screens.gameObject, "Leaderboard");
 		leaderboard.m_titleLabel = Label(leaderboard.gameObject, "LeaderboardTitle", "Leaderboard");
 		for (int i = 0; i < 3; i++)
 		{

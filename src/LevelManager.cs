@@ -420,6 +420,7 @@ public class LevelManager : MonoBehaviour
 			ZalnoviaSingleton<ZalnoviaStore>.Get.CurrencyAddToBalance(k_sSmashBucks, nSmashBucks, true);
 			stats.IncrementInt("TotalSmashBucksEarned", nSmashBucks);
 			stats.IncrementInt("SmashRunsCompletedSinceFirstTimeRaceWin", 1);
+			ZalnoviaSocial.Get.ReportScore("TopTVRating", m_nTVRating);
 		}
 
 		ObjectivesManager objectives = ZalnoviaSingleton<ObjectivesManager>.Get;

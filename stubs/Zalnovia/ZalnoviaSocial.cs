@@ -1,7 +1,8 @@
 // Stand-in for the Zalnovia social service (sign-in, leaderboards, achievements). No network: a
 // log-in signs in the local player and raises NetworkLogInSuccess.
-// Leaderboard scores are the ones held in `leaderboards` (none by default); achievement progress is
-// recorded in `achievements`; the native screens are only logged.
+// Leaderboard scores are the ones held in `leaderboards` (none by default), with the local player's
+// best reported score kept there in memory; achievement progress is recorded in `achievements`; the
+// native screens are only logged.
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -69,6 +70,23 @@ public class ZalnoviaSocial : MonoBehaviour
 		{
 			achievements[sAchievement] = fPercent;
 		}
+	}
+
+	// Keeps the local player's best score on the leaderboard, whose scores stay ranked highest first.
+	public void ReportScore(string sLeaderboard, long nScore)
+	{
+		List<Score> scores;
+		if (!leaderboards.TryGetValue(sLeaderboard, out scores))
+		{
+			leaderboards[sLeaderboard] = scores = new List<Score>();
+		}
+		Score mine = scores.Find(score => score.m_user == localUser);
+		if (mine == null)
+		{
+			scores.Add(mine = new Score { m_user = localUser, m_nValue = nScore });
+		}
+		mine.m_nValue = System.Math.Max(mine.m_nValue, nScore);
+		scores.Sort((a, b) => b.m_nValue.CompareTo(a.m_nValue));
 	}
 
 	Score GetScore(string sLeaderboard, int nIndex)
