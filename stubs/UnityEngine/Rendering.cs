@@ -14,7 +14,20 @@ namespace UnityEngine
 		public bool receiveShadows = true;
 		public int lightmapIndex = -1;
 
-		public bool isVisible { get { return enabled && gameObject.activeInHierarchy; } }
+		// Seen by a camera: the box inside an enabled camera's frustum.
+		public bool isVisible
+		{
+			get
+			{
+				if (!enabled || !gameObject.activeInHierarchy) return false;
+				foreach (Object o in UnityPlayer.FindActive(typeof(Camera)))
+				{
+					Camera c = (Camera)o;
+					if (c.enabled && GeometryUtility.TestPlanesAABB(GeometryUtility.CalculateFrustumPlanes(c), bounds)) return true;
+				}
+				return false;
+			}
+		}
 		public Material sharedMaterial
 		{
 			get { return m_materials.Length > 0 ? m_materials[0] : null; }

@@ -27,5 +27,16 @@ namespace UnityEngine
 			}
 			return planes;
 		}
+
+		// The box is not wholly behind any of the planes.
+		public static bool TestPlanesAABB(Plane[] planes, Bounds bounds)
+		{
+			foreach (Plane p in planes)
+			{
+				Vector3 n = p.normal;
+				if (p.GetDistanceToPoint(bounds.center) + Vector3.Dot(bounds.extents, new Vector3(Mathf.Abs(n.x), Mathf.Abs(n.y), Mathf.Abs(n.z))) < 0f) return false;
+			}
+			return true;
+		}
 	}
 }
