@@ -103,6 +103,11 @@ public class TrafficAI : MonoBehaviour
 
     public void Reset()
     {
+        if (m_currRoadAISection != null)
+        {
+            m_currRoadAISection.RemoveTrafficVehicle(gameObject, (m_eAIState == EAIState.k_eDriving));
+        }
+
         m_eAIState = EAIState.k_eStarting;
         m_fCurrentSpeed = 0f;
         m_fStuckTimer = 0f;
@@ -171,7 +176,7 @@ public class TrafficAI : MonoBehaviour
         switch (m_eAIState)
         {
             case EAIState.k_eStarting:
-                m_eAIState = EAIState.k_eDriving;
+                ChangeAIState(EAIState.k_eDriving);
                 break;
 
             case EAIState.k_eDriving:
