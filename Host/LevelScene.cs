@@ -82,7 +82,7 @@ public static partial class Scenes
 	{
 		GameObject car = new GameObject(sName);
 		car.layer = CollisionLayers.k_nPlayer;
-		car.AddComponent<Rigidbody>();
+		car.AddComponent<Rigidbody>().mass = 1000f;
 		car.AddComponent<BoxCollider>().size = new Vector3(2f, 1.5f, 4f);
 		CarPhysics carPhysics = car.AddComponent<CarPhysics>();
 		carPhysics.m_tFrontWheels = new[] { Wheel(car, "WheelFrontLeft", -0.8f, 1.3f), Wheel(car, "WheelFrontRight", 0.8f, 1.3f) };

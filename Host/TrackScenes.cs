@@ -63,8 +63,7 @@ public static partial class Scenes
 			tileSet.m_propPrefabs = new GameObject[0];
 			tileSet.m_propPools = new PropPool[0];
 			tileSet.m_propPoolSizes = new int[0];
-			tileSet.m_trafficPrefabs = new GameObject[0];
-			tileSet.m_trafficPools = new ObjectPool[0];
+			TrafficPools(tileSet);
 		});
 		for (int i = 0; i < nMasks.Length; i++)
 		{
@@ -150,13 +149,16 @@ public static partial class Scenes
 			anchor.m_blockerRotations = new Quaternion[] { Quaternion.LookRotation(vDir) };
 			anchor.m_blockers = new GameObject[1];
 
-			// The section runs from the anchor to the centre: its positive end is the centre junction
-			// and its negative end waits for the exit junction that joins the next tile.
+			// The section runs from the anchor to the centre junction's box: its positive end is the
+			// centre junction and its negative end waits for the exit junction that joins the next
+			// tile. No traffic drives on water.
 			RoadAISection section = tile.m_roadSections[n] = Add<RoadAISection>(go, k_sAnchorName[a] + "Road");
-			section.transform.localPosition = vDir * (k_fTileSize * 0.25f);
+			section.transform.localPosition = vDir * ((k_fTileSize + k_fRoadWidth) * 0.25f);
 			section.transform.localRotation = Quaternion.LookRotation(-vDir);
 			BoxCollider road = section.gameObject.AddComponent<BoxCollider>();
-			road.size = new Vector3(k_fRoadWidth, 2f, k_fTileSize * 0.5f);
+			road.size = new Vector3(k_fRoadWidth, 2f, (k_fTileSize - k_fRoadWidth) * 0.5f);
+			section.m_nTrafficGenDensity = bWater && !anchor.m_bTransition ? 0 : -1;
+			section.CalcDimensions();
 			road.isTrigger = true;
 			section.gameObject.AddComponent<MeshRenderer>();
 			section.m_tile = tile;
