@@ -90,11 +90,8 @@ static class Program
 		SortedDictionary<string, int> seen = new SortedDictionary<string, int>();
 		foreach (Renderer oRenderer in UnityEngine.Object.FindObjectsOfType<Renderer>())
 		{
-			Bounds b = oRenderer.bounds;
-			bool bInView = oRenderer.enabled;
-			foreach (Plane p in planes) bInView &= p.GetDistanceToPoint(b.center) + Vector3.Dot(b.extents, new Vector3(Mathf.Abs(p.normal.x), Mathf.Abs(p.normal.y), Mathf.Abs(p.normal.z))) >= 0f;
 			string sName = oRenderer.name.Replace("(Clone)", "");
-			if (bInView) seen[sName] = seen.TryGetValue(sName, out int n) ? n + 1 : 1;
+			if (oRenderer.enabled && GeometryUtility.TestPlanesAABB(planes, oRenderer.bounds)) seen[sName] = seen.TryGetValue(sName, out int n) ? n + 1 : 1;
 		}
 		List<string> items = new List<string>();
 		foreach (KeyValuePair<string, int> kv in seen) items.Add(kv.Key + " x" + kv.Value);
