@@ -25,6 +25,7 @@ public class CarPowerupBoost : CarPowerupActive
 	public CarPowerupBoost(GameObject oParent, int nNumPowerupUses) : base(oParent, nNumPowerupUses)
 	{
 		// Default Boost Params
+		Duration = 5.0f;
 		TopSpeedScale = 1.4f;
 		AccelTimeScale = 0.7f;
 	}

@@ -13,11 +13,12 @@ public class CarPowerupPassive : MonoBehaviour
 	protected virtual void Awake()
 	{
 		m_transform = transform;
-		m_carPhysics = GetComponentInParent<CarPhysics>();
 	}
 
+	// The car is found here, as a powerup on its own object is put under the car after it wakes.
 	protected virtual void Start()
 	{
+		m_carPhysics = GetComponentInParent<CarPhysics>();
 		string sEnabled = ZalnoviaAnalytics.GetABTestAttributeString(GetABTestNameString() + ".Enabled", "true", ZalnoviaAnalytics.EAnalyticsProvider.k_eAll);
 		if (sEnabled == "false")
 		{
