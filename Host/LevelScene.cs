@@ -10,7 +10,7 @@ public static partial class Scenes
 	static void BuildLevel()
 	{
 		GameObject rig = new GameObject("LevelManager");
-		rig.AddComponent<LevelManager>();
+		PowerupIcons(rig.AddComponent<LevelManager>());
 		CameraScript cameraScript = rig.AddComponent<CameraScript>();
 		cameraScript.m_fDesiredHeightAboveTarget = 20f;
 		cameraScript.m_fDesiredDistBehindTarget = 15f;
@@ -62,6 +62,7 @@ public static partial class Scenes
 	static void RegisterPrefabs()
 	{
 		RegisterTrack();
+		RegisterPowers();
 		UnityPlayer.RegisterResource("Audio", () =>
 		{
 			GameObject audio = new GameObject("Audio");
@@ -76,8 +77,8 @@ public static partial class Scenes
 		}
 	}
 
-	// The player's car: physics with a ground detector at each wheel, sound and the touch controls
-	// (ControlManager brings the follow and joypad controls and their trajectory path).
+	// The player's car: physics with a ground detector at each wheel, sound, the touch controls
+	// (ControlManager brings the follow and joypad controls and their trajectory path) and the powers.
 	static GameObject PlayerCar(string sName)
 	{
 		GameObject car = new GameObject(sName);
@@ -90,6 +91,7 @@ public static partial class Scenes
 		car.AddComponent<CarSound>();
 		car.AddComponent<ControlManager>();
 		car.AddComponent<TouchRamControl>();
+		PowersCar(car);
 		return car;
 	}
 
