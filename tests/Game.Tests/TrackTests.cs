@@ -13,8 +13,9 @@ public class TrackTests
 	{
 		UnityPlayer.Reset();
 		Prefs.Get.Clear();
-		Tutorial.CompletedRun1 = Tutorial.CompletedRun2 = bTutorialRunsDone;
+		// GameManager loads the tutorial flags from the save as it wakes; they are set after that.
 		GameManager.Get.CurrentVehicle = 0;
+		Tutorial.CompletedRun1 = Tutorial.CompletedRun2 = bTutorialRunsDone;
 		Scenes.Register();
 		Application.LoadLevel("ForestMountainMaster");
 		UnityPlayer.Run(15);
