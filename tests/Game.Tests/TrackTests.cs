@@ -129,10 +129,13 @@ public class TrackTests
 		Assert.True(carPhysics.FellToDeath);
 		Assert.True(LevelManager.Get.IsGameOver());
 		Assert.Equal(nRuns + 1, ZalnoviaSingleton<StatsManager>.Get.GetInt("TotalRuns", 0));
+		// Whatever else the car hit on its way out counts too: a smash buck for every 10 points.
+		int nRating = LevelManager.GetTVRating();
+		Assert.True(nRating >= 1000);
 
 		UnityPlayer.Run(200);
 		Assert.Equal("FrontEnd", Application.loadedLevelName);
-		Assert.Equal(100, ZalnoviaStore.Get.GetBalance("SmashBucks"));
+		Assert.Equal(nRating / 10, ZalnoviaStore.Get.GetBalance("SmashBucks"));
 	}
 
 	[Fact]
