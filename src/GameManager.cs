@@ -737,6 +737,11 @@ public class GameManager : ZalnoviaSingleton<GameManager>
 
 	public bool CompletedTierForFirstTime { get; set; }
 
+	public RaceModeTier[] GetRaceModeTiers()
+	{
+		return m_raceModeTiers;
+	}
+
 	public RaceDetails GetCurrentRaceDetails()
 	{
 		return (m_currentRaceTier != null) ? m_currentRaceTier.GetRaceDetails(m_nCurrentRaceIndex) : null;
