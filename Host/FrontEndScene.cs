@@ -71,7 +71,7 @@ public static partial class Scenes
 			row.m_scoreLabel = Label(row.gameObject, "RowScore", "");
 			row.m_playerImage = Add<UITexture>(row.gameObject, "RowPicture");
 		}
-		frontEnd.m_screens = new UIFrontEndPanel[] { carSelect, objectives, social, leaderboard };
+		frontEnd.m_screens = new UIFrontEndPanel[] { carSelect, objectives, social, leaderboard, RaceSelect(screens.gameObject) };
 		frontEnd.m_previousButton = Button(root, "PreviousButton", "<<");
 		frontEnd.m_nextButton = Button(root, "NextButton", ">>");
 

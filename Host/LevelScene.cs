@@ -57,11 +57,13 @@ public static partial class Scenes
 		hud.m_damageBarFillSprite = Sprite(hud.m_damageBar, "DamageBarFill", "DamageBarFill");
 		hud.m_damageChunks = new GameObject[0];
 		DebugTools();
+		RaceModes(rig, ingameHUD, hud);
 	}
 
 	static void RegisterPrefabs()
 	{
 		RegisterTrack();
+		RegisterRace();
 		UnityPlayer.RegisterResource("Audio", () =>
 		{
 			GameObject audio = new GameObject("Audio");
@@ -90,6 +92,7 @@ public static partial class Scenes
 		car.AddComponent<CarSound>();
 		car.AddComponent<ControlManager>();
 		car.AddComponent<TouchRamControl>();
+		car.AddComponent<TouchPowerupControl>();
 		return car;
 	}
 

@@ -251,9 +251,13 @@ public class LevelManager : MonoBehaviour
 			gameManager.ApplyStatsToPhysics(m_player1, gameManager.CurrentVehicle);
 		}
 		m_player1CarPhysics = m_player1.GetComponent<CarPhysics>();
-		// Held where it stands while the track streams in under it; play lets it drive and fall.
+		// Held where it stands while the track streams in under it (and through a race's countdown,
+		// when its car physics is off); play lets it drive and fall.
 		if (m_player1CarPhysics != null)
+		{
 			m_player1CarPhysics.GroundDetectionEnabled = false;
+			m_player1.rigidbody.isKinematic = true;
+		}
 
 		// The approach sphere is what road sections and tile cells see coming (on its own layer, a
 		// body so that their triggers fire); the track's tiles are approached by it.
@@ -383,7 +387,10 @@ public class LevelManager : MonoBehaviour
 		if (eState == ELevelState.k_ePlaying)
 		{
 			if (m_player1CarPhysics != null)
+			{
 				m_player1CarPhysics.GroundDetectionEnabled = true;
+				m_player1.rigidbody.isKinematic = false;
+			}
 
 			// A run starts: single-run objectives count afresh, and outside the tutorial (which
 			// starts it at its own step) the attackers' progression runs.
@@ -398,6 +405,8 @@ public class LevelManager : MonoBehaviour
 		}
 		else if (eState == ELevelState.k_eExit)
 		{
+			// The front end's Play starts an escape run; a race is started by its own screen.
+			ZalnoviaSingleton<GameManager>.Get.CurrentLevelType = GameManager.ELevelType.k_eEscape;
 			ZalnoviaSingleton<GameManager>.Get.LoadLevel(k_sFrontEndLevel);
 		}
 	}
