@@ -57,12 +57,14 @@ public static partial class Scenes
 		hud.m_damageBarFillSprite = Sprite(hud.m_damageBar, "DamageBarFill", "DamageBarFill");
 		hud.m_damageChunks = new GameObject[0];
 		DebugTools();
+		RaceModes(rig, ingameHUD, hud);
 	}
 
 	static void RegisterPrefabs()
 	{
 		RegisterTrack();
 		RegisterPowers();
+		RegisterRace();
 		UnityPlayer.RegisterResource("Audio", () =>
 		{
 			GameObject audio = new GameObject("Audio");
