@@ -53,7 +53,7 @@ namespace UnityEngine
 			foreach (Collider c in LiveColliders(nLayerMask))
 			{
 				float t = Cast(c, vStart, vDir, fLength, 0f, Vector3.zero, out vNormal);
-				if (t >= 0f && (hitInfo.collider == null || t < hitInfo.distance))
+				if (t >= 0f && t != float.PositiveInfinity && (hitInfo.collider == null || t < hitInfo.distance))
 				{
 					hitInfo = new RaycastHit { point = vStart + vDir * t, normal = vNormal, distance = t, collider = c };
 				}
