@@ -159,6 +159,7 @@ public static partial class Scenes
 			road.size = new Vector3(k_fRoadWidth, 2f, k_fTileSize * 0.5f);
 			road.isTrigger = true;
 			section.gameObject.AddComponent<MeshRenderer>();
+			section.CalcDimensions();
 			section.m_tile = tile;
 			section.m_exitType = (TrackTile.EAnchorType)a;
 			section.m_nIndex = n;
@@ -184,6 +185,7 @@ public static partial class Scenes
 
 			AttackAISpawnPoint spawn = Add<AttackAISpawnPoint>(go, k_sAnchorName[a] + "SpawnPoint");
 			spawn.transform.localPosition = vDir * (k_fTileSize * 0.4f) + Vector3.Cross(Vector3.up, vDir) * (k_fRoadWidth * 0.25f);
+			spawn.transform.localRotation = Quaternion.LookRotation(-vDir);
 			spawn.m_isOnLand = !bWater || anchor.m_bTransition;
 			n++;
 		}
