@@ -1,7 +1,8 @@
 /*
  * A vehicle driven on its Rigidbody: whatever controls it (the player's touch controls, DriveAI,
- * ChopperAI, cutscenes) calls SetControls with a throttle (-1 to 1) and a steer, either -1 to 1 or,
- * with angle-based steering, the signed angle in degrees to the wanted heading (positive is right).
+ * ChopperAI, cutscenes) calls SetControls with a throttle (-1 to 1; the AI's boosts go above 1)
+ * and a steer, either -1 to 1 or, with angle-based steering, the signed angle in degrees to the
+ * wanted heading (positive is right).
  * The forward speed moves toward throttle x top speed along an acceleration curve that reaches top
  * speed in its acceleration time (a boost swaps in its own top speed and time); the turn rate goes
  * from the maximum turn when slow to the minimum turn above m_fMaxSpeedToTurn, or follows the angle
@@ -155,6 +156,8 @@ public class CarPhysics : MonoBehaviour
 	bool m_bIsAlive = true;
 	bool m_bInvincible;
 	bool m_bTakenSpikeStripDamage;
+	GameObject m_oLastProjectile;
+	int m_nLastProjectileFrame;
 	float m_fTimeOfDeath;
 	Vector3 m_vDeathDirection;
 	bool m_bFellToDeath;
@@ -281,7 +284,7 @@ public class CarPhysics : MonoBehaviour
 
 	public void SetControls(float fThrottle, float fSteer, bool bHandbrake)
 	{
-		m_fThrottle = Mathf.Clamp(fThrottle, -1.0f, 1.0f);
+		m_fThrottle = Mathf.Max(fThrottle, -1.0f);
 		m_fSteer = fSteer;
 		m_bHandbrake = bHandbrake;
 	}
@@ -833,6 +836,11 @@ public class CarPhysics : MonoBehaviour
 		if (m_driveAI != null)
 		{
 			m_driveAI.OnCollisionDeath(data);
+			// A crash that sends it to its death throes (a takedown, a flip) wrecks it.
+			if (m_driveAI.DriveState == DriveAI.EDriveState.k_eDying)
+			{
+				Kill(EDeathType.k_eNone);
+			}
 		}
 	}
 
@@ -841,7 +849,13 @@ public class CarPhysics : MonoBehaviour
 		GameObject oOther = trigger.gameObject;
 		if (CollisionUtilities.IsProjectileCollision(oOther))
 		{
-			TakeDamage(GetHealthChunk(), m_transform.position - oOther.transform.position);
+			// A blast reaches the body and each wheel at once: it hurts once.
+			if (oOther != m_oLastProjectile || Time.frameCount != m_nLastProjectileFrame)
+			{
+				m_oLastProjectile = oOther;
+				m_nLastProjectileFrame = Time.frameCount;
+				TakeDamage(GetHealthChunk(), m_transform.position - oOther.transform.position);
+			}
 		}
 		else if (oOther.layer == CollisionLayers.k_nSpikeStrip && !m_bTakenSpikeStripDamage && !m_bImmuneToSpikeStrips && m_bIsAlive && IsLandVehicle)
 		{
