@@ -1,6 +1,7 @@
 /*
  * The design data for how a run gets harder: timelines, by seconds of progression, of the cop
- * attackers (wave size, spawn delays, hover times), which attacker prefab to use, and how often
+ * attackers (wave size, spawn delays, hover times), which attacker prefab to use (at the maximum
+ * wanted level, the max-wanted ones), and how often
  * SWAT cars, choppers, roadblocks and spike strips come, each with the player level (and car
  * tier) they need. Progression time runs while started and is paused for river crossings; moving
  * to another timeline entry, or setting the time, raises ProgressionTimeChanged. The data ships in
@@ -217,6 +218,7 @@ public class ProgressionData : MonoBehaviour
 		List<RoadblockEntry> roadblocks = new List<RoadblockEntry>();
 		List<SpikeStripEntry> spikeStrips = new List<SpikeStripEntry>();
 
+		bool bMaxWanted = ZalnoviaSingleton<GameManager>.Exists && ZalnoviaSingleton<GameManager>.Get.IsMaxWantedLevel;
 		TextAsset oData = Resources.Load(k_sDataPath, typeof(TextAsset)) as TextAsset;
 		string[] lines = (oData != null) ? oData.text.Split('\n') : new string[0];
 		foreach (string sLine in lines)
@@ -234,6 +236,12 @@ public class ProgressionData : MonoBehaviour
 						m_attackHoverTime = Float(f[5]), m_approachHoverTime = Float(f[6]), m_attackSignalTime = Float(f[7]) });
 					break;
 				case "prefab":
+				case "maxwanted":
+					// At the maximum wanted level the max-wanted prefabs stand in for the others.
+					if ((f[0] == "maxwanted") != bMaxWanted)
+					{
+						break;
+					}
 					prefabs.Add(new AttackerPrefabEntry { m_fTime = fTime, m_requiredPlayerLevel = int.Parse(f[2]),
 						m_sPlayerVehiclePrefabToMatch = (f[3] == "-") ? null : f[3], m_sPrefabName = f[4] });
 					break;
