@@ -411,8 +411,9 @@ public class LevelManager : MonoBehaviour
 	}
 
 	/// <summary>
-	/// Banks the run: smash runs pay the TV rating as smash bucks and count towards the run
-	/// stats, a tutorial run marks the tutorial done, and the objectives it completed are scored.
+	/// Banks the run: smash runs pay the TV rating as smash bucks, count towards the run stats
+	/// and raise the wanted level, a tutorial run marks the tutorial done, and the objectives it
+	/// completed are scored.
 	/// </summary>
 	private void EndRun()
 	{
@@ -428,6 +429,8 @@ public class LevelManager : MonoBehaviour
 			ZalnoviaSingleton<ZalnoviaStore>.Get.CurrencyAddToBalance(k_sSmashBucks, nSmashBucks, true);
 			stats.IncrementInt("TotalSmashBucksEarned", nSmashBucks);
 			stats.IncrementInt("SmashRunsCompletedSinceFirstTimeRaceWin", 1);
+			// A star more (to the maximum), worn off from now on.
+			ZalnoviaSingleton<GameManager>.Get.WantedLevel++;
 		}
 
 		ObjectivesManager objectives = ZalnoviaSingleton<ObjectivesManager>.Get;
