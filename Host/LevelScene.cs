@@ -24,6 +24,7 @@ public static partial class Scenes
 		track.AddComponent<TileSetStreamer>().m_tileSetScenes = new[] { k_sLandSet, k_sLakeSet };
 		track.AddComponent<TrackRandomiserBranching>().m_blockerPrefab = "Blocker";
 		new GameObject("TrafficManager").AddComponent<TrafficManager>();
+		BuildPolice();
 
 		GameObject ui = new GameObject("HUD");
 		ui.AddComponent<UIZalnoviaRoot>();
@@ -62,6 +63,7 @@ public static partial class Scenes
 	static void RegisterPrefabs()
 	{
 		RegisterTrack();
+		RegisterPolice();
 		UnityPlayer.RegisterResource("Audio", () =>
 		{
 			GameObject audio = new GameObject("Audio");
@@ -90,6 +92,7 @@ public static partial class Scenes
 		car.AddComponent<CarSound>();
 		car.AddComponent<ControlManager>();
 		car.AddComponent<TouchRamControl>();
+		car.AddComponent<AttackSlotManager>();
 		return car;
 	}
 
