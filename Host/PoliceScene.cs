@@ -34,7 +34,11 @@ public static partial class Scenes
 		UnityPlayer.RegisterResource("SWATVan", () => CopCar("SWATVan", true));
 		UnityPlayer.RegisterResource("PoliceChopper", Chopper);
 		UnityPlayer.RegisterResource("ChopperMissile", Missile);
-		UnityPlayer.RegisterResource("MissileTrail", () => Effect("MissileTrail"));
+		foreach (string sEffect in new[] { "MissileTrail", "MissileLaunch", "MissileImpact", "RoadblockImpactLow", "RoadblockImpactMedium", "RoadblockImpactHigh", "RoadblockExplosion" })
+		{
+			string sName = sEffect;
+			UnityPlayer.RegisterResource(sName, () => Effect(sName));
+		}
 		UnityPlayer.RegisterResource("MissileTargetReticule", () =>
 		{
 			GameObject reticule = new GameObject("MissileTargetReticule");
@@ -85,6 +89,7 @@ public static partial class Scenes
 		chopper.AddComponent<CarPhysics>().m_eVehicleType = CarPhysics.EVehicleType.k_eChopper;
 		ChopperAI ai = chopper.AddComponent<ChopperAI>();
 		ai.m_sMissilePrefabName = "ChopperMissile";
+		ai.m_sMissileParticleName = "MissileLaunch";
 		ai.m_tMissileLaunchers = new Transform[2];
 		for (int i = 0; i < 2; i++)
 		{
@@ -109,6 +114,7 @@ public static partial class Scenes
 		ProjectileController projectile = missile.AddComponent<ProjectileController>();
 		projectile.m_sTrailParticleName = "MissileTrail";
 		projectile.m_sTargetReticuleName = "MissileTargetReticule";
+		projectile.m_sImpactParticleName = "MissileImpact";
 		projectile.m_fImpactRadius = 3f;
 		Art(missile, new Vector3(0.5f, 0.5f, 1.5f));
 		return missile;
@@ -125,15 +131,19 @@ public static partial class Scenes
 		return barrier;
 	}
 
-	// A parked vehicle that takes damage and explodes (a roadblock car, a cutscene's cop); it stays
-	// where it is put (no gravity, as nothing holds it on the road).
+	// A parked vehicle that takes damage and explodes (a roadblock car, a cutscene's cop), with the
+	// effects it plays; it stays where it is put (no gravity, as nothing holds it on the road).
 	static GameObject Destructible(string sName, int nLayer)
 	{
 		GameObject car = new GameObject(sName);
 		car.layer = nLayer;
 		car.AddComponent<Rigidbody>().useGravity = false;
 		car.AddComponent<BoxCollider>().size = new Vector3(2f, 1.5f, 4.5f);
-		car.AddComponent<VehicleDamageController>();
+		VehicleDamageController damage = car.AddComponent<VehicleDamageController>();
+		damage.m_sImpactLowName = "RoadblockImpactLow";
+		damage.m_sImpactMediumName = "RoadblockImpactMedium";
+		damage.m_sImpactHighName = "RoadblockImpactHigh";
+		damage.m_sExplosionName = "RoadblockExplosion";
 		Art(car, new Vector3(2f, 1.5f, 4.5f));
 		return car;
 	}
