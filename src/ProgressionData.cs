@@ -1,11 +1,11 @@
 /*
  * The design data for how a run gets harder: timelines, by seconds of progression, of the cop
  * attackers (wave size, spawn delays, hover times), which attacker prefab to use (at the maximum
- * wanted level, the max-wanted ones), and how often
- * SWAT cars, choppers, roadblocks and spike strips come, each with the player level (and car
- * tier) they need. Progression time runs while started and is paused for river crossings; moving
- * to another timeline entry, or setting the time, raises ProgressionTimeChanged. The data ships in
- * Resources/ProgressionData.txt (format in that file). One lives in each game level.
+ * wanted level, the max-wanted ones), and how often SWAT cars, choppers, roadblocks and spike
+ * strips come, each with the player level (and car tier) they need. Progression time runs while
+ * started and is paused for river crossings; moving to another timeline entry, or setting the
+ * time, raises ProgressionTimeChanged. The data ships in Resources/ProgressionData.txt (format in
+ * that file). One lives in each game level.
  */
 using UnityEngine;
 using System;
