@@ -24,6 +24,7 @@ public static partial class Scenes
 		track.AddComponent<TileSetStreamer>().m_tileSetScenes = new[] { k_sLandSet, k_sLakeSet };
 		track.AddComponent<TrackRandomiserBranching>().m_blockerPrefab = "Blocker";
 		new GameObject("TrafficManager").AddComponent<TrafficManager>();
+		BuildPolice();
 
 		GameObject ui = new GameObject("HUD");
 		ui.AddComponent<UIZalnoviaRoot>();
@@ -65,6 +66,7 @@ public static partial class Scenes
 		RegisterTrack();
 		RegisterPowers();
 		RegisterRace();
+		RegisterPolice();
 		UnityPlayer.RegisterResource("Audio", () =>
 		{
 			GameObject audio = new GameObject("Audio");
@@ -94,6 +96,7 @@ public static partial class Scenes
 		car.AddComponent<ControlManager>();
 		car.AddComponent<TouchRamControl>();
 		PowersCar(car);
+		car.AddComponent<AttackSlotManager>();
 		return car;
 	}
 

@@ -137,12 +137,6 @@ public static partial class Scenes
 			Art(target, new Vector3(10f, 10f, 10f));
 			return target;
 		});
-		// The race modes switch the attackers off on the level's AttackAIManager (off itself in a
-		// race); until the police give the level one with its attackers, one stands here, off.
-		if (GameManager.Get.IsInRaceMode() && UnityEngine.Object.FindObjectOfType(typeof(AttackAIManager)) == null)
-		{
-			new GameObject("AttackAIManager").AddComponent<AttackAIManager>().enabled = false;
-		}
 
 		GameObject root = hud.m_hudRoot;
 		hud.m_raceStart = Node(root, "RaceStart");

@@ -162,6 +162,7 @@ public static partial class Scenes
 			section.CalcDimensions();
 			road.isTrigger = true;
 			section.gameObject.AddComponent<MeshRenderer>();
+			section.CalcDimensions();
 			section.m_tile = tile;
 			section.m_exitType = (TrackTile.EAnchorType)a;
 			section.m_nIndex = n;
@@ -187,6 +188,7 @@ public static partial class Scenes
 
 			AttackAISpawnPoint spawn = Add<AttackAISpawnPoint>(go, k_sAnchorName[a] + "SpawnPoint");
 			spawn.transform.localPosition = vDir * (k_fTileSize * 0.4f) + Vector3.Cross(Vector3.up, vDir) * (k_fRoadWidth * 0.25f);
+			spawn.transform.localRotation = Quaternion.LookRotation(-vDir);
 			spawn.m_isOnLand = !bWater || anchor.m_bTransition;
 			n++;
 		}
