@@ -8,6 +8,9 @@ namespace UnityEngine
 		static int s_nSeed;
 		static uint s_x, s_y, s_z, s_w;
 
+		// Seeded at start as UnityPlayer.Reset seeds it: an all-zero xorshift state only ever gives 0.
+		static Random() { seed = 0; }
+
 		public static int seed
 		{
 			get { return s_nSeed; }
