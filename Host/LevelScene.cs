@@ -57,11 +57,13 @@ public static partial class Scenes
 		hud.m_damageBarFillSprite = Sprite(hud.m_damageBar, "DamageBarFill", "DamageBarFill");
 		hud.m_damageChunks = new GameObject[0];
 		DebugTools();
+		VehicleSwap();
 	}
 
 	static void RegisterPrefabs()
 	{
 		RegisterTrack();
+		RegisterSwapPrefabs();
 		UnityPlayer.RegisterResource("Audio", () =>
 		{
 			GameObject audio = new GameObject("Audio");
@@ -87,9 +89,10 @@ public static partial class Scenes
 		CarPhysics carPhysics = car.AddComponent<CarPhysics>();
 		carPhysics.m_tFrontWheels = new[] { Wheel(car, "WheelFrontLeft", -0.8f, 1.3f), Wheel(car, "WheelFrontRight", 0.8f, 1.3f) };
 		carPhysics.m_tRearWheels = new[] { Wheel(car, "WheelRearLeft", -0.8f, -1.3f), Wheel(car, "WheelRearRight", 0.8f, -1.3f) };
-		car.AddComponent<CarSound>();
+		EngineSound(car);
 		car.AddComponent<ControlManager>();
 		car.AddComponent<TouchRamControl>();
+		car.AddComponent<TouchPowerupControl>();
 		return car;
 	}
 

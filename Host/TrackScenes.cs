@@ -236,6 +236,7 @@ public static partial class Scenes
 		if (nTransitionMask != 0 || nAnchors == 4)
 		{
 			VehicleSwapPoint swap = Add<VehicleSwapPoint>(go, "VehicleSwapPoint");
+			swap.transform.localRotation = qAlong;
 			swap.m_eVehicleType = nTransitionMask != 0 ? VehicleSwapManager.EVehicleType.k_eBoat : VehicleSwapManager.EVehicleType.k_eBonus;
 			tile.m_vehicleSwapPoints = new VehicleSwapPoint[] { swap };
 		}

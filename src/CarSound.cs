@@ -3,7 +3,8 @@
  * pitch rising with the speed through the gears), the tyre skid loop and the ram hit. The speed
  * comes from the rigidbody, or from FakeVelocity while something else moves a kinematic car. An
  * engine marked DontUnloadEngine outlives its car and is picked up by the next car using the same
- * engine prefab.
+ * engine prefab. The engine is silent while its car is hidden (a vehicle swapped out), so one engine
+ * plays across a swap.
  */
 using UnityEngine;
 
@@ -72,6 +73,22 @@ public class CarSound : MonoBehaviour
 			m_engineSource.loop = true;
 			m_engineSource.pitch = m_fIdlePitch;
 			m_engineSource.Play();
+		}
+	}
+
+	void OnEnable()
+	{
+		if (m_engineSource != null)
+		{
+			m_engineSource.Play();
+		}
+	}
+
+	void OnDisable()
+	{
+		if (m_engineSource != null)
+		{
+			m_engineSource.Stop();
 		}
 	}
 

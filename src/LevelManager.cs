@@ -476,6 +476,11 @@ public class LevelManager : MonoBehaviour
 		if (m_player1CarPhysics != null)
 			m_player1CarPhysics.Revive(nHealth);
 
+		// The new vehicle steers with the chosen controls, as player 1 did from the start.
+		ControlManager controlManager = newPlayer.GetComponent<ControlManager>();
+		if (controlManager != null)
+			controlManager.SelectControlType(ZalnoviaSingleton<GameManager>.Get.ControlType);
+
 		oldPlayer.SetActive(false);
 
 		if (m_cameraScript != null)

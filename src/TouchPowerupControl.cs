@@ -79,6 +79,12 @@ public class TouchPowerupControl : MonoBehaviour
 			m_activeCarPowerup = new CarPowerupBoost( m_gameObject, 1 );
 		 }
 		
+		// TANK SHOT: the tank from the bonus drop fires shells.
+		else if(GetComponent<CarPhysics>().VehicleType == CarPhysics.EVehicleType.k_eTank)
+		 {
+			m_activeCarPowerup = new CarPowerupTankShot( m_gameObject, m_nNumPowerupUses );
+		 }
+		
 		// RAM.
 		else if(ZalnoviaSingleton<GameManager>.Get.DoesPlayerHavePower( GameManager.EPowerType.k_eCarPowerupRam ))
 		 {
