@@ -59,6 +59,7 @@ public static partial class Scenes
 		hud.m_damageChunks = new GameObject[0];
 		DebugTools();
 		RaceModes(rig, ingameHUD, hud);
+		VehicleSwap();
 	}
 
 	static void RegisterPrefabs()
@@ -67,6 +68,7 @@ public static partial class Scenes
 		RegisterPowers();
 		RegisterRace();
 		RegisterPolice();
+		RegisterSwapPrefabs();
 		UnityPlayer.RegisterResource("Audio", () =>
 		{
 			GameObject audio = new GameObject("Audio");
@@ -92,7 +94,7 @@ public static partial class Scenes
 		CarPhysics carPhysics = car.AddComponent<CarPhysics>();
 		carPhysics.m_tFrontWheels = new[] { Wheel(car, "WheelFrontLeft", -0.8f, 1.3f), Wheel(car, "WheelFrontRight", 0.8f, 1.3f) };
 		carPhysics.m_tRearWheels = new[] { Wheel(car, "WheelRearLeft", -0.8f, -1.3f), Wheel(car, "WheelRearRight", 0.8f, -1.3f) };
-		car.AddComponent<CarSound>();
+		EngineSound(car);
 		car.AddComponent<ControlManager>();
 		car.AddComponent<TouchRamControl>();
 		PowersCar(car);
