@@ -4,9 +4,10 @@ namespace UnityEngine
 {
 	public class ParticleSystem : Component
 	{
-		bool m_bPlaying = true;
+		bool m_bPlayed, m_bStopped;
 		double m_dPlayStart;
 
+		public bool playOnAwake = true;
 		public bool loop = true;
 		public bool enableEmission = true;
 		public float duration = 5f;
@@ -16,16 +17,17 @@ namespace UnityEngine
 		public float playbackSpeed = 1f;
 
 		// A system that does not loop stops playing once its duration and its particles' lifetime are over.
-		public bool isPlaying { get { return m_bPlaying && (loop || time < duration + startLifetime); } }
+		public bool isPlaying { get { return Playing && (loop || time < duration + startLifetime); } }
+		bool Playing { get { return !m_bStopped && (m_bPlayed || playOnAwake); } }
 		public float time
 		{
-			get { return m_bPlaying ? (float)(Time.ms_dTime - m_dPlayStart) * playbackSpeed : 0f; }
+			get { return Playing ? (float)(Time.ms_dTime - m_dPlayStart) * playbackSpeed : 0f; }
 			set { m_dPlayStart = Time.ms_dTime - value / (playbackSpeed > 0f ? playbackSpeed : 1f); }
 		}
 
 		// These act on the system and the systems of its children, as the engine's do by default.
-		public void Play() { Each(p => { if (!p.isPlaying) { p.m_dPlayStart = Time.ms_dTime; p.m_bPlaying = true; } }); }
-		public void Stop() { Each(p => p.m_bPlaying = false); }
+		public void Play() { Each(p => { if (!p.isPlaying) { p.m_dPlayStart = Time.ms_dTime; p.m_bPlayed = true; p.m_bStopped = false; } }); }
+		public void Stop() { Each(p => p.m_bStopped = true); }
 		public void Clear() { }
 
 		void Each(System.Action<ParticleSystem> action)

@@ -15,6 +15,36 @@ namespace UnityEngine
 		public int lightmapIndex = -1;
 
 		public bool isVisible { get { return enabled && gameObject.activeInHierarchy; } }
+		bool m_bInView;
+
+		// After LateUpdate, as the engine's culling does: a renderer that comes into an enabled camera's
+		// view gets OnBecameVisible, one that leaves it OnBecameInvisible, and each one in view
+		// OnWillRenderObject.
+		internal static void Cull()
+		{
+			List<Plane[]> frusta = new List<Plane[]>();
+			foreach (Object o in UnityPlayer.FindActive(typeof(Camera)))
+			{
+				if (((Camera)o).enabled) frusta.Add(GeometryUtility.CalculateFrustumPlanes((Camera)o));
+			}
+			foreach (Object o in UnityPlayer.FindAll(typeof(Renderer)))
+			{
+				Renderer r = (Renderer)o;
+				if (r.gameObject.m_bAsset) continue;
+				bool bInView = false;
+				if (r.enabled && r.gameObject.activeInHierarchy)
+				{
+					Bounds b = r.bounds;
+					foreach (Plane[] planes in frusta) bInView |= GeometryUtility.TestPlanesAABB(planes, b);
+				}
+				if (bInView != r.m_bInView)
+				{
+					r.m_bInView = bInView;
+					r.gameObject.SendMessage(bInView ? "OnBecameVisible" : "OnBecameInvisible", SendMessageOptions.DontRequireReceiver);
+				}
+				if (bInView) r.gameObject.SendMessage("OnWillRenderObject", SendMessageOptions.DontRequireReceiver);
+			}
+		}
 		public Material sharedMaterial
 		{
 			get { return m_materials.Length > 0 ? m_materials[0] : null; }

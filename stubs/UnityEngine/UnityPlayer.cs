@@ -1,6 +1,6 @@
 // Stand-in for the Unity engine: UnityPlayer plays the Unity player's part for the host program and
 // the tests: the registries of scenes and resources, the objects alive, and the frame loop
-// (fixed steps, Update, coroutines, LateUpdate, end of frame, destroys, level loads).
+// (fixed steps, Update, coroutines, LateUpdate, culling, end of frame, destroys, level loads).
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -93,6 +93,7 @@ namespace UnityEngine
 			foreach (MonoBehaviour mb in Snapshot()) if (Ticks(mb)) Call(mb, Lifecycle.Get(mb.GetType()).Update);
 			ResumeCoroutines(IsDueAfterUpdate);
 			foreach (MonoBehaviour mb in Snapshot()) if (Ticks(mb)) Call(mb, Lifecycle.Get(mb.GetType()).LateUpdate);
+			Renderer.Cull();
 			ms_bEndOfFrame = true;
 			ResumeCoroutines(c => c.m_wait is WaitForEndOfFrame && c.m_nFrame <= Time.ms_nFrameCount);
 			ms_bEndOfFrame = false;

@@ -14,6 +14,17 @@ namespace UnityEngine
 			return CalculateFrustumPlanes(proj * worldToCamera);
 		}
 
+		// Whether the box is inside or crosses every plane (normals pointing in).
+		public static bool TestPlanesAABB(Plane[] planes, Bounds bounds)
+		{
+			foreach (Plane p in planes)
+			{
+				Vector3 n = p.normal;
+				if (p.GetDistanceToPoint(bounds.center) + Vector3.Dot(bounds.extents, new Vector3(Mathf.Abs(n.x), Mathf.Abs(n.y), Mathf.Abs(n.z))) < 0f) return false;
+			}
+			return true;
+		}
+
 		public static Plane[] CalculateFrustumPlanes(Matrix4x4 worldToProjection)
 		{
 			Plane[] planes = new Plane[6];
