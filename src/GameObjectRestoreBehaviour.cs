@@ -1,9 +1,9 @@
 /*
- * Saves a whole object as it is (its position and rotation, every child's local pose and active
- * state, its rigidbodies' kinematic state, and the state of every RestoreBehaviour in it) and puts
- * it all back on restore, so pooled props, missiles and obstacles can be reused as new. The
- * object's position and rotation on restore can be moved beforehand with RestorePosition and
- * RestoreRotation.
+ * Saves a whole object as it is (its position and rotation in its parent's space, the world's when
+ * it has none; every child's local pose and active state, its rigidbodies' kinematic state, and the
+ * state of every RestoreBehaviour in it) and puts it all back on restore, so pooled props, missiles
+ * and obstacles can be reused as new. The object's position and rotation on restore can be moved
+ * beforehand with RestorePosition and RestoreRotation: a tile's props are placed on the tile so.
  */
 using UnityEngine;
 
@@ -47,8 +47,8 @@ public class GameObjectRestoreBehaviour : RestoreBehaviour
 	public override void SaveState()
 	{
 		Transform tRoot = transform;
-		m_vRestorePosition = tRoot.position;
-		m_qRestoreRotation = tRoot.rotation;
+		m_vRestorePosition = tRoot.localPosition;
+		m_qRestoreRotation = tRoot.localRotation;
 
 		m_tChildren = GetComponentsInChildren<Transform>(true);
 		int nNumChildren = m_tChildren.Length;
@@ -96,8 +96,8 @@ public class GameObjectRestoreBehaviour : RestoreBehaviour
 			}
 			tChild.localScale = m_vLocalScales[i];
 		}
-		tRoot.position = m_vRestorePosition;
-		tRoot.rotation = m_qRestoreRotation;
+		tRoot.localPosition = m_vRestorePosition;
+		tRoot.localRotation = m_qRestoreRotation;
 
 		for (int i = 0; i < m_rigidbodies.Length; ++i)
 		{
