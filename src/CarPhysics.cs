@@ -8,10 +8,10 @@
  * with proportional steering; sideways sliding is damped by the grip.
  * Land vehicles drive while their GroundDetector children are on a drivable surface and fall once
  * off it for a moment; falling too far kills them. Health is 100, lost a chunk a hit (hits by a
- * ramming or fast vehicle, head-on crashes, projectiles, a spike strip once); at none the vehicle
- * explodes. Every collision is recorded as LastCollisionData and handed to DriveAI, which decides
- * whether an AI car dies of it. The settings that controls and deaths change are backed up in
- * Start and put back by RestoreSettings.
+ * ramming or fast vehicle, head-on crashes into the scenery or a prop too strong to break,
+ * projectiles, a spike strip once); at none the vehicle explodes. Every collision is recorded as
+ * LastCollisionData and handed to DriveAI, which decides whether an AI car dies of it. The
+ * settings that controls and deaths change are backed up in Start and put back by RestoreSettings.
  */
 using UnityEngine;
 
@@ -586,6 +586,7 @@ public class CarPhysics : MonoBehaviour
 		if (m_carVFX != null)
 		{
 			m_carVFX.EmitEngineEffects(m_nHealth, GetHealthChunk(), m_fFireHealthThreshold, m_bFellIntoWater);
+			m_carVFX.EnableBoost(IsBoosting);
 		}
 	}
 
@@ -818,8 +819,10 @@ public class CarPhysics : MonoBehaviour
 			data.m_eCollisionTarget = ECollisionTarget.k_eRoadBlockCar;
 		}
 
+		// Head on into the scenery, or into a prop too strong for this vehicle to break.
+		PropDamageController oProp = oOther.GetComponent<PropDamageController>();
 		data.m_bCollisionHeadOnHit = data.m_eCollisionTarget == ECollisionTarget.k_eNone
-			&& oOther.layer == CollisionLayers.k_nCollision
+			&& (oOther.layer == CollisionLayers.k_nCollision || (oProp != null && oProp.Unbreakable && !oProp.TemporarilyWeakend))
 			&& data.m_eCollisionSide == ECollisionSide.k_eFront
 			&& data.m_fRelativeSpeed >= m_fDamageImpactSpeed;
 		bDamaging |= data.m_bCollisionHeadOnHit;
