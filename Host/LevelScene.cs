@@ -19,6 +19,7 @@ public static partial class Scenes
 		GameObject camera = Node(rig, "Camera");
 		camera.tag = "MainCamera";
 		camera.AddComponent<Camera>();
+		LevelEffects(rig, camera);
 		new GameObject("ProgressionData").AddComponent<ProgressionData>();
 		GameObject track = new GameObject("Track");
 		track.AddComponent<TileSetStreamer>().m_tileSetScenes = new[] { k_sLandSet, k_sLakeSet };
@@ -62,6 +63,7 @@ public static partial class Scenes
 	static void RegisterPrefabs()
 	{
 		RegisterTrack();
+		RegisterProps();
 		UnityPlayer.RegisterResource("Audio", () =>
 		{
 			GameObject audio = new GameObject("Audio");
@@ -90,6 +92,7 @@ public static partial class Scenes
 		car.AddComponent<CarSound>();
 		car.AddComponent<ControlManager>();
 		car.AddComponent<TouchRamControl>();
+		CarSmashing(car);
 		return car;
 	}
 

@@ -6,7 +6,7 @@
 // centre a drivable ground strip and a road section, joined by the centre junction. Land tiles stand
 // at drive height over a drop; lake tiles are water at the water mesh height, and the shores lead
 // from a land anchor (their transition anchor) to the water. Tiles carry the points that the police,
-// obstacles, swaps and camera read. Art is blank.
+// obstacles, swaps and camera read, and their props (PropsScene.cs). Art is blank.
 using System;
 using System.Reflection;
 using UnityEngine;
@@ -59,10 +59,7 @@ public static partial class Scenes
 			{
 				tileSet.m_tileSceneIndices[i] = i;
 			}
-			tileSet.m_propLoadType = TileSet.PropLoadType.k_eLocal;
-			tileSet.m_propPrefabs = new GameObject[0];
-			tileSet.m_propPools = new PropPool[0];
-			tileSet.m_propPoolSizes = new int[0];
+			PropPools(tileSet);
 			tileSet.m_trafficPrefabs = new GameObject[0];
 			tileSet.m_trafficPools = new ObjectPool[0];
 		});
@@ -76,7 +73,7 @@ public static partial class Scenes
 				part.m_nIndex = 0;
 				GameObject trees = Node(part.gameObject, "Trees");
 				trees.transform.localPosition = new Vector3(35f, 0f, 35f);
-				Art(trees, new Vector3(20f, 15f, 20f));
+				TreeKinds(trees);
 				new GameObject("SplitWrapper").AddComponent<SplitWrapper>().m_splitter = part;
 			});
 		}
@@ -245,12 +242,7 @@ public static partial class Scenes
 		BoxCollider cellBox = cell.gameObject.AddComponent<BoxCollider>();
 		cellBox.size = box.size;
 		cellBox.isTrigger = true;
-		tile.m_propRoot = Node(go, "Props");
-		tile.m_props = new GameObject[0];
-		tile.m_dynamicProps = new TrackTile.Prop[0];
-		tile.m_propTree = PropTree(0);
-		tile.m_telegraphWires = new TelegraphWire[0];
-		tile.m_propClusters = new PropCluster[0];
+		TileProps(tile);
 		tile.m_introCutscenes = new Cutscene[0];
 		tile.m_splitters = new TileSplitter[] { Add<TileSplitter>(go, "SceneryPart") };
 		tile.m_splitters[0].m_nIndex = 0;
