@@ -19,6 +19,7 @@ public static partial class Scenes
 		GameObject camera = Node(rig, "Camera");
 		camera.tag = "MainCamera";
 		camera.AddComponent<Camera>();
+		LevelEffects(rig, camera);
 		new GameObject("ProgressionData").AddComponent<ProgressionData>();
 		GameObject track = new GameObject("Track");
 		track.AddComponent<TileSetStreamer>().m_tileSetScenes = new[] { k_sLandSet, k_sLakeSet };
@@ -69,6 +70,7 @@ public static partial class Scenes
 		RegisterRace();
 		RegisterPolice();
 		RegisterSwapPrefabs();
+		RegisterProps();
 		UnityPlayer.RegisterResource("Audio", () =>
 		{
 			GameObject audio = new GameObject("Audio");
@@ -89,7 +91,7 @@ public static partial class Scenes
 	{
 		GameObject car = new GameObject(sName);
 		car.layer = CollisionLayers.k_nPlayer;
-		car.AddComponent<Rigidbody>().mass = 1000f;
+		car.AddComponent<Rigidbody>();
 		car.AddComponent<BoxCollider>().size = new Vector3(2f, 1.5f, 4f);
 		CarPhysics carPhysics = car.AddComponent<CarPhysics>();
 		carPhysics.m_tFrontWheels = new[] { Wheel(car, "WheelFrontLeft", -0.8f, 1.3f), Wheel(car, "WheelFrontRight", 0.8f, 1.3f) };
@@ -99,6 +101,7 @@ public static partial class Scenes
 		car.AddComponent<TouchRamControl>();
 		PowersCar(car);
 		car.AddComponent<AttackSlotManager>();
+		CarSmashing(car);
 		return car;
 	}
 
