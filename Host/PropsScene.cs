@@ -280,7 +280,7 @@ public static partial class Scenes
 		else if (bLand && tile.m_nNumAnchors == 2)
 		{
 			PlaceProp(props, k_nPortaloo, vArms * 10f, Quaternion.identity, -1);
-			PlaceProp(props, k_nParkedCar, vFirstArm * 40f + Vector3.Cross(Vector3.up, vFirstArm) * 10f, Quaternion.LookRotation(vFirstArm), -1);
+			PlaceProp(props, k_nParkedCar, vFirstArm * 25f + Vector3.Cross(Vector3.up, vFirstArm) * 10f, Quaternion.LookRotation(vFirstArm), -1);
 		}
 		else if (bLand)
 		{

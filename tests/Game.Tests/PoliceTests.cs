@@ -14,6 +14,8 @@ public class PoliceTests
 		Prefs.Get.Clear();
 		ZalnoviaPlayerPrefs.SetInt("PlayerRank", nRank);
 		ZalnoviaPlayerPrefs.SetInt("WantedLevel", nWantedLevel);
+		// The flags as the cleared save has them (an earlier test may have left them set), then done.
+		Tutorial.ResetProgress();
 		Tutorial.CompletedRun1 = Tutorial.CompletedRun2 = true;
 		GameManager.Get.CurrentVehicle = 0;
 		Scenes.Register();
@@ -123,6 +125,8 @@ public class PoliceTests
 		UnityPlayer.Reset();
 		Prefs.Get.Clear();
 		ZalnoviaPlayerPrefs.SetInt("PlayerRank", 5);
+		// The flags as the cleared save has them (an earlier test may have left them set), then done.
+		Tutorial.ResetProgress();
 		Tutorial.CompletedRun1 = Tutorial.CompletedRun2 = true;
 		GameManager.Get.CurrentVehicle = 0;
 		Scenes.Register();
@@ -170,16 +174,30 @@ public class PoliceTests
 	{
 		GameObject player = StartLevel();
 		CarPhysics carPhysics = player.GetComponent<CarPhysics>();
+		// No cops: only the roadblock and the spikes meet the car.
+		AttackAIManager.Get.SpawnAttackers = false;
 		HoldTouch();
 		UnityPlayer.Run(2);
-		// Late in a run both come every other tile; the tile two ahead of the start has both.
+		// Late in a run both come every other tile: tiles are entered until the straight north of
+		// the car's tile has both.
 		ProgressionData.Get.ProgressionTime = 140f;
-		TrackTile tile = EnterNextTile();
 		ObstaclesManager.RoadblockInstance roadblock = ObstaclesManager.Get.RoadblockInstances[0];
 		ObstaclesManager.SpikeStripInstance spikes = ObstaclesManager.Get.SpikeStripInstances[0];
-		TrackTile ahead = tile.GetAttachedTile(TrackTile.EAnchorType.k_eNorth);
+		TrackTile ahead = null;
+		for (int i = 0; i < 6 && (ahead == null || roadblock.Tile != ahead); i++)
+		{
+			ahead = EnterNextTile().GetAttachedTile(TrackTile.EAnchorType.k_eNorth);
+		}
 		Assert.Same(ahead, roadblock.Tile);
 		Assert.Same(ahead, spikes.Tile);
+		// Its cones cleared from the car's way: the barrier's points are all that it scores there.
+		foreach (GameObject prop in ahead.m_props)
+		{
+			if (prop != null && prop.name.StartsWith("Cone"))
+			{
+				prop.SetActive(false);
+			}
+		}
 		RoadblockPoint point = ahead.RoadblockPoints[0];
 		Assert.Equal(point.m_roadblockBarrierPoint.transform.position, roadblock.Barriers[0].transform.position);
 		Assert.Equal(point.m_roadblockVehiclePoints[1].transform.position, roadblock.Vehicles[1].transform.position);

@@ -8,13 +8,17 @@ using Xunit;
 
 public class PropsTests
 {
-	// A run's quick start in the given vehicle, set going (no touch held).
+	// A run's quick start in the given vehicle, set going (no touch held). The vehicle's powers are
+	// taken away: with one, a touch let go starts its targeting in slow motion.
 	static GameObject StartLevel(int nVehicle)
 	{
 		UnityPlayer.Reset();
 		Prefs.Get.Clear();
+		// The flags as the cleared save has them (an earlier test may have left them set), then done.
+		Tutorial.ResetProgress();
 		Tutorial.CompletedRun1 = Tutorial.CompletedRun2 = true;
 		GameManager.Get.CurrentVehicle = nVehicle;
+		GameManager.Get.GetCurrentVehicleDef().m_powers = new GameManager.EPowerType[0];
 		Scenes.Register();
 		Application.LoadLevel("ForestMountainMaster");
 		UnityPlayer.Run(15);
@@ -22,6 +26,19 @@ public class PropsTests
 		UnityPlayer.Run(3);
 		Assert.Equal(LevelManager.ELevelState.k_ePlaying, LevelManager.State);
 		return LevelManager.GetPlayer1();
+	}
+
+	// The car put on the north-south straight the quick start places at the start (tile 1 of the
+	// land set: the start tile or the one north of it), as driving there would: its poles, wire and
+	// hedge in view.
+	static TrackTile EnterStraight()
+	{
+		TrackTile tile = TileSetStreamer.Get.TileSets[0].Tiles[1];
+		Assert.True(tile.IsActive && tile.m_nAnchorMask == 9);
+		LevelManager.GetPlayer1().transform.position = tile.transform.position;
+		UnityPlayer.Run(10);
+		Assert.Same(tile, TileRandomiser.Get.CurrentTile);
+		return tile;
 	}
 
 	static T PlacedProp<T>(TrackTile tile, string sName) where T : Component
@@ -65,7 +82,7 @@ public class PropsTests
 		// The sedan (strength 2) against a utility pole (4): the pole is held fast, shows the
 		// hit-me-later icon, and the head-on hit costs the car a health chunk.
 		GameObject car = StartLevel(0);
-		PropDamageController pole = PlacedProp<PropDamageController>(TileRandomiser.Get.CurrentTile, "UtilityPole");
+		PropDamageController pole = PlacedProp<PropDamageController>(EnterStraight(), "UtilityPole");
 		Assert.True(pole.Unbreakable);
 		Assert.StartsWith("HitMeLaterIcon", IconOver(pole).name);
 		Ram(car, pole, Vector3.forward);
@@ -75,7 +92,7 @@ public class PropsTests
 
 		// The monster truck (8) breaks it, scores its points and is not hurt.
 		car = StartLevel(2);
-		pole = PlacedProp<PropDamageController>(TileRandomiser.Get.CurrentTile, "UtilityPole");
+		pole = PlacedProp<PropDamageController>(EnterStraight(), "UtilityPole");
 		Assert.False(pole.Unbreakable);
 		Assert.StartsWith("HitMeIcon", IconOver(pole).name);
 		Ram(car, pole, Vector3.forward);
@@ -90,7 +107,7 @@ public class PropsTests
 	{
 		GameObject car = StartLevel(0);
 		CarPhysics carPhysics = car.GetComponent<CarPhysics>();
-		PropDamageController pole = PlacedProp<PropDamageController>(TileRandomiser.Get.CurrentTile, "UtilityPole");
+		PropDamageController pole = PlacedProp<PropDamageController>(EnterStraight(), "UtilityPole");
 		UISprite fill = UnityPlayer.FindObject("DamageBarFill").GetComponent<UISprite>();
 		Assert.Equal(0f, fill.fillAmount);
 
@@ -170,7 +187,7 @@ public class PropsTests
 	public void ABrokenPropShowsItsPiecesFlungPlaysItsDebrisDropsItsWireAndIsWholeWhenRestored()
 	{
 		GameObject car = StartLevel(2);
-		TrackTile tile = TileRandomiser.Get.CurrentTile;
+		TrackTile tile = EnterStraight();
 		PropDamageController pole = PlacedProp<PropDamageController>(tile, "UtilityPole");
 		GameObject whole = pole.transform.Find("UtilityPole").gameObject;
 		GameObject pieces = pole.transform.Find("UtilityPolePieces").gameObject;
@@ -205,7 +222,7 @@ public class PropsTests
 	public void DrivingThroughAHedgeFlattensItWhereTheCarWentShakesTheCameraAndKicksUpLeaves()
 	{
 		GameObject car = StartLevel(0);
-		HedgeDamageController hedge = PlacedProp<HedgeDamageController>(TileRandomiser.Get.CurrentTile, "Hedge");
+		HedgeDamageController hedge = PlacedProp<HedgeDamageController>(EnterStraight(), "Hedge");
 		HedgeListener leaves = car.GetComponent<HedgeListener>();
 		Color32[] before = (Color32[])hedge.GetComponent<MeshFilter>().sharedMesh.colors32.Clone();
 

@@ -11,7 +11,10 @@ public class RaceTests
 	{
 		UnityPlayer.Reset();
 		Prefs.Get.Clear();
-		Tutorial.CompletedRun1 = Tutorial.CompletedRun2 = true;
+		// The flags as the cleared save has them (an earlier test may have left them set), then done,
+		// and the car upgrade's tutorial, which holds the front end on the garage, done too.
+		Tutorial.ResetProgress();
+		Tutorial.CompletedRun1 = Tutorial.CompletedRun2 = Tutorial.CompletedCarUpgradeTutorial = true;
 		Scenes.Register();
 		Application.LoadLevel(0);
 		UnityPlayer.Run(30);

@@ -26,9 +26,22 @@ public class SwapTests
 		return LevelManager.GetPlayer1();
 	}
 
+	// The cones down the placed tiles' roads taken away: each one the car hits scores.
+	static void ClearCones()
+	{
+		foreach (PropDamageController prop in Object.FindObjectsOfType<PropDamageController>())
+		{
+			if (prop.name.StartsWith("Cone"))
+			{
+				prop.gameObject.SetActive(false);
+			}
+		}
+	}
+
 	// The car put on a tile, as driving there would: the randomiser sees it enter.
 	static void Enter(TrackTile tile)
 	{
+		ClearCones();
 		LevelManager.GetPlayer1().transform.position = tile.transform.position;
 		UnityPlayer.Run(10);
 		Assert.Same(tile, TileRandomiser.Get.CurrentTile);
@@ -77,9 +90,17 @@ public class SwapTests
 		GameObject car = LevelManager.GetPlayer1();
 		Vector3 vEdge = tile.GetAnchorTransform(TrackTile.OppositeAnchor(JoinedBy(tile))).position;
 		Vector3 vIn = (tile.transform.position - vEdge).normalized;
+		ClearCones();
 		car.transform.position = vEdge - vIn * 10f;
 		car.transform.rotation = Quaternion.LookRotation(vIn);
 		car.rigidbody.velocity = vIn * 25f;
+		// The camera behind it, as after driving there: the steering touch is read on screen.
+		Vector3 vCamera;
+		Quaternion qCamera;
+		CameraScript cameraScript = LevelManager.GetCameraScript();
+		cameraScript.GetWantedTransform(out vCamera, out qCamera);
+		cameraScript.transform.position = vCamera;
+		cameraScript.transform.rotation = qCamera;
 		vPosition = vVelocity = Vector3.zero;
 		for (int i = 0; i < 300 && LevelManager.GetPlayer1() == car && Vector3.Dot(car.transform.position - tile.transform.position, vIn) < 20f; i++)
 		{
@@ -88,7 +109,8 @@ public class SwapTests
 			Vector3 vBehind = vScreen - camera.WorldToScreenPoint(car.transform.position + vIn);
 			vBehind.z = 0f;
 			vBehind = vScreen + vBehind.normalized * 120f;
-			UnityPlayer.QueueTouch(0, vBehind.x, vBehind.y, TouchPhase.Moved);
+			// The finger put down first (a pause, such as a popup's, lets go of the steering).
+			UnityPlayer.QueueTouch(0, vBehind.x, vBehind.y, i == 0 ? TouchPhase.Began : TouchPhase.Moved);
 			vPosition = car.transform.position;
 			vVelocity = car.rigidbody.velocity;
 			UnityPlayer.Step();

@@ -12,6 +12,8 @@ public class TrafficTests
 	{
 		UnityPlayer.Reset();
 		Prefs.Get.Clear();
+		// The flags as the cleared save has them (an earlier test may have left them set), then done.
+		Tutorial.ResetProgress();
 		Tutorial.CompletedRun1 = Tutorial.CompletedRun2 = true;
 		GameManager.Get.CurrentVehicle = 0;
 		Scenes.Register();
