@@ -60,8 +60,9 @@ public static partial class Scenes
 		}
 	}
 
-	// A cop car: the attack AI on its navigation, driving AI and physics, wheels on the ground like
-	// the player's car; a priority attacker (the SWAT van) takes slots from the others.
+	// A cop car: the attack AI on its navigation, driving AI and physics, wheels on the ground and
+	// effects (CarVFX) like the player's car; a priority attacker (the SWAT van) takes slots from the
+	// others.
 	static GameObject CopCar(string sName, bool bPriority)
 	{
 		GameObject car = new GameObject(sName);
@@ -71,8 +72,15 @@ public static partial class Scenes
 		CarPhysics carPhysics = car.AddComponent<CarPhysics>();
 		carPhysics.m_tFrontWheels = new[] { Wheel(car, "WheelFrontLeft", -0.8f, 1.3f), Wheel(car, "WheelFrontRight", 0.8f, 1.3f) };
 		carPhysics.m_tRearWheels = new[] { Wheel(car, "WheelRearLeft", -0.8f, -1.3f), Wheel(car, "WheelRearRight", 0.8f, -1.3f) };
+		// The wheels on the cops' layer with the body, as a prefab's children take its layer: what
+		// leaves attackers alone (the sonic repulser) leaves their wheels alone too.
+		foreach (GroundDetector wheel in car.GetComponentsInChildren<GroundDetector>())
+		{
+			wheel.gameObject.layer = car.layer;
+		}
 		car.AddComponent<AttackAI>().m_bPriorityAttacker = bPriority;
 		Art(car, new Vector3(2f, 1.5f, 4f));
+		CarEffects(car);
 		AttackerDebug(car);
 		return car;
 	}

@@ -17,7 +17,7 @@ public static partial class Scenes
 	static void VehicleSwap()
 	{
 		VehicleSwapManager manager = new GameObject("VehicleSwapManager").AddComponent<VehicleSwapManager>();
-		manager.m_oSwapBackEffect = Effect("VehicleSwapBackEffect");
+		manager.m_oSwapBackEffect = Load("VehicleSwapBackEffect");
 		manager.m_sBoatVehiclePrefab = k_sBoat;
 		manager.m_sBoatListenerPrefab = k_sBoatListener;
 		manager.m_sTankVehiclePrefab = k_sTank;
@@ -27,6 +27,8 @@ public static partial class Scenes
 
 	static void RegisterSwapPrefabs()
 	{
+		// The swap-back effect, played through the level's effect cache, which loads it by name.
+		UnityPlayer.RegisterResource("VehicleSwapBackEffect", () => Effect("VehicleSwapBackEffect"));
 		UnityPlayer.RegisterResource("CarEngine", () =>
 		{
 			GameObject engine = new GameObject("CarEngine");

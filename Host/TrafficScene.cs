@@ -30,9 +30,8 @@ public static partial class Scenes
 		car.AddComponent<BoxCollider>().size = new Vector3(2f, 1.5f, 4.5f);
 		Art(car, new Vector3(2f, 1.5f, 4.5f));
 		car.AddComponent<TrafficAI>();
-		// No damage effects of its own: the inspector's empty names.
-		VehicleDamageController damage = car.AddComponent<VehicleDamageController>();
-		damage.m_sImpactLowName = damage.m_sImpactMediumName = damage.m_sImpactHighName = damage.m_sExplosionName = "";
+		// The damage effects the level's effect cache plays by name (PropsScene.cs).
+		VehicleDamage(car.AddComponent<VehicleDamageController>());
 		return car;
 	}
 }

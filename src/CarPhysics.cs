@@ -838,9 +838,11 @@ public class CarPhysics : MonoBehaviour
 
 		if (m_driveAI != null)
 		{
+			bool bWasDying = m_driveAI.DriveState == DriveAI.EDriveState.k_eDying;
 			m_driveAI.OnCollisionDeath(data);
-			// A crash that sends it to its death throes (a takedown, a flip) wrecks it.
-			if (m_driveAI.DriveState == DriveAI.EDriveState.k_eDying)
+			// A crash that sends it to its death throes (a takedown, a flip) wrecks it; one already in
+			// them (spinning off an oil slick) is left to its AI, which may blow it up.
+			if (!bWasDying && m_driveAI.DriveState == DriveAI.EDriveState.k_eDying)
 			{
 				Kill(EDeathType.k_eNone);
 			}

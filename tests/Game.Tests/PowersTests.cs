@@ -1,16 +1,15 @@
 // The car's powers and controls in the host's level: each active power fired as a player fires it
 // (let go of the steering, tap the targets in the slow motion that follows, touch again), the passive
 // powers, the double-tap ram, and every control type steering the car. The attackers the powers aim
-// at are the attack manager's cops, here plain cars on the attackers' layer (the police's own cars
-// and their AI come with the police).
+// at are the level's police: the cops of its AttackAIManager's pool.
 using UnityEngine;
 using Xunit;
 
 public class PowersTests
 {
-	// A run in the level with the vehicle given, its powers replaced when given, the control type
-	// saved, and when asked an attack manager whose pool holds that many cops.
-	static GameObject StartRun(int nVehicle, GameManager.EPowerType[] powers = null, GameManager.EControlType eControl = GameManager.EControlType.kPush, int nCops = 0)
+	// A run in the level with the vehicle given, its powers replaced when given and the control type
+	// saved. With bPlaceCops the police spawn no cops of their own: the test brings them in (Cop).
+	static GameObject StartRun(int nVehicle, GameManager.EPowerType[] powers = null, GameManager.EControlType eControl = GameManager.EControlType.kPush, bool bPlaceCops = false)
 	{
 		UnityPlayer.Reset();
 		Prefs.Get.Clear();
@@ -26,15 +25,7 @@ public class PowersTests
 		Scenes.Register();
 		Application.LoadLevel("ForestMountainMaster");
 		UnityPlayer.Run(1);
-		if (nCops > 0)
-		{
-			UnityPlayer.RegisterResource("Cop", () => Car("Cop", CollisionLayers.k_nEnemy));
-			AttackAIManager attackers = new GameObject("AttackAIManager").AddComponent<AttackAIManager>();
-			attackers.m_bSyncWithProgressionData = false;
-			attackers.m_sCopAttackerPrefabName = "Cop";
-			attackers.m_nMaxAttackersPerWave = nCops;
-			attackers.SpawnAttackers = false;
-		}
+		AttackAIManager.Get.SpawnAttackers = !bPlaceCops;
 		UnityPlayer.Run(14);
 		return LevelManager.GetPlayer1();
 	}
@@ -49,13 +40,17 @@ public class PowersTests
 		return car;
 	}
 
-	// Cop nCop of the pool, sent in where the player's car is, offset in its own frame.
+	// Cop nCop of the police's pool, brought in as AttackAIManager spawns one, to chase the player's
+	// car: where the car is, offset in its frame and heading its way.
 	static GameObject Cop(int nCop, Vector3 vOffset)
 	{
-		GameObject cop = AttackAIManager.Get.CopAttackers[nCop].CachedGameObject;
-		cop.SetActive(true);
-		cop.transform.position = LevelManager.GetPlayer1().transform.TransformPoint(vOffset);
-		return cop;
+		AttackAIManager.AttackerInstance cop = AttackAIManager.Get.CopAttackers[nCop];
+		Transform player = LevelManager.GetPlayer1().transform;
+		cop.CachedTransform.position = player.TransformPoint(vOffset);
+		cop.CachedTransform.rotation = player.rotation;
+		cop.CachedGameObject.SetActive(true);
+		cop.CachedAttackAI.OnSpawned(nCop, player);
+		return cop.CachedGameObject;
 	}
 
 	static void Drive(int nFrames)
@@ -176,10 +171,43 @@ public class PowersTests
 		Assert.Equal("8", Hud().m_powersLabel.text);
 	}
 
+	// The police's own cars against the slick and the chassis: a cop that drives over the slick spins
+	// out, and a spinning one that slides into the car while its electrified chassis is charging (an
+	// attacker's hit charges it) explodes, and the kill scores.
+	[Fact]
+	public void ACopOnTheOilSlickSpinsOutAndOneSpinningIntoTheChargingChassisExplodes()
+	{
+		GameObject player = StartRun(0, new[] { GameManager.EPowerType.k_eCarPowerupOilSlick, GameManager.EPowerType.k_eElectrifiedChassis }, GameManager.EControlType.kPush, true);
+		CarPowerupElectrifiedChassis chassis = player.GetComponent<CarPowerupElectrifiedChassis>();
+		Drive(30);
+		Fire(player);
+		UnityPlayer.Run(20);
+		GameObject cop = Cop(0, new Vector3(0f, 0f, -25f));
+		DriveAI driveAI = cop.GetComponent<DriveAI>();
+		for (int i = 0; i < 60 && driveAI.DyingState == DriveAI.EDyingState.k_eNone; i++)
+		{
+			UnityPlayer.Run(1);
+		}
+		Assert.Equal(DriveAI.EDyingState.k_eCarSpin, driveAI.DyingState);
+		Assert.Equal(1, ZalnoviaSingleton<StatsManager>.Get.GetInt("CopCarsOilSlicked", 0));
+		Assert.True(cop.GetComponent<CarPhysics>().IsAlive);
+
+		GameObject other = Cop(1, new Vector3(-1.5f, 0f, 0f));
+		UnityPlayer.Run(2);
+		Assert.True(chassis.IsCharging);
+		other.transform.position = player.transform.TransformPoint(new Vector3(-20f, 0f, 0f));
+		int nRating = LevelManager.GetTVRating();
+		cop.transform.position = player.transform.TransformPoint(new Vector3(1.6f, 0f, 0f));
+		UnityPlayer.Run(1);
+		Assert.False(cop.GetComponent<CarPhysics>().IsAlive);
+		Assert.True(System.Array.Find(cop.GetComponentsInChildren<ParticleSystem>(), p => p.name.StartsWith("CarExplosion")).isPlaying);
+		Assert.Equal(nRating + 250, LevelManager.GetTVRating());
+	}
+
 	[Fact]
 	public void TheStunnerStunsTheAttackersInReachThatThePlayerTaps()
 	{
-		GameObject player = StartRun(0, new[] { GameManager.EPowerType.k_eCarPowerupStunner }, GameManager.EControlType.kPush, 3);
+		GameObject player = StartRun(0, new[] { GameManager.EPowerType.k_eCarPowerupStunner }, GameManager.EControlType.kPush, true);
 		Assert.Equal("UiHudStunner", Hud().m_powersIcon.spriteName);
 		Drive(20);
 		GameObject left = Cop(0, new Vector3(-6f, 0f, 8f));
@@ -202,7 +230,7 @@ public class PowersTests
 	public void TheRamPowerLungesAtTheTappedAttackerAndHurtsIt()
 	{
 		// The A-Team van's power.
-		GameObject player = StartRun(1, null, GameManager.EControlType.kPush, 1);
+		GameObject player = StartRun(1, null, GameManager.EControlType.kPush, true);
 		CarPhysics van = player.GetComponent<CarPhysics>();
 		Assert.Equal("UiHudRam", Hud().m_powersIcon.spriteName);
 		Drive(20);
@@ -231,13 +259,18 @@ public class PowersTests
 	public void TheSonicBoomBlastsTheCarsAroundAway()
 	{
 		// The monster truck's power.
-		GameObject player = StartRun(2);
+		GameObject player = StartRun(2, null, GameManager.EControlType.kPush, true);
 		Assert.Equal("UiHudATeam", Hud().m_powersIcon.spriteName);
 		Drive(20);
-		GameObject cop = Car("Cop", CollisionLayers.k_nEnemy);
-		cop.transform.position = player.transform.TransformPoint(new Vector3(15f, 0f, 0f));
+		GameObject cop = Cop(0, new Vector3(15f, 0f, 0f));
 		UnityPlayer.Run(2);
 		Vector3 vBefore = cop.transform.position;
+		// The props around taken away: the blast breaks them too, and each scores.
+		foreach (PropDamageController prop in Object.FindObjectsOfType<PropDamageController>())
+		{
+			prop.gameObject.SetActive(false);
+		}
+		int nRating = LevelManager.GetTVRating();
 
 		Fire(player);
 		Assert.Equal("9", Hud().m_powersLabel.text);
@@ -245,15 +278,18 @@ public class PowersTests
 		Assert.False(player.transform.Find("SonicBoomTrigger").gameObject.activeSelf);
 		UnityPlayer.Run(10);
 		Vector3 vMoved = cop.transform.position - vBefore;
-		// Out to the side it stood on.
+		// Out to the side it stood on, and killed: the kill scores.
 		Assert.True(vMoved.x > 5f);
 		Assert.Equal(1, ZalnoviaSingleton<StatsManager>.Get.GetInt("CopCarsSonicBoomed", 0));
+		Assert.False(cop.GetComponent<CarPhysics>().IsAlive);
+		Assert.Equal(DriveAI.EDyingState.k_ePowerupKill, cop.GetComponent<DriveAI>().DyingState);
+		Assert.Equal(nRating + 250, LevelManager.GetTVRating());
 	}
 
 	[Fact]
 	public void TheMonsterTrucksPassivesChargeItsChassisOnAnAttackersHitAndRepelOtherCars()
 	{
-		GameObject player = StartRun(2);
+		GameObject player = StartRun(2, null, GameManager.EControlType.kPush, true);
 		TouchPowerupControl powers = player.GetComponent<TouchPowerupControl>();
 		CarPowerupElectrifiedChassis chassis = (CarPowerupElectrifiedChassis)powers.GetPassivePowerupOfType(typeof(CarPowerupElectrifiedChassis));
 		Assert.Same(player.GetComponent<CarPowerupElectrifiedChassis>(), chassis);
@@ -263,8 +299,7 @@ public class PowersTests
 		// The repulser pushes away what comes near, but not the attackers.
 		GameObject traffic = Car("Traffic", CollisionLayers.k_nTraffic);
 		traffic.transform.position = player.transform.position + new Vector3(6f, 0f, 0f);
-		GameObject cop = Car("Cop", CollisionLayers.k_nEnemy);
-		cop.transform.position = player.transform.position + new Vector3(-6f, 0f, 0f);
+		GameObject cop = Cop(0, new Vector3(-6f, 0f, 0f));
 		UnityPlayer.Run(10);
 		Assert.True(traffic.transform.position.x > player.transform.position.x + 6.5f);
 		Assert.Equal(player.transform.position.x - 6f, cop.transform.position.x, 2);
@@ -282,7 +317,7 @@ public class PowersTests
 	[Fact]
 	public void ADoubleTapRamsTheNearestAttackerThenRechargesBeforeTheNext()
 	{
-		GameObject player = StartRun(0, null, GameManager.EControlType.kPush, 1);
+		GameObject player = StartRun(0, null, GameManager.EControlType.kPush, true);
 		TouchRamControl ram = player.GetComponent<TouchRamControl>();
 		CarPhysics car = player.GetComponent<CarPhysics>();
 		GameObject cop = Cop(0, new Vector3(1f, 0f, 12f));
