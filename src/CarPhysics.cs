@@ -8,7 +8,7 @@
  * from the maximum turn when slow to the minimum turn above m_fMaxSpeedToTurn, or follows the angle
  * with proportional steering; sideways sliding is damped by the grip.
  * Land vehicles drive while their GroundDetector children are on a drivable surface and fall once
- * off it for a moment; falling too far kills them. Health is 100, lost a chunk a hit (hits by a
+ * off it for a moment; falling too far kills them. A blocker across the road holds them back. Health is 100, lost a chunk a hit (hits by a
  * ramming or fast vehicle, head-on crashes into the scenery or a prop too strong to break,
  * projectiles, a spike strip once); at none the vehicle explodes. Every collision is recorded as
  * LastCollisionData and handed to DriveAI, which decides whether an AI car dies of it. The
@@ -229,10 +229,11 @@ public class CarPhysics : MonoBehaviour
 		BackupSettings();
 	}
 
-	// Whatever moves the vehicle while this is off (e.g. DriveAI's death throes) has gravity back.
+	// Whatever moves the vehicle while this is off (e.g. DriveAI's death throes) has gravity back; a
+	// halted one stays where it stopped, as on the road.
 	void OnDisable()
 	{
-		m_rigidbody.useGravity = m_bUseGravity;
+		m_rigidbody.useGravity = m_bUseGravity && m_rigidbody.velocity != Vector3.zero;
 	}
 
 	#region Settings
@@ -781,6 +782,7 @@ public class CarPhysics : MonoBehaviour
 	void OnCollisionEnter(Collision collision)
 	{
 		GameObject oOther = collision.gameObject;
+		OnCollisionStay(collision);
 		if (CollisionUtilities.IsProjectileCollision(oOther))
 		{
 			TakeDamage(GetHealthChunk(), collision.relativeVelocity);
@@ -845,6 +847,22 @@ public class CarPhysics : MonoBehaviour
 				Kill(EDeathType.k_eNone);
 			}
 		}
+	}
+
+	// A blocker across the road (the track closing an exit) holds the vehicle back as its solid
+	// collider does: the motion into it is taken off and the vehicle set back out of it.
+	void OnCollisionStay(Collision collision)
+	{
+		if (collision.gameObject.GetComponent<Blocker>() == null || m_rigidbody.isKinematic)
+		{
+			return;
+		}
+		Vector3 vNormal = collision.contacts[0].normal;
+		Vector3 vAxis = Vector3.Scale(vNormal, vNormal);
+		Bounds mine = collider.bounds, other = collision.collider.bounds;
+		float fDepth = Mathf.Min(Vector3.Dot(mine.max, vAxis), Vector3.Dot(other.max, vAxis)) - Mathf.Max(Vector3.Dot(mine.min, vAxis), Vector3.Dot(other.min, vAxis));
+		m_rigidbody.position += vNormal * Mathf.Max(fDepth, 0.0f);
+		m_rigidbody.velocity -= vNormal * Mathf.Min(Vector3.Dot(m_rigidbody.velocity, vNormal), 0.0f);
 	}
 
 	void OnTriggerEnter(Collider trigger)

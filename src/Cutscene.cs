@@ -286,6 +286,7 @@ public class Cutscene : MonoBehaviour
 				rb.isKinematic = false;
 				CarPhysics carPhys = actor.m_oGameObject.GetComponent<CarPhysics>();
 				carPhys.Invincible = false;
+				carPhys.SetControls(0.0f, 0.0f, false);
 				CarSound carSound = actor.m_oGameObject.GetComponent<CarSound>();
 				carSound.SmoothRPM = false;
 				actor.m_oGameObject = null;
