@@ -421,8 +421,8 @@ public class LevelManager : MonoBehaviour
 
 	/// <summary>
 	/// Banks the run: smash runs pay the TV rating as smash bucks, count towards the run stats
-	/// and raise the wanted level, a tutorial run marks the tutorial done, and the objectives it
-	/// completed are scored.
+	/// and raise the wanted level, a tutorial run marks the tutorial done (the run after it, its
+	/// second run), and the objectives it completed are scored.
 	/// </summary>
 	private void EndRun()
 	{
@@ -431,6 +431,8 @@ public class LevelManager : MonoBehaviour
 
 		if (IsInTutorial)
 			m_tutorial.Finish();
+		else if (Tutorial.CompletedRun1 && !ZalnoviaSingleton<GameManager>.Get.IsInRaceMode())
+			Tutorial.CompletedRun2 = true;
 
 		if (!ZalnoviaSingleton<GameManager>.Get.IsInRaceMode())
 		{

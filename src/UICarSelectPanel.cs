@@ -3,7 +3,8 @@
  * is active. The previous and next buttons step through the vehicles, and a vehicle the player owns
  * becomes the one to drive. The first time the screen gets the focus after the tutorial runs, the
  * car upgrade tutorial starts: navigation is locked until the player has bought an upgrade (the
- * stat display unlocks it), and leaving the screen after that upgrade completes the tutorial.
+ * stat display unlocks it), and leaving the screen after that upgrade completes the tutorial. The
+ * car select tutorial moves on as the player steps to another car, and ends as the screen is left.
  */
 using UnityEngine;
 
@@ -83,6 +84,10 @@ public class UICarSelectPanel : UIFrontEndPanel
 			}
 			NGUITools.SetActive(entry.gameObject, entry.m_nVehicleIndex == nVehicleIndex);
 		}
+		if (bSelect && frontEndRoot.GetTutorialProgress() == UITutorialOverlay.ETutorialStage.k_eCarSelectInitialState)
+		{
+			frontEndRoot.SetTutorialProgress(UITutorialOverlay.ETutorialStage.k_eCarSelectSwipedToCar);
+		}
 		if (bSelect && GameManager.Get.GetVehicleList()[nVehicleIndex].hasBeenPurchased)
 		{
 			GameManager.Get.CurrentVehicle = nVehicleIndex;
@@ -120,6 +125,10 @@ public class UICarSelectPanel : UIFrontEndPanel
 		{
 			frontEndRoot.SetTutorialProgress(UITutorialOverlay.ETutorialStage.k_eCarUpgradeSwiped);
 			Tutorial.CompletedCarUpgradeTutorial = true;
+		}
+		else if (frontEndRoot.GetTutorialProgress() == UITutorialOverlay.ETutorialStage.k_eCarSelectSwipedToCar)
+		{
+			frontEndRoot.SetTutorialProgress(UITutorialOverlay.ETutorialStage.k_eCarSelectFinished);
 		}
 	}
 

@@ -4,7 +4,8 @@
  * that screen is in view, takes the focus from the screen that had it and gives it to the new one.
  * The player moves a screen left or right with the navigation buttons or, while the draggable panel
  * is enabled, with a swipe; a tutorial can turn both off. The front-end tutorial's progress is
- * kept here, saved across scenes, and shown by every UITutorialOverlay under the root.
+ * kept here, saved across scenes, and shown by every UITutorialOverlay under the root; it moves on
+ * as the front end opens, as Play is pressed and as the screens report the player's steps.
  */
 using UnityEngine;
 
@@ -29,6 +30,7 @@ public class UIFrontEndRoot : MonoBehaviour
 	public float m_fScrollTime = 0.4f;
 	public GameObject m_previousButton = null;
 	public GameObject m_nextButton = null;
+	public GameObject m_playButton = null;
 
 	private EScreenID m_eCurrentScreen;
 	private UIFrontEndPanel m_focusPanel = null;
@@ -75,7 +77,11 @@ public class UIFrontEndRoot : MonoBehaviour
 		{
 			UIEventListener.Get(m_nextButton).onClick += OnNextButton;
 		}
-		SetTutorialProgress(m_eTutorialProgress);
+		if (m_playButton)
+		{
+			UIEventListener.Get(m_playButton).onClick += OnPlayButton;
+		}
+		SetTutorialProgress(DueTutorialStage(m_eTutorialProgress));
 		ScrollToScreen(m_eStartScreen, false);
 	}
 
@@ -154,6 +160,59 @@ public class UIFrontEndRoot : MonoBehaviour
 		foreach (UITutorialOverlay overlay in m_tutorialOverlays)
 		{
 			overlay.SetTutorialProgress(eStage);
+		}
+	}
+
+	/// <summary>
+	/// The stage as the front end opens: the run that Play started from a tutorial's last stage has
+	/// finished that tutorial (the jail's once the maximum wanted level is over), and the next one
+	/// begins when it is due: the powers after the first tutorial run, the car upgrade after both,
+	/// the jail the first time the wanted level is at its maximum, then the race and car select.
+	/// </summary>
+	private UITutorialOverlay.ETutorialStage DueTutorialStage(UITutorialOverlay.ETutorialStage eStage)
+	{
+		bool bMaxWanted = GameManager.Get.IsMaxWantedLevel;
+		if (eStage == UITutorialOverlay.ETutorialStage.k_ePowersPressedStart || eStage == UITutorialOverlay.ETutorialStage.k_eCarUpgradePressedStart || eStage == UITutorialOverlay.ETutorialStage.k_eJailContinuePressedStart)
+		{
+			eStage++;
+		}
+		if ((eStage == UITutorialOverlay.ETutorialStage.k_eJailFinishedFirstMaxRun || eStage == UITutorialOverlay.ETutorialStage.k_eJailPurchasedBribe) && !bMaxWanted)
+		{
+			eStage = UITutorialOverlay.ETutorialStage.k_eJailFinished;
+		}
+		if ((eStage == UITutorialOverlay.ETutorialStage.k_eNotRunning || eStage == UITutorialOverlay.ETutorialStage.k_ePowersFinished) && Tutorial.CompletedAllTutorialRuns && !Tutorial.CompletedCarUpgradeTutorial)
+		{
+			return UITutorialOverlay.ETutorialStage.k_eCarUpgradeInitialState;
+		}
+		if (eStage == UITutorialOverlay.ETutorialStage.k_eNotRunning && Tutorial.CompletedRun1 && !Tutorial.CompletedPowersTutorial)
+		{
+			return UITutorialOverlay.ETutorialStage.k_ePowersInitialState;
+		}
+		if (eStage < UITutorialOverlay.ETutorialStage.k_eJailFirstMaxWanted && bMaxWanted)
+		{
+			return UITutorialOverlay.ETutorialStage.k_eJailFirstMaxWanted;
+		}
+		if (eStage == UITutorialOverlay.ETutorialStage.k_eJailFinished || eStage == UITutorialOverlay.ETutorialStage.k_eRaceFinished)
+		{
+			return eStage + 1;
+		}
+		return eStage;
+	}
+
+	/// <summary>
+	/// Play during a tutorial's last front-end stage starts the run that finishes it; the powers
+	/// tutorial is done once the power goes into a run.
+	/// </summary>
+	private void OnPlayButton(GameObject button)
+	{
+		if (m_eTutorialProgress >= UITutorialOverlay.ETutorialStage.k_ePowersInitialState && m_eTutorialProgress < UITutorialOverlay.ETutorialStage.k_ePowersPressedStart)
+		{
+			Tutorial.CompletedPowersTutorial = true;
+			SetTutorialProgress(UITutorialOverlay.ETutorialStage.k_ePowersPressedStart);
+		}
+		else if (m_eTutorialProgress == UITutorialOverlay.ETutorialStage.k_eCarUpgradeSwiped || m_eTutorialProgress == UITutorialOverlay.ETutorialStage.k_eJailSelectedContinue)
+		{
+			SetTutorialProgress(m_eTutorialProgress + 1);
 		}
 	}
 

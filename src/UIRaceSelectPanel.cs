@@ -2,7 +2,8 @@
  * The front end's race screen: the race tier of the current vehicle (UIRaceSelectTierDisplay) and
  * one UIRaceInfoDisplay per race of that tier, filled each time the screen gets the focus. A race
  * display's go button starts its race when the race is playable: the level type, tier and race are
- * set and the level loads as Play loads it, by enabling the screen's level loader.
+ * set and the level loads as Play loads it, by enabling the screen's level loader. Coming to the
+ * screen and starting a race move the race tutorial on.
  */
 using UnityEngine;
 
@@ -25,10 +26,14 @@ public class UIRaceSelectPanel : UIFrontEndPanel
 		}
 	}
 
+	/// <summary>
+	/// Coming here is the race tutorial's step after its start.
+	/// </summary>
 	public override void OnFrontEndFocus()
 	{
 		base.OnFrontEndFocus();
 		RefreshPageContents();
+		AdvanceTutorial(UITutorialOverlay.ETutorialStage.k_eRaceInitialState);
 	}
 
 	/// <summary>
@@ -59,9 +64,22 @@ public class UIRaceSelectPanel : UIFrontEndPanel
 			return;
 		}
 
+		AdvanceTutorial(UITutorialOverlay.ETutorialStage.k_eRacePressedRaceTab);
 		GameManager.Get.CurrentLevelType = GameManager.ELevelType.k_eRace;
 		GameManager.Get.CurrentRaceTier = display.raceTier;
 		GameManager.Get.CurrentRaceIndex = display.raceIndex;
 		NGUITools.SetActive(m_levelLoader, true);
+	}
+
+	/// <summary>
+	/// Moves the race tutorial from eStage to the next one, when it is at eStage.
+	/// </summary>
+	private void AdvanceTutorial(UITutorialOverlay.ETutorialStage eStage)
+	{
+		UIFrontEndRoot frontEndRoot = NGUITools.FindInParents<UIFrontEndRoot>(gameObject);
+		if (frontEndRoot != null && frontEndRoot.GetTutorialProgress() == eStage)
+		{
+			frontEndRoot.SetTutorialProgress(eStage + 1);
+		}
 	}
 }
