@@ -98,6 +98,7 @@ public static partial class Scenes
 			Responder(play, LevelLoadListener.EEventResponse.k_eEnable, loader),
 			Responder(wanted, LevelLoadListener.EEventResponse.k_eEnable, jail.m_jailRoot),
 			Responder(jail.m_continueButton, LevelLoadListener.EEventResponse.k_eDisable, jail.m_jailRoot) };
+		FrontEndTutorials(frontEnd, play);
 		BuildShop();
 	}
 

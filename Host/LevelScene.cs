@@ -16,6 +16,7 @@ public static partial class Scenes
 		cameraScript.m_fDesiredDistBehindTarget = 15f;
 		IngameHUD ingameHUD = rig.AddComponent<IngameHUD>();
 		rig.AddComponent<EscapeMode>();
+		LevelTutorial(rig);
 		GameObject camera = Node(rig, "Camera");
 		camera.tag = "MainCamera";
 		camera.AddComponent<Camera>();
@@ -71,6 +72,7 @@ public static partial class Scenes
 		RegisterPolice();
 		RegisterSwapPrefabs();
 		RegisterProps();
+		RegisterTutorial();
 		UnityPlayer.RegisterResource("Audio", () =>
 		{
 			GameObject audio = new GameObject("Audio");

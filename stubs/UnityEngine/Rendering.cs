@@ -141,6 +141,11 @@ namespace UnityEngine
 		readonly Dictionary<string, object> m_values = new Dictionary<string, object>();
 		public Shader shader;
 
+		public Material(Shader shader)
+		{
+			this.shader = shader;
+		}
+
 		public Material(Material source)
 		{
 			name = source.name;
