@@ -181,6 +181,7 @@ public class LevelTests
 		Prefs.Get.Clear();
 		GameManager gameManager = GameManager.Get;
 		gameManager.CurrentVehicle = 1;
+		Tutorial.CompletedRun1 = Tutorial.CompletedRun2 = true;
 		GameManager.VehicleDef vehicle = gameManager.GetCurrentVehicleDef();
 		Scenes.Register();
 		Application.LoadLevel("ForestMountainMaster");

@@ -14,8 +14,8 @@ public class PoliceTests
 		Prefs.Get.Clear();
 		ZalnoviaPlayerPrefs.SetInt("PlayerRank", nRank);
 		ZalnoviaPlayerPrefs.SetInt("WantedLevel", nWantedLevel);
-		Tutorial.CompletedRun1 = Tutorial.CompletedRun2 = true;
 		GameManager.Get.CurrentVehicle = 0;
+		Tutorial.CompletedRun1 = Tutorial.CompletedRun2 = true;
 		Scenes.Register();
 		Application.LoadLevel("ForestMountainMaster");
 		UnityPlayer.Run(15);
@@ -123,8 +123,8 @@ public class PoliceTests
 		UnityPlayer.Reset();
 		Prefs.Get.Clear();
 		ZalnoviaPlayerPrefs.SetInt("PlayerRank", 5);
-		Tutorial.CompletedRun1 = Tutorial.CompletedRun2 = true;
 		GameManager.Get.CurrentVehicle = 0;
+		Tutorial.CompletedRun1 = Tutorial.CompletedRun2 = true;
 		Scenes.Register();
 		Application.LoadLevel("ForestMountainMaster");
 		UnityPlayer.Run(1);

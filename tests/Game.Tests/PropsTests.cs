@@ -13,8 +13,8 @@ public class PropsTests
 	{
 		UnityPlayer.Reset();
 		Prefs.Get.Clear();
-		Tutorial.CompletedRun1 = Tutorial.CompletedRun2 = true;
 		GameManager.Get.CurrentVehicle = nVehicle;
+		Tutorial.CompletedRun1 = Tutorial.CompletedRun2 = true;
 		Scenes.Register();
 		Application.LoadLevel("ForestMountainMaster");
 		UnityPlayer.Run(15);

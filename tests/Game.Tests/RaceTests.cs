@@ -11,10 +11,10 @@ public class RaceTests
 	{
 		UnityPlayer.Reset();
 		Prefs.Get.Clear();
-		Tutorial.CompletedRun1 = Tutorial.CompletedRun2 = true;
 		Scenes.Register();
 		Application.LoadLevel(0);
 		UnityPlayer.Run(30);
+		Tutorial.CompletedRun1 = Tutorial.CompletedRun2 = true;
 	}
 
 	static void Click(string sButton)

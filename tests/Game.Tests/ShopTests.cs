@@ -117,6 +117,7 @@ public class ShopTests
 	public void TheLeaderboardScreenShowsTheScoresRunsReportWithThePlayersRowMarked()
 	{
 		Boot();
+		Tutorial.CompletedRun1 = Tutorial.CompletedRun2 = true;
 		// Another player's score, as the leaderboard service holds it.
 		ZalnoviaSocial.Get.leaderboards["TopTVRating"] = new List<ZalnoviaSocial.Score> {
 			new ZalnoviaSocial.Score { m_user = new ZalnoviaSocial.User { m_sName = "Ace" }, m_nValue = 5000 } };

@@ -63,6 +63,7 @@ public class StartTests
 	public void PlayLoadsTheLevelAndTheLevelStartsPlaying()
 	{
 		Boot(0, 0, 0);
+		Tutorial.CompletedRun1 = Tutorial.CompletedRun2 = true;
 		Click("PlayButton");
 		UnityPlayer.Run(60);
 		Assert.Equal("ForestMountainMaster", Application.loadedLevelName);

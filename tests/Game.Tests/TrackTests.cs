@@ -142,6 +142,10 @@ public class TrackTests
 	public void TheTutorialStartsOnItsOwnTilesWithTheExitsItDoesNotTakeBlocked()
 	{
 		StartLevel(false);
+		// Once the tutorial's intro cutscene lets the car go, the tutorial is taken off so that the
+		// car goes where it is put.
+		UnityPlayer.Run(150);
+		Object.DestroyImmediate(LevelManager.Tutorial);
 		TileSetStreamer streamer = TileSetStreamer.Get;
 		Assert.True(streamer.TutorialMode);
 		TileSet landSet = streamer.TileSets[0];

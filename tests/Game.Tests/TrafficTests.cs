@@ -12,8 +12,8 @@ public class TrafficTests
 	{
 		UnityPlayer.Reset();
 		Prefs.Get.Clear();
-		Tutorial.CompletedRun1 = Tutorial.CompletedRun2 = true;
 		GameManager.Get.CurrentVehicle = 0;
+		Tutorial.CompletedRun1 = Tutorial.CompletedRun2 = true;
 		Scenes.Register();
 		Application.LoadLevel("ForestMountainMaster");
 		UnityPlayer.Run(15);

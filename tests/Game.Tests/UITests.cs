@@ -213,6 +213,7 @@ public class UITests
 	{
 		UnityPlayer.Reset();
 		Prefs.Get.Clear();
+		Tutorial.ResetProgress();
 		UITutorialOverlay jailOverlay = null;
 		UIFrontEndRoot root = null;
 		UnityPlayer.Build(() =>
