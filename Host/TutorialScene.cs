@@ -114,7 +114,7 @@ public static partial class Scenes
 		overlay.m_bUsedInPowersTutorial = overlay.m_bUsedInCarUpgradeTutorial = overlay.m_bUsedInJailTutorial = true;
 		Overlay(wanted, "JailTutorial", "Max wanted level! Tap here", UITutorialOverlay.ETutorialStage.k_eJailFirstMaxWanted, UITutorialOverlay.ETutorialStage.k_eJailEnteredJailScreen).m_bUsedInJailTutorial = true;
 		Overlay(jail, "JailContinueTutorial", "Tap Continue to run at the max wanted level", UITutorialOverlay.ETutorialStage.k_eJailEnteredJailScreen, UITutorialOverlay.ETutorialStage.k_eJailSelectedContinue).m_bUsedInJailTutorial = true;
-		Overlay(frontEnd.m_nextButton, "RaceTutorial", "Go to the races: a win clears your wanted level", UITutorialOverlay.ETutorialStage.k_eRaceInitialState, UITutorialOverlay.ETutorialStage.k_eRacePressedRaceTab).m_bUsedInRaceTutorial = true;
+		Overlay(frontEnd.m_nextButton, "RaceTutorial", "Go to the races", UITutorialOverlay.ETutorialStage.k_eRaceInitialState, UITutorialOverlay.ETutorialStage.k_eRacePressedRaceTab).m_bUsedInRaceTutorial = true;
 		Overlay(races, "RaceGoTutorial", "Tap Go to race", UITutorialOverlay.ETutorialStage.k_eRacePressedRaceTab, UITutorialOverlay.ETutorialStage.k_eRaceFinished).m_bUsedInRaceTutorial = true;
 		Overlay(carSelect, "CarSelectTutorial", "Step through the garage to see the other cars", UITutorialOverlay.ETutorialStage.k_eCarSelectInitialState, UITutorialOverlay.ETutorialStage.k_eCarSelectSwipedToCar).m_bUsedInCarSelectTutorial = true;
 	}

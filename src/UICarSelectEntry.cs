@@ -87,6 +87,9 @@ public class UICarSelectEntry : MonoBehaviour
 			}
 			if (bAnimated)
 			{
+				// The open panel has hidden the display; it runs its close once shown again, as its
+				// cancel button does.
+				display.SetVisibility(true, true);
 				display.StartCoroutine(display.CloseConfirmationPanel());
 			}
 			else
