@@ -119,9 +119,10 @@ public class AudioManager : ZalnoviaSingleton<AudioManager>
 
 	/// <summary>
 	/// Plays the commentator's line for sName. Unless forced, a line within m_fCommentaryInterval
-	/// of the last one is skipped, so frequent events do not talk over each other.
+	/// of the last one is skipped, so frequent events (the boat's line is asked for every frame)
+	/// do not talk over each other.
 	/// </summary>
-	public void TriggerCommentary(string sName, bool bForce = true)
+	public void TriggerCommentary(string sName, bool bForce = false)
 	{
 		if (!ZalnoviaSingleton<GameManager>.Get.IsSoundOn || (!bForce && Time.time < m_fNextCommentaryTime))
 		{

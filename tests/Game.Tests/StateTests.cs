@@ -376,8 +376,8 @@ public class StateTests
 		AudioManager audioManager = AudioManager.Get;
 
 		audioManager.TriggerCommentary("Smash", false);
-		audioManager.TriggerCommentary("Smash", false);
-		audioManager.TriggerCommentary("Boat");
+		audioManager.TriggerCommentary("Smash");
+		audioManager.TriggerCommentary("Boat", true);
 		UnityPlayer.Run((int)(audioManager.m_fCommentaryInterval * 30) + 2);
 		audioManager.TriggerCommentary("Smash", false);
 		audioManager.PlaySound3d(AudioManager.SoundType.k_eExplode, Vector3.one);
