@@ -14,20 +14,8 @@ namespace UnityEngine
 		public bool receiveShadows = true;
 		public int lightmapIndex = -1;
 
-		// Seen by a camera: the box inside an enabled camera's frustum.
-		public bool isVisible
-		{
-			get
-			{
-				if (!enabled || !gameObject.activeInHierarchy) return false;
-				foreach (Object o in UnityPlayer.FindActive(typeof(Camera)))
-				{
-					Camera c = (Camera)o;
-					if (c.enabled && GeometryUtility.TestPlanesAABB(GeometryUtility.CalculateFrustumPlanes(c), bounds)) return true;
-				}
-				return false;
-			}
-		}
+		// Seen by a camera at the last culling (after LateUpdate): the box inside an enabled camera's frustum.
+		public bool isVisible { get { return m_bInView && enabled && gameObject.activeInHierarchy; } }
 		bool m_bInView;
 
 		// After LateUpdate, as the engine's culling does: a renderer that comes into an enabled camera's
