@@ -27,7 +27,7 @@ public static partial class Scenes
 		{
 			Popup(gameManager.m_popupMessageDefs.gameObject, sID, true, null);
 		}
-		foreach (string sID in new[] { "CANCEL_MSG_CAR_UPGRADE", "CANCEL_MSG_LAWYER", "CANCEL_MSG_BRIBE" })
+		foreach (string sID in new[] { "CANCEL_MSG_CAR_UPGRADE", "CANCEL_MSG_CAR_PURCHASE", "CANCEL_MSG_LAWYER", "CANCEL_MSG_BRIBE" })
 		{
 			Popup(gameManager.m_popupMessageDefs.gameObject, sID, true, "CANCEL").m_sButtonA = "SHOP";
 		}
@@ -38,7 +38,7 @@ public static partial class Scenes
 		SetObjective(objectives.AddComponent<ObjectiveMost>(), "OBJ_STUN_TOGETHER", "CarsStunnedTogether", 3);
 		SetObjective(objectives.AddComponent<ObjectiveNoDamage>(), "OBJ_ROADBLOCKS_NO_DAMAGE", "RoadBlocksDestroyed", 2);
 		SetObjective(objectives.AddComponent<ObjectiveTimed>(), "OBJ_STUN_TIMED", "CopCarsStunned", 5).m_fTimeLimit = 60f;
-		SetObjective(objectives.AddComponent<ObjectiveRace>(), "OBJ_WIN_RACE", "NumRacesWon", 1).m_fTimeLimit = 90f;
+		SetObjective(objectives.AddComponent<ObjectiveRace>(), "OBJ_RIVER_DASH", "RiverDashesCompleted", 1).m_fTimeLimit = 90f;
 
 		// Creates the analytics singleton and starts its session on the Fuse stand-in.
 		new GameObject("FuseTest").AddComponent<FuseTest>();

@@ -42,14 +42,23 @@ public static partial class Scenes
 			entry.m_speedDisplay = StatDisplay(entry, "Speed");
 			entry.m_strengthDisplay = StatDisplay(entry, "Strength");
 			entry.m_handlingDisplay = StatDisplay(entry, "Handling");
+			entry.m_buyButton = Button(entry.gameObject, "BuyButton", "");
 		}
 		UITutorialOverlay overlay = Add<UITutorialOverlay>(carSelect.gameObject, "UpgradeTutorialOverlay");
 		overlay.m_bUsedInCarUpgradeTutorial = true;
 		overlay.m_activePeriods = new[] { new UITutorialOverlay.ActivePeriod { m_activeFrom = UITutorialOverlay.ETutorialStage.k_eCarUpgradeSwipedToCarSelectScreen, m_activeUntil = UITutorialOverlay.ETutorialStage.k_eCarUpgradeSwiped } };
 		Label(overlay.gameObject, "UpgradeTutorialText", "Upgrade your car!");
 
-		UIFrontEndPanel objectives = Add<UIFrontEndPanel>(screens.gameObject, "Objectives");
+		UIObjectivesPanel objectives = Add<UIObjectivesPanel>(screens.gameObject, "Objectives");
 		objectives.m_titleLabel = Label(objectives.gameObject, "ObjectivesTitle", "Objectives");
+		objectives.m_descriptionLabels = new UILabel[ObjectivesManager.k_maxActiveObjectives];
+		objectives.m_progressLabels = new UILabel[ObjectivesManager.k_maxActiveObjectives];
+		for (int i = 0; i < ObjectivesManager.k_maxActiveObjectives; i++)
+		{
+			objectives.m_descriptionLabels[i] = Label(objectives.gameObject, "Objective" + (i + 1), "");
+			objectives.m_progressLabels[i] = Label(objectives.gameObject, "Objective" + (i + 1) + "Progress", "");
+		}
+		objectives.m_completedLabel = Label(objectives.gameObject, "ObjectivesCompleted", "");
 
 		UIFacebookLoginPanel social = Add<UIFacebookLoginPanel>(screens.gameObject, "Social");
 		social.m_titleLabel = Label(social.gameObject, "SocialTitle", "Social");

@@ -422,7 +422,7 @@ public class LevelManager : MonoBehaviour
 	/// <summary>
 	/// Banks the run: smash runs pay the TV rating as smash bucks, count towards the run stats
 	/// and raise the wanted level, a tutorial run marks the tutorial done (the run after it, its
-	/// second run), and the objectives it completed are scored.
+	/// second run), and the objectives it completed are scored and give way to the next.
 	/// </summary>
 	private void EndRun()
 	{
@@ -447,6 +447,7 @@ public class LevelManager : MonoBehaviour
 
 		ObjectivesManager objectives = ZalnoviaSingleton<ObjectivesManager>.Get;
 		objectives.ScoreCompletedObjectives();
+		objectives.RefreshActiveObjectivesList();
 		objectives.SaveProgress();
 	}
 

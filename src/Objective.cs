@@ -49,6 +49,7 @@ public class Objective : MonoBehaviour
 	public string requiredVehicleType { get { return m_vehicleType; } }
 	public string objectiveCompleteDependency { get { return m_sObjectiveCompleteDependency; } }
 	public bool isCompleted { get { return m_nCurrentValue >= m_nTargetValue; } }
+	public int progress { get { return m_nCurrentValue; } }
 	public bool hasBeenScored { get { return m_bHasBeenScored; } }
 
 	public bool isValidVehicle

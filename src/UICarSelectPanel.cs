@@ -2,9 +2,10 @@
  * The front end's car select screen: one UICarSelectEntry per vehicle, of which the shown vehicle's
  * is active. The previous and next buttons step through the vehicles, and a vehicle the player owns
  * becomes the one to drive. The first time the screen gets the focus after the tutorial runs, the
- * car upgrade tutorial starts: navigation is locked until the player has bought an upgrade (the
- * stat display unlocks it), and leaving the screen after that upgrade completes the tutorial. The
- * car select tutorial moves on as the player steps to another car, and ends as the screen is left.
+ * car upgrade tutorial starts: a player short of the upgrade's price is given it, navigation is
+ * locked until the player has bought an upgrade (the stat display unlocks it), and leaving the
+ * screen after that upgrade completes the tutorial. The car select tutorial moves on as the player
+ * steps to another car, and ends as the screen is left.
  */
 using UnityEngine;
 
@@ -104,6 +105,16 @@ public class UICarSelectPanel : UIFrontEndPanel
 		{
 			m_bHasUpgraded = false;
 			frontEndRoot.SetTutorialProgress(UITutorialOverlay.ETutorialStage.k_eCarUpgradeSwipedToCarSelectScreen);
+
+			// The tutorial's upgrade is given: a player short of its price gets that price, once
+			// (the tutorial's confirm clears the flag).
+			GameManager.CurrencyAmount upgradeCost = GameManager.Get.GetCurrentVehicleDef().m_speedStat.upgradeCost;
+			ZalnoviaStore store = ZalnoviaSingleton<ZalnoviaStore>.Get;
+			if (ZalnoviaPlayerPrefs.GetInt("GivenMoneyForCarUpgradeTutorial", 0) == 0 && store.GetBalance(upgradeCost.GetStoreCurrencyString()) < upgradeCost.m_nAmount)
+			{
+				store.CurrencyAddToBalance(upgradeCost.GetStoreCurrencyString(), upgradeCost.m_nAmount, true);
+				ZalnoviaPlayerPrefs.SetInt("GivenMoneyForCarUpgradeTutorial", 1);
+			}
 			frontEndRoot.disableNavigationButtons = true;
 			if (frontEndRoot.m_draggablePanel)
 			{

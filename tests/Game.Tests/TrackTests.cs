@@ -133,6 +133,8 @@ public class TrackTests
 		int nRating = LevelManager.GetTVRating();
 		Assert.True(nRating >= 1000);
 
+		// The car upgrade's tutorial, whose upgrade the front end would give, is done.
+		Tutorial.CompletedCarUpgradeTutorial = true;
 		UnityPlayer.Run(200);
 		Assert.Equal("FrontEnd", Application.loadedLevelName);
 		Assert.Equal(nRating / 10, ZalnoviaStore.Get.GetBalance("SmashBucks"));
