@@ -19,7 +19,7 @@ public static partial class Scenes
 		// One PopupDef per popup the game shows: texts "<ID>_TITLE" and "<ID>_BODY" of the Popups
 		// sheet; tips show once, answers to the player's actions every time.
 		gameManager.m_popupMessageDefs = Add<PopupMessageDefs>(manager, "PopupMessageDefs");
-		foreach (string sID in new[] { "FACEBOOK_LIKE_INTRO", "JAIL_MAX_WANTED_2", "A_TEAM_BOAT_1", "A_TEAM_BOAT_2", "WATER_INTRO", "UPGRADE_SPEED", "UPGRADE_STRENGTH", "UPGRADE_HANDLING", "CAR_UPGRADE_3", "FIRST_15_1", "FIRST_15_2" })
+		foreach (string sID in new[] { "FACEBOOK_LIKE_INTRO", "JAIL_MAX_WANTED_2", "JAIL_MAX_WANTED_3", "A_TEAM_BOAT_1", "A_TEAM_BOAT_2", "WATER_INTRO", "UPGRADE_SPEED", "UPGRADE_STRENGTH", "UPGRADE_HANDLING", "CAR_UPGRADE_3", "FIRST_15_1", "FIRST_15_2" })
 		{
 			Popup(gameManager.m_popupMessageDefs.gameObject, sID, false, sID == "FACEBOOK_LIKE_INTRO" ? "CANCEL" : null);
 		}

@@ -170,6 +170,7 @@ public class CarPhysics : MonoBehaviour
 	GameObject m_oRamTarget;
 	float m_fRamEndTime;
 	bool m_bLastRamDamageDealt;
+	bool m_bPowerupRam;
 
 	CollisionData m_lastCollisionData = new CollisionData();
 
@@ -735,7 +736,7 @@ public class CarPhysics : MonoBehaviour
 	#region Ram
 
 	// Lunges at the target (straight ahead without one); the first hit on it while ramming takes
-	// a health chunk from it.
+	// a health chunk from it and, for the ram power, counts a cop car rammed.
 	public void DoRam(GameObject oTarget, float fStrength, bool bPowerup = false)
 	{
 		Vector3 vDirection = m_transform.forward;
@@ -748,6 +749,7 @@ public class CarPhysics : MonoBehaviour
 		m_oRamTarget = oTarget;
 		m_fRamEndTime = Time.time + k_fRamTime;
 		m_bLastRamDamageDealt = false;
+		m_bPowerupRam = bPowerup;
 		m_rigidbody.AddForce(vDirection * fStrength * m_rigidbody.mass, ForceMode.Impulse);
 	}
 
@@ -812,6 +814,10 @@ public class CarPhysics : MonoBehaviour
 			bDamaging = !IsCurrentRamTarget(oOther) && (data.m_fRelativeSpeed >= m_fDamageImpactSpeed || (data.m_bOtherVehicleRamHit && !other.m_bLastRamDamageDealt));
 			if (data.m_bOtherVehicleRamHit)
 			{
+				if (other.m_bPowerupRam && !other.m_bLastRamDamageDealt)
+				{
+					ZalnoviaPlayerPrefs.SetInt("CopCarsRammed", ZalnoviaPlayerPrefs.GetInt("CopCarsRammed", 0) + 1);
+				}
 				other.m_bLastRamDamageDealt = true;
 			}
 		}

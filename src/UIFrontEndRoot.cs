@@ -5,7 +5,8 @@
  * The player moves a screen left or right with the navigation buttons or, while the draggable panel
  * is enabled, with a swipe; a tutorial can turn both off. The front-end tutorial's progress is
  * kept here, saved across scenes, and shown by every UITutorialOverlay under the root; it moves on
- * as the front end opens, as Play is pressed and as the screens report the player's steps.
+ * as the front end opens, as Play is pressed and as the screens report the player's steps. The
+ * jail tutorial's bribe step begins here as the front end opens.
  */
 using UnityEngine;
 
@@ -82,6 +83,10 @@ public class UIFrontEndRoot : MonoBehaviour
 			UIEventListener.Get(m_playButton).onClick += OnPlayButton;
 		}
 		SetTutorialProgress(DueTutorialStage(m_eTutorialProgress));
+		if (m_eTutorialProgress == UITutorialOverlay.ETutorialStage.k_eJailFinishedFirstMaxRun)
+		{
+			BeginBribeTutorial();
+		}
 		ScrollToScreen(m_eStartScreen, false);
 	}
 
@@ -197,6 +202,24 @@ public class UIFrontEndRoot : MonoBehaviour
 			return eStage + 1;
 		}
 		return eStage;
+	}
+
+	/// <summary>
+	/// The jail tutorial's bribe step, back from the first run at the maximum wanted level with the
+	/// level still there: a player short of the bribe is given its price, once (the jail clears the
+	/// flag as the step ends), the jail lights the bribe alone, and a popup says to bribe the cops.
+	/// </summary>
+	private void BeginBribeTutorial()
+	{
+		GameManager.CurrencyAmount bribeCost = GameManager.Get.m_bribeCost;
+		ZalnoviaStore store = ZalnoviaSingleton<ZalnoviaStore>.Get;
+		if (ZalnoviaPlayerPrefs.GetInt("GivenMoneyForBribeTutorial", 0) == 0 && store.GetBalance(bribeCost.GetStoreCurrencyString()) < bribeCost.m_nAmount)
+		{
+			store.CurrencyAddToBalance(bribeCost.GetStoreCurrencyString(), bribeCost.m_nAmount, true);
+			ZalnoviaPlayerPrefs.SetInt("GivenMoneyForBribeTutorial", 1);
+		}
+		GetComponentsInChildren<UIJailPanel>(true)[0].isDoingBribeTutorial = true;
+		GameManager.Get.ShowPopup("JAIL_MAX_WANTED_3");
 	}
 
 	/// <summary>

@@ -60,8 +60,8 @@ public class UIJailPanel : MonoBehaviour
 	private int m_nWantedLevelOnEnter = 0;
 
 	/// <summary>
-	/// Nothing in this class sets this true. It is cleared when the bribe is bought or when the
-	/// wanted level reaches zero.
+	/// UIFrontEndRoot sets this true as the tutorial's bribe step begins. It is cleared when the
+	/// bribe is bought or when the wanted level reaches zero.
 	/// </summary>
 	public bool isDoingBribeTutorial
 	{

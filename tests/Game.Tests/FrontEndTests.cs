@@ -1,5 +1,6 @@
-// The front end's garage buying a car, the car upgrade tutorial's given upgrade, and the objectives
-// screen listing the active objectives as runs score them and move the list on.
+// The front end's garage buying a car, the car upgrade tutorial's given upgrade, the objectives
+// screen listing the active objectives as runs score them and move the list on, and the jail
+// tutorial's bribe step.
 using UnityEngine;
 using Xunit;
 
@@ -172,5 +173,59 @@ public class FrontEndTests
 		// The lake crossed early in an escape run completes it.
 		PlayARun(() => StatsManager.Get.IncrementInt("RiverDashesCompleted"));
 		Assert.Equal(3, ObjectivesManager.Get.CalculateCompletedObjectives());
+	}
+
+	// Back in the front end from the jail tutorial's run at the maximum wanted level, the level
+	// still there: the bribe step begins.
+	static UIFrontEndRoot BeginBribeStep()
+	{
+		Boot();
+		GameManager.Get.WantedLevel = GameManager.Get.MaxWantedLevel;
+		Object.FindObjectOfType<UIFrontEndRoot>().SetTutorialProgress(UITutorialOverlay.ETutorialStage.k_eJailContinuePressedStart);
+		PlayARun();
+		return Object.FindObjectOfType<UIFrontEndRoot>();
+	}
+
+	static float Alpha(string sLabel)
+	{
+		return UnityPlayer.FindObject(sLabel).GetComponent<UILabel>().color.a;
+	}
+
+	[Fact]
+	public void TheBribeStepGivesTheBribeOnceAndTheBribeBoughtInItClearsTheLevel()
+	{
+		BeginBribeStep();
+		Assert.Equal("Still wanted!", Text("PopupTitle"));
+		Assert.Equal(20, Balance("BanditChips"));
+		Assert.Equal(1, ZalnoviaPlayerPrefs.GetInt("GivenMoneyForBribeTutorial", 0));
+
+		// Started again during the step, the player is given nothing more, and the jail lights
+		// the bribe alone.
+		Restart();
+		Assert.Equal(20, Balance("BanditChips"));
+		Click("WantedButton", 5);
+		Assert.Equal(1f, Alpha("BribeButtonLabel"));
+		Assert.Equal(0.25f, Alpha("LawyerButtonLabel"));
+		Assert.Equal(0.25f, Alpha("InviteButtonLabel"));
+		Assert.Equal(0.25f, Alpha("ContinueButtonLabel"));
+
+		Click("BribeButton", 90);
+		Assert.Equal(0, Balance("BanditChips"));
+		Assert.Equal(0, GameManager.Get.WantedLevel);
+		Assert.Equal(UITutorialOverlay.ETutorialStage.k_eJailPurchasedBribe, Object.FindObjectOfType<UIFrontEndRoot>().GetTutorialProgress());
+		Assert.Equal(0, ZalnoviaPlayerPrefs.GetInt("GivenMoneyForBribeTutorial", 1));
+		Assert.False(UnityPlayer.FindObject("JailRoot").activeSelf);
+	}
+
+	[Fact]
+	public void AWantedLevelRunningOutDuringTheBribeStepTakesTheGivenChipsBack()
+	{
+		UIFrontEndRoot frontEnd = BeginBribeStep();
+		Click("WantedButton", 5);
+		GameManager.Get.WantedLevel = 0;
+		Assert.False(GameManager.Get.IsPopupVisible());
+		Assert.False(GameManager.Get.HasPopupBeenShown("JAIL_MAX_WANTED_3"));
+		Assert.Equal(0, Balance("BanditChips"));
+		Assert.Equal(UITutorialOverlay.ETutorialStage.k_eJailPurchasedBribe, frontEnd.GetTutorialProgress());
 	}
 }

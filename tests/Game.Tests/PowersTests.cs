@@ -9,10 +9,14 @@ public class PowersTests
 {
 	// A run in the level with the vehicle given, its powers replaced when given and the control type
 	// saved. With bPlaceCops the police spawn no cops of their own: the test brings them in (Cop).
-	static GameObject StartRun(int nVehicle, GameManager.EPowerType[] powers = null, GameManager.EControlType eControl = GameManager.EControlType.kPush, bool bPlaceCops = false)
+	// Without bNewSave the run is the program's next, on the save so far.
+	static GameObject StartRun(int nVehicle, GameManager.EPowerType[] powers = null, GameManager.EControlType eControl = GameManager.EControlType.kPush, bool bPlaceCops = false, bool bNewSave = true)
 	{
 		UnityPlayer.Reset();
-		Prefs.Get.Clear();
+		if (bNewSave)
+		{
+			Prefs.Get.Clear();
+		}
 		// The game loads the tutorial flags as it wakes; they are set after.
 		GameManager game = GameManager.Get;
 		Tutorial.CompletedRun1 = Tutorial.CompletedRun2 = true;
@@ -256,6 +260,37 @@ public class PowersTests
 	}
 
 	[Fact]
+	public void ThreePowerRamsThatHitACopEndTheRamPowersPrompts()
+	{
+		StartRun(1, null, GameManager.EControlType.kPush, true);
+		Drive(20);
+
+		// A power ram whose cop is gone before it lands counts nothing.
+		GameObject cop = Cop(0, new Vector3(3f, 0f, 7f));
+		UnityPlayer.Run(2);
+		Fire(cop);
+		cop.SetActive(false);
+		UnityPlayer.Run(30);
+		Assert.Equal(0, ZalnoviaPlayerPrefs.GetInt("CopCarsRammed", 0));
+
+		for (int i = 1; i <= 3; i++)
+		{
+			cop = Cop(i, new Vector3(3f, 0f, 7f));
+			UnityPlayer.Run(2);
+			Fire(cop);
+			UnityPlayer.Run(30);
+			Assert.Equal(i, ZalnoviaPlayerPrefs.GetInt("CopCarsRammed", 0));
+		}
+
+		// The next run's ram power shows no prompt.
+		StartRun(1, null, GameManager.EControlType.kPush, true, false);
+		Drive(20);
+		Cop(0, new Vector3(3f, 0f, 7f));
+		UnityPlayer.Run(2);
+		Assert.False(Hud().m_tutorialTextLabel.gameObject.activeSelf);
+	}
+
+	[Fact]
 	public void TheSonicBoomBlastsTheCarsAroundAway()
 	{
 		// The monster truck's power.
@@ -334,6 +369,7 @@ public class PowersTests
 		Assert.True(ram.ChargeAmount < 0.1f);
 		UnityPlayer.Run(15);
 		Assert.Equal(CarPhysics.k_nMaxHealth - cop.GetComponent<CarPhysics>().GetHealthChunk(), cop.GetComponent<CarPhysics>().GetHealth());
+		Assert.Equal(0, ZalnoviaPlayerPrefs.GetInt("CopCarsRammed", 0));
 
 		// Until it has recharged a double tap does nothing; then it rams again, straight ahead with
 		// no attacker in reach.
