@@ -106,15 +106,8 @@ public class UICarSelectPanel : UIFrontEndPanel
 			m_bHasUpgraded = false;
 			frontEndRoot.SetTutorialProgress(UITutorialOverlay.ETutorialStage.k_eCarUpgradeSwipedToCarSelectScreen);
 
-			// The tutorial's upgrade is given: a player short of its price gets that price, once
-			// (the tutorial's confirm clears the flag).
-			GameManager.CurrencyAmount upgradeCost = GameManager.Get.GetCurrentVehicleDef().m_speedStat.upgradeCost;
-			ZalnoviaStore store = ZalnoviaSingleton<ZalnoviaStore>.Get;
-			if (ZalnoviaPlayerPrefs.GetInt("GivenMoneyForCarUpgradeTutorial", 0) == 0 && store.GetBalance(upgradeCost.GetStoreCurrencyString()) < upgradeCost.m_nAmount)
-			{
-				store.CurrencyAddToBalance(upgradeCost.GetStoreCurrencyString(), upgradeCost.m_nAmount, true);
-				ZalnoviaPlayerPrefs.SetInt("GivenMoneyForCarUpgradeTutorial", 1);
-			}
+			// The tutorial's upgrade is given (the tutorial's confirm clears the flag).
+			frontEndRoot.GiveTutorialPrice(GameManager.Get.GetCurrentVehicleDef().m_speedStat.upgradeCost, "GivenMoneyForCarUpgradeTutorial");
 			frontEndRoot.disableNavigationButtons = true;
 			if (frontEndRoot.m_draggablePanel)
 			{

@@ -211,15 +211,23 @@ public class UIFrontEndRoot : MonoBehaviour
 	/// </summary>
 	private void BeginBribeTutorial()
 	{
-		GameManager.CurrencyAmount bribeCost = GameManager.Get.m_bribeCost;
-		ZalnoviaStore store = ZalnoviaSingleton<ZalnoviaStore>.Get;
-		if (ZalnoviaPlayerPrefs.GetInt("GivenMoneyForBribeTutorial", 0) == 0 && store.GetBalance(bribeCost.GetStoreCurrencyString()) < bribeCost.m_nAmount)
-		{
-			store.CurrencyAddToBalance(bribeCost.GetStoreCurrencyString(), bribeCost.m_nAmount, true);
-			ZalnoviaPlayerPrefs.SetInt("GivenMoneyForBribeTutorial", 1);
-		}
+		GiveTutorialPrice(GameManager.Get.m_bribeCost, "GivenMoneyForBribeTutorial");
 		GetComponentsInChildren<UIJailPanel>(true)[0].isDoingBribeTutorial = true;
 		GameManager.Get.ShowPopup("JAIL_MAX_WANTED_3");
+	}
+
+	/// <summary>
+	/// A tutorial's purchase is given: a player short of its price gets that price, once, marked by
+	/// the saved flag sGivenKey (cleared where the tutorial's purchase is made).
+	/// </summary>
+	public void GiveTutorialPrice(GameManager.CurrencyAmount cost, string sGivenKey)
+	{
+		ZalnoviaStore store = ZalnoviaSingleton<ZalnoviaStore>.Get;
+		if (ZalnoviaPlayerPrefs.GetInt(sGivenKey, 0) == 0 && store.GetBalance(cost.GetStoreCurrencyString()) < cost.m_nAmount)
+		{
+			store.CurrencyAddToBalance(cost.GetStoreCurrencyString(), cost.m_nAmount, true);
+			ZalnoviaPlayerPrefs.SetInt(sGivenKey, 1);
+		}
 	}
 
 	/// <summary>
