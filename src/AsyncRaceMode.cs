@@ -226,7 +226,7 @@ public class AsyncRaceMode : MonoBehaviour
 			else
 			{
 				float num = Time.time - m_fStartTime;
-				while (m_nCurrRecordFrame < m_record.NumFrames && num > m_record.Frames[m_nCurrRecordFrame].m_timeStart)
+				while (m_nCurrRecordFrame < m_record.NumFrames - 1 && num > m_record.Frames[m_nCurrRecordFrame].m_timeStart)
 				{
 					m_nCurrRecordFrame++;
 				}
@@ -327,5 +327,6 @@ public class AsyncRaceMode : MonoBehaviour
 		texture2D.Apply();
 		GUI.skin.box.normal.background = texture2D;
 		GUI.Box(rect, GUIContent.none);
+		UnityEngine.Object.Destroy(texture2D);
 	}
 }
