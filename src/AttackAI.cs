@@ -426,7 +426,7 @@ public class AttackAI : MonoBehaviour, IAttackAI
                 m_eCurrAIState == EAIState.k_eHoverAroundTarget)
             {
                 AttackSlotManager.AttackSlot oAttackSlot = m_oTargetAttackSlotManager.GetAttackSlot(m_nTargetAttackSlotIndex);
-                if (oAttackSlot.Type == AttackSlotManager.ESlotType.k_eRam ||
+                if (oAttackSlot.Type == AttackSlotManager.ESlotType.k_eSwipeLeft ||
                     oAttackSlot.Type == AttackSlotManager.ESlotType.k_eSwipeRight)
                 {
                     Vector3 toSlotPosition = oAttackSlot.LocalPosition;
@@ -885,7 +885,7 @@ public class AttackAI : MonoBehaviour, IAttackAI
             ChangeAIState(EAIState.k_eWaitForTarget);
             if (Vector3.Dot(m_tTarget.forward, m_vToTargetXZ.normalized) > 0)
             {
-                m_fAIStateEndTime = m_fStartEngineDelay;
+                m_fAIStateEndTime = Time.time + m_fStartEngineDelay;
             }
         }
         else

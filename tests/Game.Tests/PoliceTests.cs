@@ -94,6 +94,26 @@ public class PoliceTests
 		}
 	}
 
+	// A cop brought in behind the car holds back for its engine delay, then gives chase.
+	[Fact]
+	public void ACopSpawnedBehindTheCarStartsItsEngineOnlyAfterItsDelay()
+	{
+		GameObject player = StartLevel();
+		AttackAIManager.Get.SpawnAttackers = false;
+		HoldTouch();
+		UnityPlayer.Run(60);
+		AttackAIManager.AttackerInstance cop = AttackAIManager.Get.CopAttackers[0];
+		AttackAI attackAI = (AttackAI)cop.CachedAttackAI;
+		cop.CachedTransform.position = player.transform.TransformPoint(new Vector3(0f, 0f, -20f));
+		cop.CachedTransform.rotation = player.transform.rotation;
+		cop.CachedGameObject.SetActive(true);
+		attackAI.OnSpawned(0, player.transform);
+		UnityPlayer.Run(15);
+		Assert.Equal(AttackAI.EAIState.k_eWaitForTarget, attackAI.CurrentAIState);
+		UnityPlayer.Run(30);
+		Assert.NotEqual(AttackAI.EAIState.k_eWaitForTarget, attackAI.CurrentAIState);
+	}
+
 	[Fact]
 	public void ThePlayerHittingACopHeadOnTakesItDown()
 	{

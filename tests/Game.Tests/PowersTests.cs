@@ -188,7 +188,7 @@ public class PowersTests
 		UnityPlayer.Run(20);
 		GameObject cop = Cop(0, new Vector3(0f, 0f, -25f));
 		DriveAI driveAI = cop.GetComponent<DriveAI>();
-		for (int i = 0; i < 60 && driveAI.DyingState == DriveAI.EDyingState.k_eNone; i++)
+		for (int i = 0; i < 90 && driveAI.DyingState == DriveAI.EDyingState.k_eNone; i++)
 		{
 			UnityPlayer.Run(1);
 		}
