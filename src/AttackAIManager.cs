@@ -773,6 +773,11 @@ public class AttackAIManager : MonoBehaviour
                 if (progressionDataMaxAttackerWaveSize > 0)
                 {
                     this.m_nMaxAttackersPerWave = progressionDataMaxAttackerWaveSize;
+                    this.m_oValidSpawnPoints = new AttackAIManager.ValidSpawnPoint[this.m_nMaxAttackersPerWave];
+                    for (int index = 0; index < this.m_nMaxAttackersPerWave; index++)
+                    {
+                        this.m_oValidSpawnPoints[index] = new AttackAIManager.ValidSpawnPoint();
+                    }
                     this.m_sCopAttackerPrefabs = this.GetProgressionDataAttackerPrefabs();
                     if (this.m_sCopAttackerPrefabs != null)
                     {
