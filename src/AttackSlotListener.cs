@@ -23,6 +23,11 @@ public class AttackSlotListener : MonoBehaviour
     m_oObstructionOverlaps = new List<Collider>();
   }
 
+  void FixedUpdate()
+  {
+    m_oObstructionOverlaps.RemoveAll(c => c == null || !c.enabled || !c.gameObject.activeInHierarchy);
+  }
+
   void OnEnable()
   {
     m_oUser = null;
