@@ -236,7 +236,7 @@ public class CameraScript : MonoBehaviour
             float wantedRotationAngle = m_tTarget.eulerAngles.y;
             float currentRotationAngle = m_transform.eulerAngles.y;
 
-            currentRotationAngle = Mathf.LerpAngle(currentRotationAngle, wantedRotationAngle, m_fRotationDamping * Time.deltaTime);
+            currentRotationAngle = Mathf.LerpAngle(currentRotationAngle, wantedRotationAngle, m_fRotationDamping * deltaTime);
 
             float heightOffset;
             float forwardOffset;
@@ -342,7 +342,7 @@ public class CameraScript : MonoBehaviour
 
                 if (bShakePositionActive == false && bShakeRotationActive == false)
                 {
-                    cameraLocalEulerAngles.x = Mathf.LerpAngle(cameraLocalEulerAngles.x, 0.0f, m_fRotationDamping * Time.deltaTime);
+                    cameraLocalEulerAngles.x = Mathf.LerpAngle(cameraLocalEulerAngles.x, 0.0f, m_fRotationDamping * deltaTime);
                     if (cameraLocalEulerAngles.x < 0.01f)
                     {
                         cameraLocalEulerAngles.x = 0.0f;
