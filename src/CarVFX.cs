@@ -580,10 +580,12 @@ public class CarVFX : MonoBehaviour
 			}
 
 			GameObject prefab = Resources.Load(prefabName) as GameObject;
-			if (prefab != null)
+			if (prefab == null)
 			{
-				m_oInstance = Instantiate(prefab, Vector3.zero, Quaternion.identity) as GameObject;
+				m_bUse = false;
+				return;
 			}
+			m_oInstance = Instantiate(prefab, Vector3.zero, Quaternion.identity) as GameObject;
 
 			if (oParent != null)
 			{
