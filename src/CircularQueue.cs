@@ -46,7 +46,7 @@ public class CircularQueue<T> : System.Collections.ICollection, ICollection<T>
 
     object System.Collections.ICollection.SyncRoot
     {
-        get { return null; }
+        get { return this; }
     }
 
     void System.Collections.ICollection.CopyTo(System.Array array, int nIndex)
