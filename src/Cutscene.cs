@@ -90,7 +90,7 @@ public class Cutscene : MonoBehaviour
 
 				foreach (Actor actor in m_actors)
 				{
-					if (actor.m_bPlaying && !actor.m_animation.isPlaying)
+					if (actor.m_bPlaying && actor.m_animation != null && !actor.m_animation.isPlaying)
 					{
 						actor.m_bPlaying = false;
 
@@ -268,7 +268,8 @@ public class Cutscene : MonoBehaviour
 			actor.m_bPlaying = true;
 		}
 
-		m_audioSource = gameObject.AddComponent<AudioSource>();
+		if (m_audioSource == null)
+			m_audioSource = gameObject.AddComponent<AudioSource>();
 		m_audioSource.loop = false;
 		m_audioSource.playOnAwake = false;
 		m_audioSource.Stop();
