@@ -42,7 +42,7 @@ class DampedSpringVec3 {
 		Vector3 target = m_target - m_value;
 		Vector3 dir = target.normalized;
 		float vel_dir = Vector3.Dot(m_vel, dir);
-		Vector3 acce = m_angFreq * m_angFreq * target - 2f * m_angFreq * m_dampRatio * vel_dir * dir;
+		Vector3 acce = m_angFreq * m_angFreq * target - 2f * m_angFreq * m_dampRatio * m_vel;
 		m_vel += acce * dt;
 		if (m_maxSpeed > 0) {
 			vel_dir = Vector3.Dot(m_vel, dir);
