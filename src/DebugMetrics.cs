@@ -71,9 +71,9 @@ public class DebugMetrics : MonoBehaviour
         ConsoleLog(sOutput);
         foreach (Texture texture in textures)
         {
-            // Only sizes from 1 to 1024 count as powers of two, so a 2048 side gives false.
-            bool widthPowerOf2 = (texture.width == 1 || texture.width == 2 || texture.width == 4 || texture.width == 8 || texture.width == 16 || texture.width == 32 || texture.width == 64 || texture.width == 128 || texture.width == 256 || texture.width == 512 || texture.width == 1024);
-            bool heightPowerOf2 = (texture.height == 1 || texture.height == 2 || texture.height == 4 || texture.height == 8 || texture.height == 16 || texture.height == 32 || texture.height == 64 || texture.height == 128 || texture.height == 256 || texture.height == 512 || texture.height == 1024);
+            // Any positive power-of-two size counts, including 2048 and above.
+            bool widthPowerOf2 = (texture.width > 0 && (texture.width & (texture.width - 1)) == 0);
+            bool heightPowerOf2 = (texture.height > 0 && (texture.height & (texture.height - 1)) == 0);
             // This holds true when both sides are in the list, and the column then prints "N". For
             // example, 512x256 gives "N" here and, since the sides differ, "Y" for the square
             // column.
