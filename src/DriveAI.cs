@@ -348,6 +348,7 @@ public class DriveAI : MonoBehaviour
 			case EDriveState.k_eDying:
 			{
 				float fDeathTimeScale = k_fDeathTime;
+				m_fSettleTimer = Time.time + k_fSettleTime;
 				
 				switch(m_eDyingState)
 				{
@@ -595,6 +596,9 @@ public class DriveAI : MonoBehaviour
 	// called when the vehicle has fallen too low and needs to be destroyed
 	public void OnFellToDeath()
 	{
+		// leave the current dying state first, as its exit logic clears the dying state
+		if(m_eDriveState == EDriveState.k_eDying)
+			ChangeDriveState(EDriveState.k_eDriveToPoint);
 		m_eDyingState = EDyingState.k_eFellToDeath;
 		ChangeDriveState(EDriveState.k_eDying);
 	}
