@@ -55,7 +55,7 @@ public class FollowPathAI : MonoBehaviour
 	{
 		if(m_path == null
 		|| m_path.m_vPathPoints == null
-		|| m_path.m_vPathPoints.Length <= 2
+		|| m_path.m_vPathPoints.Length == 0
 		|| m_nNextPathPointIndex < m_path.m_vPathPoints.Length - 1)
 			return false;
 		
