@@ -25,7 +25,7 @@ public class HedgeListener : MonoBehaviour
 
 				if(!m_pParticleInstances[i])
 				{				
-					return;
+					continue;
 				}
 
 				m_pParticleInstances[i].transform.parent = transform;
@@ -53,12 +53,14 @@ public class HedgeListener : MonoBehaviour
 	{
 		for(int i=0; i < m_pParticleInstances.Length; i++)
 		{	
+			if(!m_pParticleInstances[i])
+				continue;
+			
 			if(m_bFirstPlay)
 			{
 				m_pParticleInstances[i].gameObject.SetActive(false);			//Disable and enable to fix a nasty first time emit initalisation hiccup.
 				m_pParticleInstances[i].gameObject.SetActive(true);
 				
-				m_bFirstPlay = false;
 			}
 			
 			if(!m_pParticleInstances[i].isPlaying)
@@ -76,12 +78,17 @@ public class HedgeListener : MonoBehaviour
 				}
 			}
 		}
+		
+		m_bFirstPlay = false;
 	}
 	
 	public void StopParticles()
 	{
 		for(int i=0; i < m_pParticleInstances.Length; i++)
 		{		
+			if(!m_pParticleInstances[i])
+				continue;
+			
 			if(m_pParticleInstances[i].enableEmission)
 			{
 				m_pParticleInstances[i].enableEmission = false;
