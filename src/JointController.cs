@@ -8,6 +8,7 @@ public class JointController : MonoBehaviour
 
 	//Joint codes
 	private Joint m_joint;
+	private System.Type m_originalJointType;
 	private HingeJoint m_hingeJoint;
 	private float m_fDeactivateTimer;
 
@@ -48,6 +49,7 @@ public class JointController : MonoBehaviour
 		if (m_joint == null)
 			return;
 
+		m_originalJointType = m_joint.GetType();
 		m_hingeJoint = GetComponent<HingeJoint>();
 		m_fRigidbodyMass = rigidbody.mass;
 		m_tOriginalParent = transform.parent;
@@ -161,7 +163,7 @@ public class JointController : MonoBehaviour
 			}
 			else
 			{
-				m_joint = gameObject.AddComponent<Joint>();
+				m_joint = gameObject.AddComponent(m_originalJointType) as Joint;
 			}
 
 			m_joint.connectedBody = m_connectedRigidbody;
@@ -232,7 +234,11 @@ public class JointController : MonoBehaviour
 				if (bActive)
 					EnableBreak(m_bBreakEnabled);
 				else
+				{
+					bool bBreakEnabled = m_bBreakEnabled;
 					EnableBreak(false);
+					m_bBreakEnabled = bBreakEnabled;
+				}
 
 				m_bObjectActive = bActive;
 			}
