@@ -5,6 +5,7 @@ public class ObjectiveTimed : Objective
 {
     public float m_fTimeLimit = 100f;
     private float m_fEndTime = 0f;
+    private float m_fLastPlayTime = 0f;
 
     public ObjectiveTimed()
     {
@@ -28,11 +29,12 @@ public class ObjectiveTimed : Objective
     {
         if (key == m_sSimpleCounterString)
         {
-            if (LevelManager.PlayTime > m_fEndTime)
+            if (LevelManager.PlayTime > m_fEndTime || LevelManager.PlayTime < m_fLastPlayTime)
             {
                 m_fEndTime = LevelManager.PlayTime + m_fTimeLimit;
                 initialValue += currentValue;
             }
+            m_fLastPlayTime = LevelManager.PlayTime;
             currentValue = System.Math.Min(value - initialValue, m_nTargetValue);
         }
     }

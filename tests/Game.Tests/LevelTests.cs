@@ -241,6 +241,46 @@ public class LevelTests
 		Assert.Equal(1, GameManager.Get.PointsEarnedThisRank);
 	}
 
+	// A timed objective's window opens anew in each run: one left open late in a run does not
+	// count the next run's stats past the time limit.
+	[Fact]
+	public void ATimedObjectiveCountsWithinItsTimeLimitFromEachRunsStart()
+	{
+		UnityPlayer.Reset();
+		Prefs.Get.Clear();
+		Tutorial.CompletedRun2 = true;
+		ObjectiveTimed objective = null;
+		UnityPlayer.Build(() =>
+		{
+			GameObject holder = new GameObject("Objectives");
+			objective = holder.AddComponent<ObjectiveTimed>();
+			objective.m_sUniqueID = "SMASH_2_IN_2";
+			objective.m_sSimpleCounterString = "BrokenPropTotal";
+			objective.m_nTargetValue = 2;
+			objective.m_fTimeLimit = 2f;
+			holder.AddComponent<ObjectivesManager>();
+		});
+		UnityPlayer.Step();
+
+		GameObject player;
+		LevelManager levelManager = BuildLevel(out player);
+		UnityPlayer.Tap(100f, 100f);
+		UnityPlayer.Run(90);
+		StatsManager.Get.IncrementInt("BrokenPropTotal", 1);
+		UnityEngine.Object.Destroy(levelManager.gameObject);
+		UnityEngine.Object.Destroy(player);
+
+		levelManager = BuildLevel(out player);
+		UnityPlayer.Tap(100f, 100f);
+		UnityPlayer.Run(2);
+		StatsManager.Get.IncrementInt("BrokenPropTotal", 1);
+		UnityPlayer.Run(90);
+		StatsManager.Get.IncrementInt("BrokenPropTotal", 1);
+		Assert.False(objective.isCompleted);
+		StatsManager.Get.IncrementInt("BrokenPropTotal", 1);
+		Assert.True(objective.isCompleted);
+	}
+
 	[Fact]
 	public void ReachingTheCheckpointCountsAHitScoresAndSetsTheNextOneAhead()
 	{
