@@ -724,7 +724,10 @@ public class AttackAIManager : MonoBehaviour
 
         private void OnDestroy()
         {
-            AttackAIManager.g_instance = null;
+            if (AttackAIManager.g_instance == this)
+            {
+                AttackAIManager.g_instance = null;
+            }
         }
 
         private AttackAIManager.AttackerInstance CreateAttacker(GameObject oAttackerPrefab, int nAttackerIndex)

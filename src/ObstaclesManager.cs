@@ -192,7 +192,10 @@ public class ObstaclesManager : MonoBehaviour
 	
 	void OnDestroy()
 	{
-		g_instance = null;
+		if (g_instance == this)
+		{
+			g_instance = null;
+		}
 	}
 
 	private void CreateRoadblockPool()
@@ -358,7 +361,7 @@ public class ObstaclesManager : MonoBehaviour
 	{
 		TrackTile oTile = args.Tile;
 
-		int nNumObstacles = m_oAllObstacleInstances.Length;
+		int nNumObstacles = m_nAllObstacleCount;
 		for (int i = 0; i < nNumObstacles; i++)
 		{
 			ObstacleInstance oObstacle = m_oAllObstacleInstances[i];
@@ -394,7 +397,7 @@ public class ObstaclesManager : MonoBehaviour
 	{
 		TrackTile oTile = args.Tile;
 
-		int nNumObstacles = m_oAllObstacleInstances.Length;
+		int nNumObstacles = m_nAllObstacleCount;
 		for (int i = 0; i < nNumObstacles; i++)
 		{
 			ObstacleInstance oObstacle = m_oAllObstacleInstances[i];

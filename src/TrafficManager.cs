@@ -52,7 +52,10 @@ public class TrafficManager : MonoBehaviour
 
     void OnDestroy()
     {
-        g_instance = null;
+        if (g_instance == this)
+        {
+            g_instance = null;
+        }
     }
 
     // Update is called once per frame

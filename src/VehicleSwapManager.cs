@@ -476,7 +476,10 @@ public class VehicleSwapManager : MonoBehaviour
         DeactivateAllListeners();
         DeactivateAllVehicles();
 
-        g_instance = null;
+        if (g_instance == this)
+        {
+            g_instance = null;
+        }
     }
 
     
