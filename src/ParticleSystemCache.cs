@@ -276,7 +276,8 @@ public class ParticleSystemCache : MonoBehaviour
 
     void OnDestroy()
     {
-        g_instance = null;
+        if (g_instance == this)
+            g_instance = null;
     }
 
     public int GetPoolHashCode(string sPrefabName)
