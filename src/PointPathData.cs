@@ -7,6 +7,7 @@
  * "x,y,z,speedMPH,stopTime,waterSwap".
  */
 using System;
+using System.Globalization;
 using System.IO;
 using System.Text;
 using UnityEngine;
@@ -51,19 +52,19 @@ public class PointPathData
 		for (int i = 0; i < m_nNumPoints; i++)
 		{
 			Vector3 vPoint = m_vPathPoints[i];
-			builder.Append(vPoint.x);
+			builder.Append(vPoint.x.ToString(CultureInfo.InvariantCulture));
 			builder.Append(k_delimiter);
-			builder.Append(vPoint.y);
+			builder.Append(vPoint.y.ToString(CultureInfo.InvariantCulture));
 			builder.Append(k_delimiter);
-			builder.Append(vPoint.z);
+			builder.Append(vPoint.z.ToString(CultureInfo.InvariantCulture));
 
 			if (m_bHasMetaData)
 			{
 				PathPointMetaData metaData = m_pathPointMetaData[i];
 				builder.Append(k_delimiter);
-				builder.Append(metaData.m_fSpeedMPH);
+				builder.Append(metaData.m_fSpeedMPH.ToString(CultureInfo.InvariantCulture));
 				builder.Append(k_delimiter);
-				builder.Append(metaData.m_fStopTime);
+				builder.Append(metaData.m_fStopTime.ToString(CultureInfo.InvariantCulture));
 				builder.Append(k_delimiter);
 				builder.Append(metaData.m_bWaterSwap ? 1 : 0);
 			}
@@ -100,12 +101,12 @@ public class PointPathData
 				if (valueTokens.Length != nNumTokens)
 					return false;
 
-				vPoints[i] = new Vector3(float.Parse(valueTokens[0]), float.Parse(valueTokens[1]), float.Parse(valueTokens[2]));
+				vPoints[i] = new Vector3(float.Parse(valueTokens[0], CultureInfo.InvariantCulture), float.Parse(valueTokens[1], CultureInfo.InvariantCulture), float.Parse(valueTokens[2], CultureInfo.InvariantCulture));
 
 				if (bHasMetaData)
 				{
-					metaData[i].m_fSpeedMPH = float.Parse(valueTokens[3]);
-					metaData[i].m_fStopTime = float.Parse(valueTokens[4]);
+					metaData[i].m_fSpeedMPH = float.Parse(valueTokens[3], CultureInfo.InvariantCulture);
+					metaData[i].m_fStopTime = float.Parse(valueTokens[4], CultureInfo.InvariantCulture);
 					metaData[i].m_bWaterSwap = (int.Parse(valueTokens[5]) != 0);
 				}
 			}

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Text;
+using System.Globalization;
 using UnityEngine;
 using System.Collections.Generic;
 
@@ -154,25 +155,25 @@ public class PremadeTrack
 		builder.Append( k_delimiter );
 		builder.Append( (m_trackPath != null ? 1 : 0) );
 		builder.Append( k_delimiter );
-		builder.Append( m_fStartRotY );
+		builder.Append( m_fStartRotY.ToString( CultureInfo.InvariantCulture ) );
 		builder.Append( k_delimiter );
 		builder.Append( m_nTrafficDensity );
 		builder.Append( k_delimiter );
-		builder.Append( m_startPos.x );
+		builder.Append( m_startPos.x.ToString( CultureInfo.InvariantCulture ) );
 		builder.Append( k_delimiter );
-		builder.Append( m_startPos.z );
+		builder.Append( m_startPos.z.ToString( CultureInfo.InvariantCulture ) );
 		builder.Append( k_delimiter );
-		builder.Append( m_finishPos.x );
+		builder.Append( m_finishPos.x.ToString( CultureInfo.InvariantCulture ) );
 		builder.Append( k_delimiter );
-		builder.Append( m_finishPos.z );
+		builder.Append( m_finishPos.z.ToString( CultureInfo.InvariantCulture ) );
 		builder.Append( k_delimiter );
-		builder.Append( m_fFinishRotY );
+		builder.Append( m_fFinishRotY.ToString( CultureInfo.InvariantCulture ) );
 		builder.Append( k_delimiter );
-		builder.Append( m_fFinishWidth );
+		builder.Append( m_fFinishWidth.ToString( CultureInfo.InvariantCulture ) );
 		builder.Append( k_delimiter );
-		builder.Append( m_fStartScaleX );
+		builder.Append( m_fStartScaleX.ToString( CultureInfo.InvariantCulture ) );
 		builder.Append( k_delimiter );
-		builder.Append( m_fFinishScaleX );
+		builder.Append( m_fFinishScaleX.ToString( CultureInfo.InvariantCulture ) );
 		builder.AppendLine();
 		
 		// Loop through trackpieces
@@ -200,13 +201,13 @@ public class PremadeTrack
 			{
 				builder.Append( k_delimiter );
 				Vector4 blocker = tile.m_blockers[j];
-				builder.Append( blocker.x );
+				builder.Append( blocker.x.ToString( CultureInfo.InvariantCulture ) );
 				builder.Append( k_delimiter );
-				builder.Append( blocker.y );
+				builder.Append( blocker.y.ToString( CultureInfo.InvariantCulture ) );
 				builder.Append( k_delimiter );
-				builder.Append( blocker.z );
+				builder.Append( blocker.z.ToString( CultureInfo.InvariantCulture ) );
 				builder.Append( k_delimiter );
-				builder.Append( blocker.w );
+				builder.Append( blocker.w.ToString( CultureInfo.InvariantCulture ) );
 			}
 			
 			builder.AppendLine();
@@ -221,7 +222,7 @@ public class PremadeTrack
 				builder.Append( k_delimiter );
                 WriteStats( builder, m_racers[i].m_stats );
 				builder.Append( k_delimiter );
-                builder.Append( m_racers[i].m_fStartRotY );
+                builder.Append( m_racers[i].m_fStartRotY.ToString( CultureInfo.InvariantCulture ) );
 				builder.Append( k_delimiter );
 				builder.Append( ColorToHex( m_racers[i].m_colour ) );
 				builder.Append( k_delimiter );
@@ -276,7 +277,7 @@ public class PremadeTrack
 			
 			bool usePath = (int.Parse( valueTokens[2] ) == 1);
 			
-			m_fStartRotY = float.Parse( valueTokens[3] );
+			m_fStartRotY = float.Parse( valueTokens[3], CultureInfo.InvariantCulture );
 			
 			m_nTrafficDensity = int.Parse( valueTokens[4] );
 			
@@ -287,19 +288,19 @@ public class PremadeTrack
 
 			if( valueTokens.Length > 5 )
 			{
-				m_startPos.x = float.Parse( valueTokens[5] );
-				m_startPos.z = float.Parse( valueTokens[6] );
+				m_startPos.x = float.Parse( valueTokens[5], CultureInfo.InvariantCulture );
+				m_startPos.z = float.Parse( valueTokens[6], CultureInfo.InvariantCulture );
 				
-				m_finishPos.x = float.Parse( valueTokens[7] );
-				m_finishPos.z = float.Parse( valueTokens[8] );
+				m_finishPos.x = float.Parse( valueTokens[7], CultureInfo.InvariantCulture );
+				m_finishPos.z = float.Parse( valueTokens[8], CultureInfo.InvariantCulture );
 				
-				m_fFinishRotY = float.Parse( valueTokens[9] );
-				m_fFinishWidth = float.Parse( valueTokens[10] );
+				m_fFinishRotY = float.Parse( valueTokens[9], CultureInfo.InvariantCulture );
+				m_fFinishWidth = float.Parse( valueTokens[10], CultureInfo.InvariantCulture );
 				
 				if( valueTokens.Length > 11 )
 				{
-					m_fStartScaleX = float.Parse( valueTokens[11] );
-					m_fFinishScaleX = float.Parse( valueTokens[12] );
+					m_fStartScaleX = float.Parse( valueTokens[11], CultureInfo.InvariantCulture );
+					m_fFinishScaleX = float.Parse( valueTokens[12], CultureInfo.InvariantCulture );
 				}
 				
 				tracksideObjects = false;
@@ -359,10 +360,10 @@ public class PremadeTrack
 				
 				for( int j = 0; j < numBlockers; j++ )
 				{
-					float x = float.Parse( valueTokens[nextValue++] );
-					float y = float.Parse( valueTokens[nextValue++] );
-					float z = float.Parse( valueTokens[nextValue++] );
-					float w = float.Parse( valueTokens[nextValue++] );
+					float x = float.Parse( valueTokens[nextValue++], CultureInfo.InvariantCulture );
+					float y = float.Parse( valueTokens[nextValue++], CultureInfo.InvariantCulture );
+					float z = float.Parse( valueTokens[nextValue++], CultureInfo.InvariantCulture );
+					float w = float.Parse( valueTokens[nextValue++], CultureInfo.InvariantCulture );
 					tile.m_blockers[j] = new Vector4( x, y, z, w );
 				}
 				
@@ -381,7 +382,7 @@ public class PremadeTrack
 
                 ParseStats( ref m_racers[i].m_stats, valueTokens, ref nextToken );
 
-                m_racers[i].m_fStartRotY = float.Parse( valueTokens[nextToken++] );
+                m_racers[i].m_fStartRotY = float.Parse( valueTokens[nextToken++], CultureInfo.InvariantCulture );
 
                 uint packedCol = System.Convert.ToUInt32( valueTokens[nextToken++], 16 );
 				Color32 col32 = new Color32( 255, 255, 255, 255 );
@@ -427,21 +428,21 @@ public class PremadeTrack
 
     private void ParseStats( ref VehicleStats stats, string [] values, ref int valIndex )
     {
-        stats.m_fTopSpeedMPH = float.Parse( values[valIndex++] );
-        stats.m_fTopSpeedAccelTime = float.Parse( values[valIndex++] );
-        stats.m_fFrictionMultiplier = float.Parse( values[valIndex++] );
-        stats.m_fSteeringScale = float.Parse( values[valIndex++] );
+        stats.m_fTopSpeedMPH = float.Parse( values[valIndex++], CultureInfo.InvariantCulture );
+        stats.m_fTopSpeedAccelTime = float.Parse( values[valIndex++], CultureInfo.InvariantCulture );
+        stats.m_fFrictionMultiplier = float.Parse( values[valIndex++], CultureInfo.InvariantCulture );
+        stats.m_fSteeringScale = float.Parse( values[valIndex++], CultureInfo.InvariantCulture );
     }
 
     private void WriteStats( StringBuilder builder, VehicleStats stats )
     {
-        builder.Append( stats.m_fTopSpeedMPH );
+        builder.Append( stats.m_fTopSpeedMPH.ToString( CultureInfo.InvariantCulture ) );
         builder.Append( k_delimiter );
-        builder.Append( stats.m_fTopSpeedAccelTime );
+        builder.Append( stats.m_fTopSpeedAccelTime.ToString( CultureInfo.InvariantCulture ) );
         builder.Append( k_delimiter );
-        builder.Append( stats.m_fFrictionMultiplier );
+        builder.Append( stats.m_fFrictionMultiplier.ToString( CultureInfo.InvariantCulture ) );
         builder.Append( k_delimiter );
-        builder.Append( stats.m_fSteeringScale );
+        builder.Append( stats.m_fSteeringScale.ToString( CultureInfo.InvariantCulture ) );
     }
 	
 	public bool Verify(TileSet tileSet)

@@ -270,4 +270,30 @@ public class RaceTests
 		Assert.Equal(1500, ZalnoviaSingleton<ZalnoviaStore>.Get.GetBalance("SmashBucks"));
 		Assert.Equal(GameManager.VehicleDef.ESkin.k_eGold, game.GetCurrentVehicleDef().currentSkinID);
 	}
+
+	// A track with fractions in its positions and paths reads and writes the same where the
+	// decimal separator is a comma, as it does elsewhere.
+	[Fact]
+	public void ATrackReadsAndWritesTheSameUnderACommaDecimalCulture()
+	{
+		UnityPlayer.Reset();
+		TextAsset oTrackData = Resources.Load("Tracks/Tier1Race1", typeof(TextAsset)) as TextAsset;
+		string sText = oTrackData.text.Replace("0,-35,0,350", "0,-35.5,0,350.25").Replace("-10,0,-40", "-10.5,0,-40");
+		PremadeTrack expected = new PremadeTrack();
+		Assert.True(expected.DeserialiseFromString(sText));
+
+		System.Globalization.CultureInfo culture = System.Globalization.CultureInfo.CurrentCulture;
+		System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+		try
+		{
+			PremadeTrack track = new PremadeTrack();
+			Assert.True(track.DeserialiseFromString(sText));
+			Assert.Equal(-35.5f, track.m_startPos.z);
+			Assert.Equal(expected.SerialiseToString(), track.SerialiseToString());
+		}
+		finally
+		{
+			System.Globalization.CultureInfo.CurrentCulture = culture;
+		}
+	}
 }
