@@ -61,13 +61,13 @@ public class PropController : MonoBehaviour
 		{
 			m_orgRendererStatus[i] = m_renderers[i].enabled;
 		}
+		m_oDestroyObjects = new GameObject[m_oDestroyPrefabs.Length];
+		m_destroyEmitters = new ParticleEmitter[m_oDestroyPrefabs.Length];
+		m_audioSources = new AudioSource[m_oDestroyPrefabs.Length];
 		if (m_oDestroyPrefabs.Length <= 0)
 		{
 			return;
 		}
-		m_oDestroyObjects = new GameObject[m_oDestroyPrefabs.Length];
-		m_destroyEmitters = new ParticleEmitter[m_oDestroyPrefabs.Length];
-		m_audioSources = new AudioSource[m_oDestroyPrefabs.Length];
 		for (int j = 0; j < m_oDestroyPrefabs.Length; j++)
 		{
 			m_oDestroyObjects[j] = Object.Instantiate(m_oDestroyPrefabs[j], m_transform.position + m_vPositionOffset, m_transform.rotation) as GameObject;
@@ -76,7 +76,7 @@ public class PropController : MonoBehaviour
 				m_oDestroyObjects[j].transform.parent = m_transform.parent;
 				m_oDestroyObjects[j].name = m_oDestroyPrefabs[j].name + "_" + base.name;
 				m_destroyEmitters[j] = m_oDestroyObjects[j].GetComponent<ParticleEmitter>();
-				if (GameManager.PlatformPowerIndex == 0)
+				if (m_destroyEmitters[j] != null && GameManager.PlatformPowerIndex == 0)
 				{
 					m_destroyEmitters[j].minEmission *= 0.5f;
 					m_destroyEmitters[j].maxEmission *= 0.5f;
@@ -154,7 +154,7 @@ public class PropController : MonoBehaviour
 				{
 					m_transform.LookAt(vector);
 				}
-				if (m_vRotationAngles.sqrMagnitude >= 0f)
+				if (m_vRotationAngles.sqrMagnitude > 0f)
 				{
 					m_transform.rotation = Quaternion.Euler(m_transform.localEulerAngles + m_vRotationAngles);
 				}
