@@ -215,6 +215,16 @@ public class PropDamageController : RestoreBehaviour
             m_rigidbody.mass = m_fInitialRigidbodyMass;
             m_rigidbody.isKinematic = m_bInitialRigidbodyIsKinematic;
         }
+
+        if (m_bDisableColliderOnBreak && m_collider != null)
+        {
+            m_collider.enabled = true;
+        }
+
+        if (m_bDisableRendererOnBreak && m_renderer)
+        {
+            m_renderer.enabled = true;
+        }
     }
 
     public void Awake()
@@ -816,10 +826,11 @@ public class PropDamageController : RestoreBehaviour
             for (int i = 0, count = m_tDamagedObjects.Count; i < count; ++i)
             {
                 Transform pTrans = m_tDamagedObjects[i];
-                if (pTrans != null)
+                if (pTrans == null)
                 {
-                    pTrans.gameObject.SetActive(true);
+                    continue;
                 }
+                pTrans.gameObject.SetActive(true);
 
                 Rigidbody pRigidBody = pTrans.rigidbody;
                 Vector3 vPos = pTrans.position;
