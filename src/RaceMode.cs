@@ -444,7 +444,8 @@ public class RaceMode : MonoBehaviour
         {
             GameObject[] blockers = tile.CustomBlockers;
             for (int i = 0; i < blockers.Length; i++)
-                FreeBlocker(blockers[i]);
+                if (blockers[i] != null)
+                    FreeBlocker(blockers[i]);
 
             tile.CustomBlockers = null;
         }
@@ -712,6 +713,8 @@ public class RaceMode : MonoBehaviour
         m_NPCs[index].m_followPathAI.NextPathPointIndex = nextIndex;
 
         m_NPCs[index].m_carPhysics = m_NPCs[index].m_object.GetComponent<CarPhysics>();
+
+        m_ingameHUD.SetRacerPositionTransform(index, m_NPCs[index].m_object.transform);
     }
 
     /// <summary>
@@ -1289,7 +1292,7 @@ public class RaceMode : MonoBehaviour
     {
         if (m_eState == State.k_eRacing && m_trackPath != null)
         {
-            if (Time.time > m_fStartTime + k_fShowRaceDisplayDelay)
+            if (Time.timeSinceLevelLoad > m_fStartTime + k_fShowRaceDisplayDelay)
             {
                 int nBlipCount = 0;
                 int nArrowCount = 0;
