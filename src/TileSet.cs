@@ -347,7 +347,7 @@ public class TileSet : MonoBehaviour
 
 		m_bMainLoadComplete = true;
 
-		if (HasDynamicTiles && (m_track == null) && !TileSetStreamer.Get.TutorialMode)
+		if (HasDynamicTiles && (m_track == null) && ((TileSetStreamer.Get == null) || !TileSetStreamer.Get.TutorialMode))
 		{	
 			yield return StartCoroutine(LoadTilesCoroutine());
 		}
