@@ -321,7 +321,7 @@ public class TileSetStreamer : MonoBehaviour {
 		{
 			// If we are doing a fast race start then check here if we've loaded enough tiles. If so then we can
 			// startup the level
-			m_bQuickLoad = false;
+			m_bQuickLoad = !tileSet.IsFullyLoaded;
             m_nTilesRequired = 0;
 			OnLoadComplete(tileSet);
 		}
@@ -622,11 +622,12 @@ public class TileSetStreamer : MonoBehaviour {
 			int nMask = 1 << nTileSet;
 			if ((nLoadedMask & nMask) == 0)
 			{
+				int nNumSetsBefore = m_nNumTileSets;
 				yield return StartCoroutine(StreamLoad(m_tileSetScenes[nTileSet]));
 				nLoadedMask |= nMask;
 
 				// Wait for the tileset to notify itself as complete
-				while ((m_loadingTileSet == null) || !m_loadingTileSet.IsMainLoadComplete)
+				while ((m_nNumTileSets == nNumSetsBefore) || ((m_loadingTileSet != null) && !m_loadingTileSet.IsMainLoadComplete))
 				{
 					yield return null;
 				}
