@@ -177,6 +177,13 @@ public class TouchFollowControl : MonoBehaviour
 						}
 						else // end
 						{
+							// With another finger still down the release below never runs, so let go here.
+							if( m_bWhipGrabbed && nTouches > 1 )
+							{
+								m_bWhipGrabbed = false;
+								m_fWhipReleaseTime = LevelManager.RealTime;
+								DetermineWhipTargetVector();
+							}
 							m_fValidateTouchTime = 0.0f;
 							m_bValidFirstTouch = false;
 							m_nFollowFingerID = -1;
