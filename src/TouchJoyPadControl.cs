@@ -109,7 +109,16 @@ public class TouchJoyPadControl : MonoBehaviour
 				Touch touch = touches[i];
 				
 				// If the touch has just ended, ignore it.
-				if(touch.phase == TouchPhase.Ended || touch.phase == TouchPhase.Canceled) continue;
+				if(touch.phase == TouchPhase.Ended || touch.phase == TouchPhase.Canceled)
+				 {
+					// Release the thumb if its controlling touch has ended.
+					if(m_bThumbGrabbed && touch.fingerId == m_nThumbTouchId)
+					 {
+						m_bThumbGrabbed = false;
+						m_vJoypadPosition.x = m_vJoypadPosition.y = 0.0f;
+					 }
+					continue;
+				 }
 				
 				// Process the touch against the thumb.
 				ProcessTouch( touch.fingerId, touch.position );
@@ -198,7 +207,7 @@ public class TouchJoyPadControl : MonoBehaviour
 			if(Mathf.Abs( fDesiredSteering ) < k_fReverseZoneX && m_vJoypadPosition.y < -m_fDeadZoneY)
 			 {
 				// Ensure the car can't boost beyond the maximum reverse speed, by scaling throttle accordingly.
-				if(transform.InverseTransformDirection( rigidbody.velocity ).z < m_fMaxReverseSpeed)
+				if(transform.InverseTransformDirection( rigidbody.velocity ).z > -m_fMaxReverseSpeed)
 				 {
 					fDesiredThrottle = -fDesiredThrottle;
 				 }

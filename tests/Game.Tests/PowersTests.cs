@@ -436,6 +436,21 @@ public class PowersTests
 		UnityPlayer.Run(nFrames);
 	}
 
+	// The joystick's thumb lifted while another finger stays down lets go of the car.
+	[Fact]
+	public void TheJoystickLetsGoWhenItsThumbLiftsWithAnotherFingerDown()
+	{
+		GameObject player = StartRun(0, null, GameManager.EControlType.kJoyStick);
+		Gesture(new Vector2(125f, 109f), new Vector2(225f, 109f), 20);
+		UnityPlayer.QueueTouch(1, 800f, 300f, TouchPhase.Began);
+		UnityPlayer.Run(2);
+		UnityPlayer.QueueTouch(0, 225f, 109f, TouchPhase.Ended);
+		UnityPlayer.Run(2);
+		float fHeading = player.transform.eulerAngles.y;
+		UnityPlayer.Run(20);
+		Assert.Equal(fHeading, player.transform.eulerAngles.y, 1);
+	}
+
 	// Push and tilt reverse the controls: the finger going left turns the car right.
 	[Theory]
 	[InlineData(GameManager.EControlType.kPush, true)]
