@@ -186,7 +186,7 @@ public class TouchRamControl : MonoBehaviour
 			Vector3	vTargetDir = target.transform.position - transform.position;
 			
 			float	fDot = Vector3.Dot( transform.forward, vTargetDir.normalized );
-			if(fDot > -1.0f)
+			if(fDot > 0.0f)
 			 {
 				return target;
 			 }
