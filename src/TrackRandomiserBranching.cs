@@ -609,9 +609,9 @@ public class TrackRandomiserBranching : TileRandomiser
 				}
 			}
 
-			// Premade tracks start from TrackReady instead; an active set with no loaded tiles
-			// waits for DynamicTileAdded.
-			if (m_premadeTrack == null && m_currTile == null && m_activeTileSet.NumLoadedTiles > 0)
+			// Premade tracks start from TrackReady instead; an active set with fewer than two
+			// loaded tiles waits for DynamicTileAdded.
+			if (m_premadeTrack == null && m_currTile == null && m_activeTileSet.NumLoadedTiles >= 2)
 			{
 				StartTrack();
 			}
@@ -660,7 +660,7 @@ public class TrackRandomiserBranching : TileRandomiser
 	{
 		if (e.TileSet == m_activeTileSet)
 		{
-			if (m_premadeTrack == null && m_activeTiles.Count == 0 && m_activeTileSet.NumLoadedTiles >= 2)
+			if (m_premadeTrack == null && (m_activeTiles == null || m_activeTiles.Count == 0) && m_activeTileSet.NumLoadedTiles >= 2)
 			{
 				StartTrack();
 			}
@@ -767,6 +767,10 @@ public class TrackRandomiserBranching : TileRandomiser
 		newTile.Attach(dormantTile, dormantEntry, false);
 
 		// Set up the road network.
+		if (m_roadNetwork != null)
+		{
+			Destroy(m_roadNetwork);
+		}
 		m_roadNetwork = gameObject.AddComponent<RoadNetwork>();
 		// Roads are linked only when both tiles have them.
 		if (newTile.HasRoads && dormantTile.HasRoads)
@@ -975,17 +979,23 @@ public class TrackRandomiserBranching : TileRandomiser
 							// Code below modelled on TrackRandomiserBranching::PickRandomTile()
 
 							int nNumCandidateTiles = 0;
-							foreach (TrackTile tile in tileSet.Tiles)
+							if (tileSet != null)
 							{
-								if (tile != null && !tile.IsActive && tile.HasAnchor(entry) && !tile.IsTransition)
+								foreach (TrackTile tile in tileSet.Tiles)
 								{
-									m_candidateTiles[nNumCandidateTiles++] = tile;
+									if (tile != null && !tile.IsActive && tile.HasAnchor(entry) && !tile.IsTransition)
+									{
+										m_candidateTiles[nNumCandidateTiles++] = tile;
+									}
 								}
 							}
 
 							// Uniform pick among unused, non-transition tiles of the chosen set
 							// that have the matching entry anchor.
-							newTile = m_candidateTiles[Random.Range(0, nNumCandidateTiles)];
+							if (nNumCandidateTiles != 0)
+							{
+								newTile = m_candidateTiles[Random.Range(0, nNumCandidateTiles)];
+							}
 						}
 						else if (m_currTile.Type == TrackTile.ETileType.k_eWater)
 						{
@@ -1251,6 +1261,11 @@ public class TrackRandomiserBranching : TileRandomiser
 			}
 		}
 
+		if (nNumCandidateTiles == 0)
+		{
+			return null;
+		}
+
 		return m_candidateTiles[Random.Range(0, nNumCandidateTiles)];
 	}
 
@@ -1268,6 +1283,11 @@ public class TrackRandomiserBranching : TileRandomiser
 			{
 				m_candidateTiles[nNumCandidateTiles++] = tile;
 			}
+		}
+
+		if (nNumCandidateTiles == 0)
+		{
+			return null;
 		}
 
 		return m_candidateTiles[Random.Range(0, nNumCandidateTiles)];
@@ -1288,6 +1308,11 @@ public class TrackRandomiserBranching : TileRandomiser
 			{
 				m_candidateTiles[nNumCandidateTiles++] = tile;
 			}
+		}
+
+		if (nNumCandidateTiles == 0)
+		{
+			return null;
 		}
 
 		return m_candidateTiles[Random.Range(0, nNumCandidateTiles)];
@@ -1368,12 +1393,12 @@ public class TrackRandomiserBranching : TileRandomiser
 
 
 	/// <summary>
-	/// A new tutorial list rebuilds the track only when a set is already loaded; otherwise the
-	/// first set's arrival starts it.
+	/// A new tutorial list rebuilds the track only once it has started; otherwise the track
+	/// starts later from the loaded tiles.
 	/// </summary>
 	protected override void OnChangeTutorialTiles()
 	{
-		if (m_activeTileSet != null)
+		if (m_activeTileSet != null && m_activeTiles != null)
 		{
 			ResetTrack();
 		}
