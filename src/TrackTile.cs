@@ -1145,6 +1145,11 @@ public class TrackTile : MonoBehaviour
 			}
 		}
 
+		if (nClosest == -1)
+		{
+			return currJunction;
+		}
+
 		return m_roadJunctions[nClosest];
 	}
 
