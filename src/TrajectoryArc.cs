@@ -174,7 +174,7 @@ public class TrajectoryArc : MonoBehaviour
 			fAngle += fStep;
 		}
 
-		if (fAngle < 1f)
+		if (fAngle - fStep < 1f)
 		{
 			m_vArcPoints[m_nNumArcPoints++] = qTargetOrientation * vPointOnArcFromCar;
 		}
@@ -199,11 +199,11 @@ public class TrajectoryArc : MonoBehaviour
 		{
 			if (bMirrorPath)
 			{
-				GetControlsToDriveToPoint(MirrorPoint(m_vArcPoints[m_nNumArcPoints-1]), out fThrottle, out fSteer, out bHandbrake);
+				GetControlsToDriveToPoint(MirrorPoint(m_transform.TransformPoint(m_vArcPoints[m_nNumArcPoints-1])), out fThrottle, out fSteer, out bHandbrake);
 			}
 			else
 			{
-				GetControlsToDriveToPoint(m_vArcPoints[m_nNumArcPoints-1], out fThrottle, out fSteer, out bHandbrake);
+				GetControlsToDriveToPoint(m_transform.TransformPoint(m_vArcPoints[m_nNumArcPoints-1]), out fThrottle, out fSteer, out bHandbrake);
 			}
 		}
 	}
