@@ -184,6 +184,18 @@ public class TrajectoryPath : MonoBehaviour
 		}
 	}
 
+	void OnDestroy()
+	{
+		if (m_oPathObject != null)
+		{
+			Destroy(m_oPathObject);
+		}
+		if (m_mesh != null)
+		{
+			Destroy(m_mesh);
+		}
+	}
+
 	// Point in path for CP towards (2,3)m in front of the car
 	public void NewPathFromCar(Vector3 vWorldPos, float fDistInFrontCar = 0f)
 	{
@@ -566,7 +578,7 @@ public class TrajectoryPath : MonoBehaviour
 			return;
 		}
 
-		if (!m_bUpdateMeshNeeded)
+		if (!m_bUpdateMeshNeeded && !m_bAnimatePath)
 		{
 			return;
 		}
