@@ -78,6 +78,7 @@ public class Tutorial : MonoBehaviour {
 	/// </summary>
 	private LinkedList<GameObject> m_freeNoobProps;
 	private LinkedList<GameObject> m_usedNoobProps;
+	private Dictionary<GameObject, RoadAISection> m_noobPropSections = new Dictionary<GameObject, RoadAISection> ();
 	private AudioSource m_audioSource;
 	private GameObject m_successUI;
 	private UILabel m_successLabel;
@@ -280,6 +281,7 @@ public class Tutorial : MonoBehaviour {
 		CompletedRun2 = false;
 		CompletedCarUpgradeTutorial = false;
 		CompletedPowersTutorial = false;
+		ZalnoviaPlayerPrefs.SetInt (k_sTutorialCompletePrefsKey, 0);
 	}
 	
 	/// <summary>
@@ -919,6 +921,7 @@ public class Tutorial : MonoBehaviour {
 					}
 					
 					tutorialProps[nCurProp] = prop;
+					this.m_noobPropSections[prop] = section;
 				}
 			}
 			
@@ -941,7 +944,7 @@ public class Tutorial : MonoBehaviour {
 			for (int nCurProp = 0; nCurProp < tutorialProps.Length; ++nCurProp) {
 				GameObject prop = tutorialProps[nCurProp];
 				
-				if (prop != null) {
+				if (prop != null && this.m_noobPropSections[prop] == section) {
 					this.m_freeNoobProps.AddLast (prop);
 					this.m_usedNoobProps.Remove (prop);
 					prop.SetActive (false);
