@@ -574,6 +574,9 @@ public class UICarStatDisplay : MonoBehaviour
 			NGUITools.EnableAlphaTween(m_oUpgradeConfirmButton, false, 1.0f);
 		}
 
-		carSelectPanel.hasUpgraded = true;
+		if (carSelectPanel != null)
+		{
+			carSelectPanel.hasUpgraded = true;
+		}
 	}
 }
