@@ -95,6 +95,11 @@ public class UIFrontEndPanel : MonoBehaviour
 	{
 		yield return new WaitForSeconds( k_fDelayBeforeShowingSwipeHint );
 
+		if( !m_hasFocus )
+		{
+			yield break;
+		}
+
 		NGUITools.SetActive( m_swipeHint, true );
 		ZalnoviaPlayerPrefs.SetInt( k_sShownSwipeHintKey + gameObject.name, 1 );
 	}
