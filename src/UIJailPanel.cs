@@ -457,8 +457,13 @@ public class UIJailPanel : MonoBehaviour
 	
     private void OnInviteSuccess( ZalnoviaSocial.ESocialProvider eProvider )
     {
-		// There is no check against zero here. The invite button is only dimmed, not blocked, when
-		// the level is zero.
+		// The invite button is only dimmed, not blocked, so the same conditions as CheckInviteButton
+		// are tested here before the level is lowered.
+		if( ( System.DateTime.Now - m_LastInviteTimestamp ).TotalHours <= k_nHoursToRechargeInvite || ZalnoviaSingleton<GameManager>.Get.WantedLevel <= 0 )
+		{
+			NGUITools.PlaySound( m_lockedSound );
+			return;
+		}
 		ZalnoviaSingleton<GameManager>.Get.WantedLevel--;
 
         m_LastInviteTimestamp = System.DateTime.Now;
