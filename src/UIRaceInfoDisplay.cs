@@ -50,6 +50,8 @@ public class UIRaceInfoDisplay : MonoBehaviour
 	{
 		m_raceTier = raceTier;
 		m_nRaceIndex = nRace;
+		if (m_widgets == null)
+			m_widgets = gameObject.GetComponentsInChildren<UIWidget>();
 		
 		if (raceTier != null) 
 		{
