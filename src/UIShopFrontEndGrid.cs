@@ -107,7 +107,8 @@ public class UIShopFrontEndGrid : MonoBehaviour
                 (m_currencyToDisplay == GameManager.ECurrency.k_eBanditChips && product.m_sGameItem != "BanditChips") ||
                 extraProductData == null || extraProductData.m_displayInShop == false)
             {
-                if (product.m_sGameItem != "starter_bundle_1" || bStarterBundleBought)
+                if (product.m_sGameItem != "starter_bundle_1" || bStarterBundleBought ||
+                    extraProductData == null || extraProductData.m_displayInShop == false)
                 {
                     count--; 
                 }
@@ -242,7 +243,10 @@ public class UIShopFrontEndGrid : MonoBehaviour
             {
                 for (int i = 0; i < m_storeProductEntries.Length; ++i)
                 {
-                    m_storeProductEntries[i].GetComponent<UIStoreProductEntry>().RefreshDisplay();
+                    if (m_storeProductEntries[i] != null)
+                    {
+                        m_storeProductEntries[i].GetComponent<UIStoreProductEntry>().RefreshDisplay();
+                    }
                 }
             }
         }
