@@ -163,7 +163,10 @@ public class UIWantedLevelDisplay : MonoBehaviour
             m_circularBar = this.gameObject.GetComponent<UICircularBar>();
             // Read straight after the lookup, before any tint is applied, so it holds the bar's
             // normal fill colour.
-            m_originalBarColour = m_circularBar.m_fillBarSprite.color;
+            if (m_circularBar)
+            {
+                m_originalBarColour = m_circularBar.m_fillBarSprite.color;
+            }
 
             if (!m_circularBar)
             {
@@ -192,10 +195,13 @@ public class UIWantedLevelDisplay : MonoBehaviour
             if (bAnimated)
             {
                 // The max flag is fixed now, but the coroutine re-reads the level after the pause.
-                this.StartCoroutine(this.UpdateLabelAfterPause(m_circularBar.m_fFillTime, isMaxWantedLevel));
+                this.StartCoroutine(this.UpdateLabelAfterPause(m_circularBar ? m_circularBar.m_fFillTime : 0.0f, isMaxWantedLevel));
 
                 // Tween to new colour.
-                TweenColor.Begin(m_circularBar.m_fillBarSprite.gameObject, m_circularBar.m_fFillTime, barColour);
+                if (m_circularBar)
+                {
+                    TweenColor.Begin(m_circularBar.m_fillBarSprite.gameObject, m_circularBar.m_fFillTime, barColour);
+                }
 
                 // Stops any tweens in mid-play, and the coroutine later resets and restarts them
                 // from the beginning.
@@ -210,7 +216,10 @@ public class UIWantedLevelDisplay : MonoBehaviour
                 // once, with no tweens.
                 m_label.text = wantedLevel.ToString();
                 m_label.color = isMaxWantedLevel ? m_maxWantedColour : m_originalLabelColour;
-                m_circularBar.m_fillBarSprite.color = barColour;
+                if (m_circularBar)
+                {
+                    m_circularBar.m_fillBarSprite.color = barColour;
+                }
             }
         }
     }
