@@ -43,6 +43,7 @@ public class VehicleDamageController : RestoreBehaviour
     public float m_fExplosionForce = 1000.0f;
     public float m_fLowPowerExplosionForce = 750.0f;
     public float m_fMaxExplosionDelay = 5.0f;
+    float m_fInitialMaxExplosionDelay;
 
     int m_iDamagedLowDelayTime = 40;
 
@@ -74,6 +75,7 @@ public class VehicleDamageController : RestoreBehaviour
         m_fExplodeTimer = -1.0f;
         m_bStartedExplodeTimer = false;
         m_bHasBeenHitByPlayer = false;
+        m_fMaxExplosionDelay = m_fInitialMaxExplosionDelay;
 
         int nNumMeshSwappers = m_MeshSwappers.Length;
         for (int i = 0; i < nNumMeshSwappers; ++i)
@@ -96,6 +98,8 @@ public class VehicleDamageController : RestoreBehaviour
         }
 
         m_transform = transform;
+
+        m_fInitialMaxExplosionDelay = m_fMaxExplosionDelay;
 
         m_rigidbody = rigidbody;
 
@@ -164,7 +168,7 @@ public class VehicleDamageController : RestoreBehaviour
 
             bool bCollidedWithPlayer = LevelManager.Get != null ? LevelManager.Get.IsAPlayer(otherCollider.gameObject) : false;
 
-            if (LevelManager.Get.IsCutsceneControlling(gameObject) && bCollidedWithPlayer)
+            if (bCollidedWithPlayer && LevelManager.Get.IsCutsceneControlling(gameObject))
             {
                 fCollisionForce = k_fMinForceDuringCutscenes;
             }
@@ -310,7 +314,7 @@ public class VehicleDamageController : RestoreBehaviour
             m_bDamagedHigh = true;
         }
 
-        if (m_bDamagedHigh && !m_bExploded)
+        if (m_bDamagedHigh && !m_bExploded && m_bAllowExplosion)
         {
             if (m_fMaxExplosionDelay > 0.0f)
             {
@@ -319,7 +323,7 @@ public class VehicleDamageController : RestoreBehaviour
 
             if (m_rigidbody.velocity.magnitude <= 1.0f || m_fMaxExplosionDelay <= 0.0f)
             {
-                if ( m_bHasBeenHitByPlayer || m_bStartedExplodeTimer )
+                if ( m_bUseCameraShake && ( m_bHasBeenHitByPlayer || m_bStartedExplodeTimer ) )
                 {
                     DoCameraShake( 2.0f );
                 }
