@@ -239,9 +239,9 @@ public class VehicleSwapManager : MonoBehaviour
         // Only the first chosen cop car def is instantiated here, and later indices are built on
         // demand by DoCopCarSwap. The cop car has no listener prefab, so its listener slot stays
         // null.
-        if (m_oCopCarVehicleDefs != null)
+        ChooseCopCarVehicleDefs();
+        if (m_oChosenCopCarVehicleDefs != null && m_oChosenCopCarVehicleDefs.Length > 0)
         {
-            ChooseCopCarVehicleDefs();
             vInstatiatePosition.x += k_fVehicleInstantiateOffsetX;
             InstantiateSwap(EVehicleType.k_eCopCar, m_oChosenCopCarVehicleDefs[0].m_sPrefabName, vInstatiatePosition, null, Vector3.zero);
             m_oCopCarVehicleInstance = m_oVehicleCache[2];
