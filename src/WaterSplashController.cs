@@ -72,7 +72,7 @@ public class WaterSplashController : MonoBehaviour
         {
             if (Vector3.Dot(rigidBody.velocity, Vector3.up) < m_fSplashLargeThreshold)
             {
-                PlayParticles(m_transform.InverseTransformDirection(vSplash - m_transform.position), m_transform, k_nParticleSystemSplashLarge);
+                PlayParticles(m_transform.InverseTransformPoint(vSplash), m_transform, k_nParticleSystemSplashLarge);
     
                 if (!rigidBody.isKinematic)
                 {
