@@ -91,11 +91,11 @@ public class AsyncRaceMode : MonoBehaviour
 			m_track = m_record.Track;
 			m_fRaceDuration = m_record.Duration;
 			m_bPlayer1 = false;
-			int num = m_record.NumFrames - 1;
-			int num2 = m_record.FindFrameEvent(num, 2);
-			if (num2 != -1)
+			int nLastFrame = m_record.NumFrames - 1;
+			int nEvent = m_record.FindFrameEvent(nLastFrame, 2);
+			if (nEvent != -1)
 			{
-				m_nTargetRating = (int)m_record.Events[num2].m_data;
+				m_nTargetRating = (int)m_record.Events[nEvent].m_data;
 			}
 			m_nCurrRecordFrame = 0;
 			GameObject original = Resources.Load("PlayerVenomGTCutscene") as GameObject;
@@ -206,11 +206,11 @@ public class AsyncRaceMode : MonoBehaviour
 		if (m_eState == State.k_eRacing)
 		{
 			Vector3 position = m_player.transform.position;
-			bool flag = m_bTargetEnabled && ((m_target.transform.position - position).sqrMagnitude <= 25f);
+			bool bReachedTarget = m_bTargetEnabled && ((m_target.transform.position - position).sqrMagnitude <= 25f);
 			if (m_bPlayer1)
 			{
 				m_fFrameTime += Time.deltaTime;
-				if (m_fFrameTime >= 0.033333335f)
+				if (m_fFrameTime >= k_fSamplePeriod)
 				{
 					m_record.StartFrame();
 					m_record.AddEvent(0, new GameRecord.Vec2(position.x, position.z));
@@ -219,45 +219,45 @@ public class AsyncRaceMode : MonoBehaviour
 					{
 						m_record.AddEvent(2, LevelManager.GetTVRating());
 					}
-					m_record.EndFrame(flag);
-					m_fFrameTime = Mathf.Repeat(m_fFrameTime, 0.033333335f);
+					m_record.EndFrame(bReachedTarget);
+					m_fFrameTime = Mathf.Repeat(m_fFrameTime, k_fSamplePeriod);
 				}
 			}
 			else
 			{
-				float num = Time.time - m_fStartTime;
-				while (m_nCurrRecordFrame < m_record.NumFrames - 1 && num > m_record.Frames[m_nCurrRecordFrame].m_timeStart)
+				float fElapsed = Time.time - m_fStartTime;
+				while (m_nCurrRecordFrame < m_record.NumFrames - 1 && fElapsed > m_record.Frames[m_nCurrRecordFrame].m_timeStart)
 				{
 					m_nCurrRecordFrame++;
 				}
-				int num2 = m_record.FindFrameEvent(m_nCurrRecordFrame, 0);
-				GameRecord.Vec2 vec = (GameRecord.Vec2)m_record.Events[num2].m_data;
-				Vector2 vector = new Vector2(vec.x, vec.y);
-				num2 = m_record.FindFrameEvent(m_nCurrRecordFrame, 1);
-				float num3 = (float)m_record.Events[num2].m_data;
+				int nEvent = m_record.FindFrameEvent(m_nCurrRecordFrame, 0);
+				GameRecord.Vec2 recorded = (GameRecord.Vec2)m_record.Events[nEvent].m_data;
+				Vector2 vGhostPosition = new Vector2(recorded.x, recorded.y);
+				nEvent = m_record.FindFrameEvent(m_nCurrRecordFrame, 1);
+				float fGhostYaw = (float)m_record.Events[nEvent].m_data;
 				if (m_nCurrRecordFrame != 0)
 				{
-					num2 = m_record.FindFrameEvent(m_nCurrRecordFrame - 1, 0);
-					vec = (GameRecord.Vec2)m_record.Events[num2].m_data;
-					Vector2 a = new Vector2(vec.x, vec.y);
-					num2 = m_record.FindFrameEvent(m_nCurrRecordFrame - 1, 1);
-					float num4 = (float)m_record.Events[num2].m_data;
+					nEvent = m_record.FindFrameEvent(m_nCurrRecordFrame - 1, 0);
+					recorded = (GameRecord.Vec2)m_record.Events[nEvent].m_data;
+					Vector2 vPrevPosition = new Vector2(recorded.x, recorded.y);
+					nEvent = m_record.FindFrameEvent(m_nCurrRecordFrame - 1, 1);
+					float fPrevYaw = (float)m_record.Events[nEvent].m_data;
 					float timeStart = m_record.Frames[m_nCurrRecordFrame - 1].m_timeStart;
-					float num5 = m_record.Frames[m_nCurrRecordFrame].m_timeStart - timeStart;
-					float num6 = Mathf.Clamp01((num - timeStart) / num5);
-					vector = Vector2.Lerp(a, vector, num6);
-					num3 = Mathf.LerpAngle(num4, num3, num6);
+					float fFrameDuration = m_record.Frames[m_nCurrRecordFrame].m_timeStart - timeStart;
+					float fBlend = Mathf.Clamp01((fElapsed - timeStart) / fFrameDuration);
+					vGhostPosition = Vector2.Lerp(vPrevPosition, vGhostPosition, fBlend);
+					fGhostYaw = Mathf.LerpAngle(fPrevYaw, fGhostYaw, fBlend);
 				}
-				m_ghost.transform.position = new Vector3(vector.x, 0f, vector.y);
-				m_ghost.transform.eulerAngles = new Vector3(0f, num3, 0f);
-				num2 = m_record.FindFrameEvent(m_nCurrRecordFrame, 2);
-				m_nP1Rating = (int)m_record.Events[num2].m_data;
+				m_ghost.transform.position = new Vector3(vGhostPosition.x, 0f, vGhostPosition.y);
+				m_ghost.transform.eulerAngles = new Vector3(0f, fGhostYaw, 0f);
+				nEvent = m_record.FindFrameEvent(m_nCurrRecordFrame, 2);
+				m_nP1Rating = (int)m_record.Events[nEvent].m_data;
 			}
 			m_fRaceTime -= Time.deltaTime;
 			m_hud.SetTimer(m_fRaceTime, m_fRaceDuration);
 			m_nCurrTrackTile = TileRandomiser.Get.CurrentTileIndex;
 			UpdateTargetPosition();
-			if (flag)
+			if (bReachedTarget)
 			{
 				FinishRace(true);
 			}
@@ -306,16 +306,16 @@ public class AsyncRaceMode : MonoBehaviour
 			position.width = 20f;
 			position.height = 400f;
 			DrawGUIBox(position, new Color(0f, 0f, 0.5f, 1f));
-			float num = (float)m_nP1Rating / (float)m_nTargetRating;
-			float num2 = num * 400f;
-			position.y = 500f - num2;
-			position.height = num2;
+			float fRatingRatio = (float)m_nP1Rating / (float)m_nTargetRating;
+			float fBarHeight = fRatingRatio * 400f;
+			position.y = 500f - fBarHeight;
+			position.height = fBarHeight;
 			DrawGUIBox(position, Color.blue);
 			position.x += 25f;
-			num = (float)LevelManager.GetTVRating() / (float)m_nTargetRating;
-			num2 = num * 400f;
-			position.y = 500f - num2;
-			position.height = num2;
+			fRatingRatio = (float)LevelManager.GetTVRating() / (float)m_nTargetRating;
+			fBarHeight = fRatingRatio * 400f;
+			position.y = 500f - fBarHeight;
+			position.height = fBarHeight;
 			DrawGUIBox(position, Color.green);
 		}
 	}
