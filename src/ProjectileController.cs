@@ -134,27 +134,27 @@ public class ProjectileController : MonoBehaviour
 	{
 		if (m_eFiringType == EFiringType.k_eSeeking && !(m_fTimeOfImpact > 0f))
 		{
-			Vector3 vector = m_vFiringTarget - m_transform.position;
-			float magnitude = vector.magnitude;
-			float num = m_fSeekingMoveSpeed;
+			Vector3 vToTarget = m_vFiringTarget - m_transform.position;
+			float fDistance = vToTarget.magnitude;
+			float fSpeed = m_fSeekingMoveSpeed;
 			if (m_fSeekingImpactTime > 0f)
 			{
-				float num2 = m_fFiringTime + m_fSeekingImpactTime;
-				if (num2 > Time.time)
+				float fImpactTime = m_fFiringTime + m_fSeekingImpactTime;
+				if (fImpactTime > Time.time)
 				{
-					num = magnitude / (num2 - Time.time);
+					fSpeed = fDistance / (fImpactTime - Time.time);
 				}
 			}
-			if (magnitude > 0.5f)
+			if (fDistance > 0.5f)
 			{
-				Quaternion quaternion = Quaternion.LookRotation(vector);
-				Quaternion quaternion2 = Quaternion.RotateTowards(m_transform.rotation, quaternion, m_fSeekingTurnSpeed * Time.deltaTime);
-				m_rigidBody.MoveRotation(quaternion2);
-				m_rigidBody.MovePosition(m_transform.position + quaternion2 * Vector3.forward * (num * Time.deltaTime));
+				Quaternion qToTarget = Quaternion.LookRotation(vToTarget);
+				Quaternion qTurned = Quaternion.RotateTowards(m_transform.rotation, qToTarget, m_fSeekingTurnSpeed * Time.deltaTime);
+				m_rigidBody.MoveRotation(qTurned);
+				m_rigidBody.MovePosition(m_transform.position + qTurned * Vector3.forward * (fSpeed * Time.deltaTime));
 			}
 			else
 			{
-				m_rigidBody.MovePosition(m_transform.position + m_transform.forward * (num * Time.deltaTime));
+				m_rigidBody.MovePosition(m_transform.position + m_transform.forward * (fSpeed * Time.deltaTime));
 			}
 		}
 	}
@@ -197,8 +197,8 @@ public class ProjectileController : MonoBehaviour
 		if (!(gameObject.transform == m_oFiringObject))
 		{
 			int layer = gameObject.layer;
-			bool flag = layer == 10 || layer == 13 || layer == 8 || layer == 18 || layer == 23;
-			if (m_bDisableOnFirstImpact && flag || layer == 10)
+			bool bHitsSolid = layer == 10 || layer == 13 || layer == 8 || layer == 18 || layer == 23;
+			if (m_bDisableOnFirstImpact && bHitsSolid || layer == 10)
 			{
 				OnImpact(m_collider.ClosestPointOnBounds(gameObject.transform.position));
 			}
@@ -207,7 +207,7 @@ public class ProjectileController : MonoBehaviour
 
 	private void OnImpact(Vector3 vImpactPosition)
 	{
-		bool flag = false;
+		bool bExpandCollider = false;
 		if (ParticleSystemCache.IsValid && m_impactParticlePoolHashCode != -1)
 		{
 			ParticleSystemCache.Get.Play(m_impactParticlePoolHashCode, null, vImpactPosition, Quaternion.identity);
@@ -219,10 +219,10 @@ public class ProjectileController : MonoBehaviour
 			if ((bool)sphereCollider)
 			{
 				sphereCollider.radius = m_fImpactRadius;
-				flag = true;
+				bExpandCollider = true;
 			}
 		}
-		if (flag)
+		if (bExpandCollider)
 		{
 			StartCoroutine(DelayedColliderDisable());
 		}
@@ -259,9 +259,9 @@ public class ProjectileController : MonoBehaviour
 		m_targetReticule.transform.rotation = Quaternion.LookRotation(Vector3.forward);
 		if (m_eFiringType == EFiringType.k_eSeeking && m_fSeekingImpactTime > 0f)
 		{
-			float num = Mathf.Min(Time.time - m_fFiringTime, m_fSeekingImpactTime);
-			float num2 = Mathf.Lerp(m_fTargetReticuleMaxScale, m_fTargetReticuleMinScale, num / m_fSeekingImpactTime);
-			m_targetReticule.transform.localScale = new Vector3(num2, 1f, num2);
+			float fSeekTime = Mathf.Min(Time.time - m_fFiringTime, m_fSeekingImpactTime);
+			float fScale = Mathf.Lerp(m_fTargetReticuleMaxScale, m_fTargetReticuleMinScale, fSeekTime / m_fSeekingImpactTime);
+			m_targetReticule.transform.localScale = new Vector3(fScale, 1f, fScale);
 		}
 	}
 
