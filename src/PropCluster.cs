@@ -46,13 +46,13 @@ public class PropCluster : MonoBehaviour
 
 	public void ComputeMaxDistance()
 	{
-		float num = 0f;
+		float fFurthestSqr = 0f;
 		PropDamageController[] props = m_props;
 		foreach (PropDamageController propDamageController in props)
 		{
-			num = Mathf.Max(num, (propDamageController.transform.position - base.transform.position).sqrMagnitude);
+			fFurthestSqr = Mathf.Max(fFurthestSqr, (propDamageController.transform.position - base.transform.position).sqrMagnitude);
 		}
-		m_fMaxDistanceSqr = num * 2f;
+		m_fMaxDistanceSqr = fFurthestSqr * 2f;
 	}
 
 	private void Awake()
@@ -90,13 +90,13 @@ public class PropCluster : MonoBehaviour
 			}
 			return;
 		}
-		bool flag = false;
-		int num = 0;
-		int num2 = 0;
-		int num3 = 0;
-		while (num3 < m_props.Length)
+		bool bAnyVisible = false;
+		int nBreakable = 0;
+		int nBrokenOrGone = 0;
+		int nProp = 0;
+		while (nProp < m_props.Length)
 		{
-			PropDamageController propDamageController = m_props[num3];
+			PropDamageController propDamageController = m_props[nProp];
 			if ((bool)propDamageController)
 			{
 				float sqrMagnitude = (propDamageController.transform.position - m_transform.position).sqrMagnitude;
@@ -104,34 +104,34 @@ public class PropCluster : MonoBehaviour
 				{
 					if (propDamageController.Broken)
 					{
-						num2++;
+						nBrokenOrGone++;
 					}
 				}
 				else
 				{
 					propDamageController.PropClusterParent = null;
 					propDamageController.m_nPropClusterIndex = -1;
-					num2++;
+					nBrokenOrGone++;
 				}
-				flag = flag || propDamageController.Visible;
+				bAnyVisible = bAnyVisible || propDamageController.Visible;
 				if (propDamageController.Breakable || propDamageController.Broken)
 				{
-					num++;
+					nBreakable++;
 				}
 			}
 			else
 			{
-				num++;
+				nBreakable++;
 			}
-			num3++;
+			nProp++;
 		}
-		if ((float)num2 / (float)num >= m_fCompletePercentage - 0.001f)
+		if ((float)nBrokenOrGone / (float)nBreakable >= m_fCompletePercentage - 0.001f)
 		{
 			ReturnHitMeIconInstance();
 			return;
 		}
-		m_bBreakable = (float)num / (float)m_props.Length >= m_fCompletePercentage - 0.001f;
-		if (!flag)
+		m_bBreakable = (float)nBreakable / (float)m_props.Length >= m_fCompletePercentage - 0.001f;
+		if (!bAnyVisible)
 		{
 			ReturnHitMeIconInstance();
 			return;
