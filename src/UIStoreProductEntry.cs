@@ -64,10 +64,10 @@ public class UIStoreProductEntry : MonoBehaviour
 		{
 			int productQuantity = ZalnoviaSingleton<ZalnoviaStore>.Get.GetProductQuantity(m_productID, 1);
 			int specialOfferQuantity = (extraProductData != null) ? extraProductData.GetSpecialOfferQuantity() : 0;
-			bool flag = specialOfferQuantity != 0;
+			bool bSpecialQuantity = specialOfferQuantity != 0;
 			if ((bool)m_specialOfferExtraStuff)
 			{
-				NGUITools.SetActive(m_specialOfferExtraStuff, flag);
+				NGUITools.SetActive(m_specialOfferExtraStuff, bSpecialQuantity);
 			}
 			string empty = "1a1a1a";
 			if (m_oldQuantityLabel != null)
@@ -81,7 +81,7 @@ public class UIStoreProductEntry : MonoBehaviour
 				{
 					m_oldQuantityLabel.color = m_oldQuantityColour;
 				}
-				if (flag)
+				if (bSpecialQuantity)
 				{
 					if (m_oldQuantityLabel != null)
 					{
@@ -105,7 +105,7 @@ public class UIStoreProductEntry : MonoBehaviour
 			else if (product.m_sGameItem == "BanditChips")
 			{
 				m_quantityLabel.color = Color.white;
-				if (flag)
+				if (bSpecialQuantity)
 				{
 					if (m_oldQuantityLabel != null)
 					{
@@ -140,18 +140,18 @@ public class UIStoreProductEntry : MonoBehaviour
 				{
 					if (specialOfferQuantity != 0)
 					{
-						float num = specialOfferQuantity - extraProductData.oldQuantity;
-						float num2 = num / (float)extraProductData.oldQuantity;
-						int num3 = Mathf.RoundToInt(num2 * 100f);
+						float fExtraQuantity = specialOfferQuantity - extraProductData.oldQuantity;
+						float fExtraRatio = fExtraQuantity / (float)extraProductData.oldQuantity;
+						int nPercentExtra = Mathf.RoundToInt(fExtraRatio * 100f);
 						NGUITools.SetActive(m_specialOfferLabel.gameObject, true);
-						m_specialOfferLabel.text = string.Format(ZalnoviaCore.Localise((!m_useShortOfferStrings) ? "PERCENT_EXTRA_FREE_FORMAT" : "PERCENT_FREE_FORMAT", "Shop"), num3.ToString());
+						m_specialOfferLabel.text = string.Format(ZalnoviaCore.Localise((!m_useShortOfferStrings) ? "PERCENT_EXTRA_FREE_FORMAT" : "PERCENT_FREE_FORMAT", "Shop"), nPercentExtra.ToString());
 					}
 					else if (!string.IsNullOrEmpty(extraProductData.m_specialOfferString))
 					{
 						NGUITools.SetActive(m_specialOfferLabel.gameObject, true);
 						m_specialOfferLabel.text = ZalnoviaCore.Localise(extraProductData.m_specialOfferString, "Shop");
 					}
-					else if (flag)
+					else if (bSpecialQuantity)
 					{
 						NGUITools.SetActive(m_specialOfferLabel.gameObject, true);
 						m_specialOfferLabel.text = ZalnoviaCore.Localise("SPECIAL_OFFER", "Shop");
@@ -162,7 +162,7 @@ public class UIStoreProductEntry : MonoBehaviour
 					}
 				}
 				NGUITools.SetTextureByName(m_iconTexture, extraProductData.m_displaySpriteName);
-				if (flag && m_timerLabel != null)
+				if (bSpecialQuantity && m_timerLabel != null)
 				{
 					RefreshCountdown();
 				}
