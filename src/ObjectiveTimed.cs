@@ -5,7 +5,6 @@ public class ObjectiveTimed : Objective
 {
     public float m_fTimeLimit = 100f;
     private float m_fEndTime = 0f;
-    private float m_fLastPlayTime = 0f;
 
     public ObjectiveTimed()
     {
@@ -25,16 +24,22 @@ public class ObjectiveTimed : Objective
         } 
     }
 
+    // Each run opens its own window with its first count.
+    override public void RestartObjective()
+    {
+        base.RestartObjective();
+        m_fEndTime = -1f;
+    }
+
     override public void UpdateProgressInt(string key, int value)
     {
         if (key == m_sSimpleCounterString)
         {
-            if (LevelManager.PlayTime > m_fEndTime || LevelManager.PlayTime < m_fLastPlayTime)
+            if (LevelManager.PlayTime > m_fEndTime)
             {
                 m_fEndTime = LevelManager.PlayTime + m_fTimeLimit;
                 initialValue += currentValue;
             }
-            m_fLastPlayTime = LevelManager.PlayTime;
             currentValue = System.Math.Min(value - initialValue, m_nTargetValue);
         }
     }
