@@ -180,9 +180,7 @@ public class TouchFollowControl : MonoBehaviour
 							// With another finger still down the release below never runs, so let go here.
 							if( m_bWhipGrabbed && nTouches > 1 )
 							{
-								m_bWhipGrabbed = false;
-								m_fWhipReleaseTime = LevelManager.RealTime;
-								DetermineWhipTargetVector();
+								ReleaseWhip();
 							}
 							m_fValidateTouchTime = 0.0f;
 							m_bValidFirstTouch = false;
@@ -214,9 +212,7 @@ public class TouchFollowControl : MonoBehaviour
 		{
 			if( m_bWhipGrabbed )
 			{
-				m_bWhipGrabbed = false;
-				m_fWhipReleaseTime = LevelManager.RealTime;
-				DetermineWhipTargetVector();
+				ReleaseWhip();
 			}
 			
 			if( m_fTooCloseTime >= m_fTooCloseMessageTime )
@@ -506,6 +502,13 @@ public class TouchFollowControl : MonoBehaviour
 		m_fInactivityTimeout = LevelManager.RealTime + k_fInactivityWaitTime;
 	}
 	
+	private void ReleaseWhip()
+	{
+		m_bWhipGrabbed = false;
+		m_fWhipReleaseTime = LevelManager.RealTime;
+		DetermineWhipTargetVector();
+	}
+
 	private void DetermineWhipTargetVector()
 	{
 		m_vWhipTargetVector = -m_transform.forward;
