@@ -59,11 +59,7 @@ public class AttackAIManager : MonoBehaviour
             this.m_oAttackersWaiting = new System.Collections.Generic.List<AttackAIManager.AttackerInstance>();
             this.m_oAttackersSpawned = new System.Collections.Generic.List<AttackAIManager.AttackerInstance>();
             this.m_oAttackersFinished = new System.Collections.Generic.List<AttackAIManager.AttackerInstance>();
-            this.m_oValidSpawnPoints = new AttackAIManager.ValidSpawnPoint[this.m_nMaxAttackersPerWave];
-            for (int index = 0; index < this.m_nMaxAttackersPerWave; index++)
-            {
-                this.m_oValidSpawnPoints[index] = new AttackAIManager.ValidSpawnPoint();
-            }
+            this.CreateValidSpawnPoints();
             this.m_oDynamicSpawnPoints = new AttackAIManager.DynamicSpawnPoint[AttackAIManager.k_nMaxNumDynamicSpawnPoints];
             for (int index = 0; index < AttackAIManager.k_nMaxNumDynamicSpawnPoints; index++)
             {
@@ -722,6 +718,16 @@ public class AttackAIManager : MonoBehaviour
             }
         }
 
+        // One entry a wave's attacker, so sized by the wave.
+        private void CreateValidSpawnPoints()
+        {
+            this.m_oValidSpawnPoints = new AttackAIManager.ValidSpawnPoint[this.m_nMaxAttackersPerWave];
+            for (int index = 0; index < this.m_nMaxAttackersPerWave; index++)
+            {
+                this.m_oValidSpawnPoints[index] = new AttackAIManager.ValidSpawnPoint();
+            }
+        }
+
         private void OnDestroy()
         {
             if (AttackAIManager.g_instance == this)
@@ -776,11 +782,7 @@ public class AttackAIManager : MonoBehaviour
                 if (progressionDataMaxAttackerWaveSize > 0)
                 {
                     this.m_nMaxAttackersPerWave = progressionDataMaxAttackerWaveSize;
-                    this.m_oValidSpawnPoints = new AttackAIManager.ValidSpawnPoint[this.m_nMaxAttackersPerWave];
-                    for (int index = 0; index < this.m_nMaxAttackersPerWave; index++)
-                    {
-                        this.m_oValidSpawnPoints[index] = new AttackAIManager.ValidSpawnPoint();
-                    }
+                    this.CreateValidSpawnPoints();
                     this.m_sCopAttackerPrefabs = this.GetProgressionDataAttackerPrefabs();
                     if (this.m_sCopAttackerPrefabs != null)
                     {
