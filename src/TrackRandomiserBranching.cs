@@ -536,14 +536,14 @@ public class TrackRandomiserBranching : TileRandomiser
 			{
 				// Same rule for the tutorial list. With looping, a step past the end wraps to 0
 				// and -1 wraps to the last entry; for example, with 4 tiles at index 3, moving
-				// forward checks entry 0.
+				// forward checks entry 0. Without looping, at the last entry the index always drops.
 				int nTileIndex = m_nTileIndex + 1;
 				if (nTileIndex == m_nTutorialTiles.Length && m_bTutorialTilesLoop)
 				{
 					nTileIndex -= m_nTutorialTiles.Length;
 				}
 
-				if (tile.Index == m_nTutorialTiles[nTileIndex])
+				if (nTileIndex != m_nTutorialTiles.Length && tile.Index == m_nTutorialTiles[nTileIndex])
 				{
 					m_nTileIndex = nTileIndex;
 				}

@@ -184,6 +184,11 @@ public class TrackTests
 		Assert.Same(landSet.Tiles[11], next.GetAttachedTile(TrackTile.EAnchorType.k_eSouth));
 		Assert.True(next.HasBlockers(TrackTile.EAnchorType.k_eSouth));
 		Assert.False(next.HasBlockers(TrackTile.EAnchorType.k_eNorth));
+
+		// From the list's last tile, stepping back counts back to the tile before it.
+		Enter(landSet.Tiles[11]);
+		Enter(next);
+		Assert.Same(landSet.Tiles[0], next.GetAttachedTile(TrackTile.EAnchorType.k_eNorth));
 	}
 
 	[Fact]
